@@ -1,0 +1,12 @@
+namespace Falcon.Game2.InstantAction
+{
+	/// <summary>
+	/// Kind of quick mission.
+	/// </summary>
+	public enum QuickMissionType
+	{
+		FreeFlight,
+		Dogfight,
+		Strike
+	}
+}

@@ -1,0 +1,12 @@
+namespace Falcon.Game2.Settings
+{
+    /// <summary>
+    /// Starting fuel setting.
+    /// </summary>
+    public enum Fuel
+    {
+        Disabled,
+        Half,
+        Full
+    }
+}

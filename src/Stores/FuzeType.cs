@@ -1,0 +1,12 @@
+namespace Falcon.Stores
+{
+    /// <summary>
+    /// When a munition detonates.
+    /// </summary>
+    public enum FuzeType
+    {
+        Impact,
+        Proximity,
+        Airburst
+    }
+}

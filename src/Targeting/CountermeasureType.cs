@@ -1,0 +1,11 @@
+namespace Falcon.Targeting
+{
+    /// <summary>
+    /// Kind of countermeasure.
+    /// </summary>
+    public enum CountermeasureType
+    {
+        Flare,
+        Chaff
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Falcon.Targeting
+{
+    /// <summary>
+    /// Selects which target types a radar can detect.
+    /// </summary>
+    public enum SensorDomain
+    {
+        Air,
+        Ground,
+        Both
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Falcon.Utilities
+{
+    public class SetPhysicsSpeed : MonoBehaviour
+    {
+        public Vector3 velocity;
+        public bool Constant;
+        
+        private Rigidbody rigid;
+
+        void Start()
+        {
+            rigid = GetComponent<Rigidbody>();
+            rigid.velocity = velocity;
+        }
+
+        /// <summary>
+        /// Reassigned every physics step, so forces and collisions cannot change the velocity.
+        /// </summary>
+        void FixedUpdate()
+        {
+            rigid.velocity = velocity;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Falcon.Vehicles
+{
+	public class VehicleInput
+	{
+		public float Turn;
+		public float Throttle;
+	}
+}
