@@ -78,7 +78,7 @@ namespace Falcon.Stores
         private void Awake()
         {
             fireEmitter = base.gameObject.AddComponent<StudioEventEmitter>();
-            fireEmitter.StopEvent = EmitterGameEvent.ObjectDestroyed;
+            fireEmitter.StopEvent = EmitterGameEvent.ObjectDestroy;
 
             // add wind emitter
             windEmitter = base.gameObject.AddComponent<StudioEventEmitter>();
@@ -87,7 +87,7 @@ namespace Falcon.Stores
             windSpeedId = windEmitter.GetParameterIdByName("Speed");
 
             windEmitter.Event = "event:/Effects/WindMotion";
-            windEmitter.StopEvent = EmitterGameEvent.ObjectDestroyed;
+            windEmitter.StopEvent = EmitterGameEvent.ObjectDestroy;
         }
         private void Start() { }
         private void Update()
