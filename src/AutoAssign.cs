@@ -1,4 +1,3 @@
-using Falcon.UI.Components;
 using UnityEngine;
 
 namespace Falcon

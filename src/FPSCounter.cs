@@ -18,7 +18,7 @@ namespace Falcon
 		private CacheIntString fps = new CacheIntString(
 			frames => frames % 1000,
 			frames => frames.ToString( "0" ),
-			0, 999 );
+			0, 999, 1 );
 
 		private void Update()
 		{

@@ -1,6 +1,5 @@
 using Falcon.Constants;
 using Falcon.Damage;
-using Falcon.ExtensionMethods;
 using Falcon.Targeting;
 using Falcon.World;
 using System;

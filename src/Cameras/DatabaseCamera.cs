@@ -1,4 +1,3 @@
-using Falcon.ExtensionMethods;
 using Falcon.World;
 using Rewired;
 using UnityEngine;

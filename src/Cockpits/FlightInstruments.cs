@@ -13,7 +13,7 @@ namespace Falcon.Cockpits
         [Header("General Settings")]
         public Units.Speed speedUnits = Units.Speed.Knots;
         public Units.Altitude altitudeUnits = Units.Altitude.Feet;
-        public Units.Distance distanceUnits = Units.Distance.NM;
+        public Units.Distance distanceUnits = Units.Distance.NauticalMiles;
 
         /// <summary>
         /// The aircraft these instruments display.

@@ -13,7 +13,7 @@ namespace Falcon.Cockpits
         [SerializeField]
         private TextMeshProUGUI units = null;
         [SerializeField]
-        private Constants.Units.Distance distanceUnits = Constants.Units.Distance.NM;
+        private Constants.Units.Distance distanceUnits = Constants.Units.Distance.NauticalMiles;
 
         /// <summary>
         /// Input is in meters and is converted only when displayed.
@@ -40,7 +40,7 @@ namespace Falcon.Cockpits
                     case Constants.Units.Distance.Kilometers:
                         units.text = "km";
                         break;
-                    case Constants.Units.Distance.NM:
+                    case Constants.Units.Distance.NauticalMiles:
                         units.text = "nm";
                         break;
                 }

@@ -44,7 +44,7 @@ namespace Falcon.Constants
         /// </summary>
         public const float KilogramsPerSecondToPoundsPerHour = 7936.64f;
 
-        public static string GetAbbreviation(Weight weight)
+        public static string GetAbbreviation(this Weight weight)
         {
             return weight switch
             {
@@ -107,7 +107,7 @@ namespace Falcon.Constants
             };
         }
 
-        public static float ConvertWeight(float kilograms, Weight unit)
+        public static float ConvertWeight(this float kilograms, Weight unit)
         {
             return unit switch
             {

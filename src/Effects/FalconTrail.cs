@@ -4,6 +4,7 @@ using Falcon.World;
 using Falcon.Utilities;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Environment = Falcon.World.Environment;
 
 namespace Falcon.Effects
 {

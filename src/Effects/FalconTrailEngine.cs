@@ -27,7 +27,7 @@ namespace Falcon.Effects
 
         [Header("Trail Properties")]
         [SerializeField] private LineRenderer LinePrefab = null;
-        [SerializeField] private FalconTrailPointParams PointParameters = null;
+        [SerializeField] private FalconTrailPointParams PointParameters;
         [SerializeField] private float MinDistanceBetweenPoints = 5.0f;
         [SerializeField] private int MaxTrailSegments = 3;
         [SerializeField] private int MaxPointsPerSegment = 300;

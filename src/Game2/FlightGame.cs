@@ -1,17 +1,14 @@
 using Cysharp.Threading.Tasks;
-using Falcon.Character;
 using Falcon.Controls;
 using Falcon.Damage;
 using Falcon.Factions;
 using Falcon.Game2.Arena2;
 using Falcon.Game2.Cameras;
 using Falcon.Game2.InstantAction;
-using Falcon.Game2.Packaging;
 using Falcon.Game2.Settings;
 using Falcon.Game2.UI;
 using Falcon.Targeting;
 using Falcon.UniversalAircraft;
-using Falcon.UniversalAircraft.GUI;
 using Falcon.UI;
 using Falcon.Utilities;
 using Falcon.Vehicles;
@@ -397,7 +394,7 @@ namespace Falcon.Game2
                 }
                 // The loop only exits through IsFlightAborted, which is set by the pause menu or
                 // by the rearm dialog's end-sortie choice.
-                await UniTask.WaitForEndOfFrame(GetCancellationTokenOnDestroy());
+                await UniTask.WaitForEndOfFrame(this.GetCancellationTokenOnDestroy());
             }
             EndFlight(true);
             InstantResults.CompleteMission(FlightResults);
@@ -566,7 +563,7 @@ namespace Falcon.Game2
                         IsMissionInProgress = false;
                     }
                 }
-                await UniTask.WaitForEndOfFrame(GetCancellationTokenOnDestroy());
+                await UniTask.WaitForEndOfFrame(this.GetCancellationTokenOnDestroy());
             }
             EndFlight(true);
             // Success needs the player alive and every red flight destroyed.
@@ -605,7 +602,7 @@ namespace Falcon.Game2
             });
 
             // Arena flights have no win condition here; they run until the player ends the sortie.
-            await UniTask.WaitUntil(() => IsFlightAborted, PlayerLoopTiming.Update, GetCancellationTokenOnDestroy());
+            await UniTask.WaitUntil(() => IsFlightAborted, PlayerLoopTiming.Update, this.GetCancellationTokenOnDestroy());
 
             // A null player at this point means the aircraft was destroyed, and the sortie counts
             // as lost and killed.
@@ -837,7 +834,7 @@ namespace Falcon.Game2
                         IsMissionInProgress = false;
                     }
                 }
-                await UniTask.WaitForEndOfFrame(GetCancellationTokenOnDestroy());
+                await UniTask.WaitForEndOfFrame(this.GetCancellationTokenOnDestroy());
             }
             // This turns targetability back off after the sortie, reversing the setting made when
             // the strike was set up.

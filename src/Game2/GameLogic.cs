@@ -8,18 +8,14 @@ using Falcon.Factions;
 using Falcon.Game2.UI;
 using Falcon.Game2.Arena2;
 using Falcon.Game2.InstantAction;
-using Falcon.Video;
 using Falcon.UI;
 using Falcon.Audio;
-using Falcon.Scenarios;
 using Falcon.Terrain;
-using Falcon.Aircraft;
 using Falcon.World;
 using Falcon.Game2.Settings;
 
 using Falcon.Utilities;
 using Falcon.Constants;
-using Falcon.Constants.Tags;
 using Falcon.Database;
 
 using Environment = Falcon.World.Environment;
@@ -102,7 +98,7 @@ namespace Falcon.Game2
             MainMenu.EnableCameras(true);
 
             if (loadingScreen != null) {
-                loadingScreen.Close(preLoadMenu: true).Forget();
+                loadingScreen.Close(destroyOnClose: true).Forget();
             }
 
         }
@@ -239,7 +235,7 @@ namespace Falcon.Game2
 
             AudioLevels.External.Volume = 1;
             loadingScreen.SetProgress(1f, "Unloading Entries");
-            loadingScreen.Close(preLoadMenu: true).Forget();
+            loadingScreen.Close(destroyOnClose: true).Forget();
 
             // The map stays loaded after the database, so the map load is skipped and only the
             // menu state is restored.

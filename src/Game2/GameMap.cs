@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Cysharp.Threading.Tasks;
 
 using Falcon.Game2.InstantAction;
-using Falcon.Video;
 using Falcon.Terrain;
 using Falcon.World;
 using Falcon.Constants;

@@ -5,7 +5,6 @@ using Falcon.Utilities;
 using Falcon.Constants;
 
 using Falcon.Targeting;
-using Falcon.Aircraft;
 using Falcon.World;
 using Falcon.Audio;
 using Falcon.Game2.Settings;

@@ -41,7 +41,7 @@ namespace Falcon.Hangar
 
             // If the lookup fails, the previous option list and dropdown entries stay as they
             // were.
-            if (LoadoutLoader.TryGetAllLoadoutsForAircraft(stores.AircraftName, out allLoadouts))
+            if (LoadoutLoader.TryGetAllLoadoutsForAircraft(stores.AircraftName, ref allLoadouts))
             {
                 loadoutOptions.Clear();
                 foreach (var loadout in allLoadouts)

@@ -2,7 +2,6 @@ using Falcon.Constants;
 using Falcon.Damage;
 using Falcon.Targeting;
 using Falcon.World;
-using Falcon.Radar;
 using UnityEngine;
 
 namespace Falcon.Stores

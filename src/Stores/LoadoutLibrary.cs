@@ -1,14 +1,7 @@
 using Falcon.Constants;
-using Falcon.Settings;
-using Falcon.Camera.Dogfight;
-using TarkinTarget;
-using Falcon.Radar;
 using Falcon.Stores;
 using Falcon.Targeting;
-using Falcon.Utility;
-using Falcon.Waypoints;
 using Falcon.World;
-using Falcon.World.Coords;
 using Newtonsoft.Json;
 using UnityEngine;
 using System.IO;

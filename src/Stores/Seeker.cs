@@ -1,10 +1,6 @@
 using Falcon.Constants;
-using Falcon.World.Coords;
-using TarkinTarget;
-using Falcon.Radar;
 using Falcon.Targeting;
 using Falcon.World;
-using TarkinTarget_Runtime;
 using UnityEngine;
 
 namespace Falcon.Stores

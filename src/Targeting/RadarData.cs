@@ -9,12 +9,13 @@ namespace Falcon.Targeting
 	[System.Serializable]
 	public class RadarData
 	{
-		public SensorDomain Domain;
+		public SensorDomain Domain = SensorDomain.Air;
         public string Name = "Radar";
 		public string MountPoint = "";
 		public float MaxRange = 15000f;
 		public float EffectiveRange = 8000f;
 		public float Detectability = 1f;
 		public float FieldOfView = 120f;
+		public float Sensitivity;
 	}
 }

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using UnityEngine;
 
 namespace Falcon.Targeting
@@ -5,10 +7,12 @@ namespace Falcon.Targeting
     /// <summary>
     /// Selects which target types a radar can detect.
     /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum SensorDomain
     {
         Air,
         Ground,
-        Both
+        Both,
+        All = Both
     }
 }

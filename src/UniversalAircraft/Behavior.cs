@@ -1,5 +1,4 @@
 using System;
-using Falcon.AI;
 
 namespace Falcon.UniversalAircraft
 {

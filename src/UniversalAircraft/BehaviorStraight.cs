@@ -1,5 +1,4 @@
 using UnityEngine;
-using Falcon.AI;
 
 namespace Falcon.UniversalAircraft
 {

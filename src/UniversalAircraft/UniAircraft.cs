@@ -1128,7 +1128,7 @@ namespace Falcon.UniversalAircraft
 				{
 					StoresWeightMultiplier = GameSettings.Gameplay.StoresWeight2 switch
 					{
-						StoresWeight.Unlimited => 0f,
+						StoresWeight.Weightless => 0f,
 						StoresWeight.Weighted => 1f,
 						_ => 1f,
 					};
@@ -1716,7 +1716,7 @@ namespace Falcon.UniversalAircraft
 					// aircraft collider layers stay.
 					if (renderer.gameObject.activeInHierarchy && !renderer.sharedMaterial.shader.name.StartsWith("Shapes/") && renderer.gameObject.layer != LayerIDs.Hitbox.ID && renderer.gameObject.layer != LayerIDs.EasyHitbox.ID && renderer.gameObject.layer != LayerIDs.Physics.ID && renderer.gameObject.layer != LayerIDs.Aircraft.ID)
 					{
-						Physicalizer physics = Debris.SeparateAndPhysicalize(renderer.gameObject, Rigidbody, Debris.Effect.Random, UnityEngine.Random.Range(0.1f, 0.3f));
+						Rigidbody physics = Debris.SeparateAndPhysicalize(renderer.gameObject, Rigidbody, Debris.Effect.Random, UnityEngine.Random.Range(0.1f, 0.3f));
 						physics.AddExplosionForce(5000f, transform.position, 25f, 1f, ForceMode.Acceleration);
 					}
 				}

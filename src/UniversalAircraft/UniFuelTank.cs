@@ -1,4 +1,3 @@
-using Falcon.FcsHud;
 using System.Collections.Generic;
 using UnityEngine;
 

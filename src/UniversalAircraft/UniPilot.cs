@@ -480,7 +480,7 @@ namespace Falcon.UniversalAircraft
                     break;
                 case MissionType.CombatAirPatrol:
                     MissionCombatAirPatrol MissionAirPatrol = mission as MissionCombatAirPatrol;
-                    int height = MissionAirPatrol.Altitude;
+                    float height = MissionAirPatrol.Altitude;
                     // The patrol coalition is taken from this aircraft's own Target component.
                     Coalition alliance = Ownship.Target.Coalition;
                     BehaviorCombatAirPatrol behaviorAirPatrol = new BehaviorCombatAirPatrol(height, alliance);
@@ -534,7 +534,7 @@ namespace Falcon.UniversalAircraft
             // given radius.
             float castDistance = OwnVelocity.magnitude * predictSeconds;
 
-            bool hit = TerrainTools.PerformTerrainSpherecast(origin, direction, castDistance, radius, out raycast);
+            bool hit = TerrainTools.PerformTerrainSpherecast(origin, direction, castDistance, radius, ref raycast);
 
             return (hit, raycast);
         }
@@ -1060,7 +1060,7 @@ namespace Falcon.UniversalAircraft
             else
             {
                 var distanceToTarget = Vector3.Distance(behaviorStrafe.Target.Position, OwnPosition);
-                if (behaviorStrafe.State == StrafeState.Initialized)
+                if (behaviorStrafe.State == StrafeState.Setup)
                 {
                     ResetAllInput();
                     //go get max distance
@@ -1289,7 +1289,7 @@ namespace Falcon.UniversalAircraft
             {
                 // Terrain look-ahead is 10 s of ground speed, capped at 1000 m.
                 var maxDistance = Mathf.Min(Ownship.FlightStats.GroundSpeed * 10, 1000);
-                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, diff, maxDistance, out raycastHit);
+                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, diff, maxDistance, ref raycastHit);
             }
             if (willCollide)
             {
@@ -1395,7 +1395,7 @@ namespace Falcon.UniversalAircraft
                 // Checks terrain along the desired direction over 10 s of travel, then along the
                 // current velocity over 5 s. A hit redirects toward 300 m above the impact point.
                 var maxDistance = Ownship.FlightStats.Speed * 10;
-                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, relative, maxDistance, out raycast);
+                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, relative, maxDistance, ref raycast);
 
                 Vector3 point = Vector3.zero;
                 if (willCollide)
@@ -1408,7 +1408,7 @@ namespace Falcon.UniversalAircraft
                 {
                     var direction = OwnVelocity.normalized;
                     var maxDistanceVel = Ownship.FlightStats.Speed * 5;
-                    willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, direction, maxDistanceVel, out raycast);
+                    willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, direction, maxDistanceVel, ref raycast);
 
                     if (willCollide)
                     {
@@ -1455,7 +1455,7 @@ namespace Falcon.UniversalAircraft
         {
             var maxDistance = Mathf.Min(Ownship.FlightStats.GroundSpeed * 10, 1000);
             var difference = targetPoint - OwnPosition;
-            bool willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, difference, maxDistance, out raycastHit);
+            bool willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, difference, maxDistance, ref raycastHit);
             float angleToTarget = Vector3.Angle(OwnForward, difference);
             // A second, longer raycast of 10 s of full speed runs only when the target is more
             // than 15° off the nose.
@@ -1463,7 +1463,7 @@ namespace Falcon.UniversalAircraft
             {
                 var maxDistance2 = Ownship.FlightStats.Speed * 10;
 
-                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, difference, maxDistance2, out raycastHit);
+                willCollide = TerrainTools.PerformTerrainRaycast(OwnPosition, difference, maxDistance2, ref raycastHit);
             }
 
             if (willCollide)

@@ -160,7 +160,7 @@ namespace Falcon.UniversalAircraft
                                                 position.rotation, spawnData.Stance, spawnData.RulesOfEngagement, spawnData.Skill,
                                                 new MissionIdle(2000f));
 
-            Factions.Faction faction = FactionLoader.GetFactionByName(spawnData.Faction);
+            JFaction faction = FactionLoader.GetFactionByName(spawnData.Faction);
             UniFlight flight = UniAircraftLoader.SpawnFormation(spawn, faction);
 
             switch (spawnData.Mission)

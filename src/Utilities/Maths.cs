@@ -38,7 +38,7 @@ namespace Falcon.Utilities
 
         //====================================================================================================================
 
-        public static bool IsNotEqual(float a, float b)
+        public static bool IsNotEqual(this float a, float b)
         {
             // Mathf.Epsilon is the smallest positive float, so almost any difference at all counts
             // as not equal.
@@ -98,7 +98,7 @@ namespace Falcon.Utilities
 
         //====================================================================================================================
 
-        public static int SnapInIncrements(float value, int increments)
+        public static int SnapInIncrements(this float value, int increments)
         {
             // Rounds to the nearest multiple. RoundToInt sends halves to the even number, so with
             // increments of 10 both 15 and 25 give 20.

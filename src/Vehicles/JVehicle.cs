@@ -182,7 +182,7 @@ namespace Falcon.Vehicles
         {
             FactionLoader.LoadFactionsSafe();
             VehicleLoader.LoadAllVehiclesSafe();
-            JFaction faction = coalition == Coalition.NATO ? FactionLoader.FactionsByName["USA"] : FactionLoader.FactionsByName["USSR"];
+            JFaction faction = coalition == Coalition.Blue ? FactionLoader.FactionsByName["USA"] : FactionLoader.FactionsByName["USSR"];
             InitializeVehicle(vehicleName, faction);
         }
 

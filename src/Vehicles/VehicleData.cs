@@ -1,7 +1,6 @@
 using Falcon.Targeting;
 using Falcon.UI;
 using Falcon.Utilities;
-using Training;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

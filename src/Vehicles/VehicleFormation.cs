@@ -6,7 +6,6 @@ using Falcon.Damage;
 using Falcon.World;
 using Falcon.Factions;
 using Falcon.Utilities;
-using Falcon.Game.Arena;
 using Falcon.Game2.Arena2;
 
 namespace Falcon.Vehicles

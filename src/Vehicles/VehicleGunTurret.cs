@@ -5,7 +5,6 @@ using Falcon.Utilities;
 using Falcon.Weapons;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Training;
 using Random = UnityEngine.Random;
 
 namespace Falcon.Vehicles

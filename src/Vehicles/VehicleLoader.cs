@@ -2,7 +2,6 @@ using Falcon.Utilities;
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
-using DataStore;
 using Falcon.Targeting;
 using FMOD.Studio;
 using FMODUnity;

@@ -1,5 +1,4 @@
 using FMODUnity;
-using Falcon.ECS.Systems;
 using Falcon.Stores;
 using UnityEngine;
 using Falcon.Targeting;

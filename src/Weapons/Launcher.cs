@@ -5,6 +5,7 @@ using Falcon.Damage;
 using Falcon.Stores;
 using Falcon.Utilities;
 using static Falcon.Constants.LayerIDs;
+using Debris = Falcon.Utilities.Debris;
 using System.Collections;
 
 namespace Falcon.Weapons

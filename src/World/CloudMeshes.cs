@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Falcon.Extensions;
 using Falcon.Game2;
 using UnityEngine;
 using Random = UnityEngine.Random;

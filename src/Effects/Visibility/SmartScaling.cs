@@ -18,7 +18,8 @@ namespace Falcon.Effects.Visibility
             Chihirobelmo,
             Sanpats1,
             Sanpats1Clamped,
-            Sanpats2
+            Sanpats2,
+            Melbevia
         }
 
         /// <summary>

@@ -299,7 +299,7 @@ namespace Falcon.Game2.Arena2
             // keep charging tickets after the arena closes.
             Damageable.OnAnythingDestroyed += OnSomethingDestroyed;
 
-            flightGame.Cameras.SwitchToFreeCamera();
+            flightGame.Cameras.SwitchToFreeCamera(default);
 
             if (missionParams.Mission.Name == "Island")
             {
@@ -315,7 +315,7 @@ namespace Falcon.Game2.Arena2
             MenuUI.OnTakeOffPressed += () => { RunArenaSortie(ArenaParams.Mission.HomeBase).Forget(); };
 
             // Hide the loading screen.
-            loadingScreen.Close().Forget();
+            loadingScreen.Close(true).Forget();
 
             // Polls once per second until the player exits. Victory and defeat only mark the
             // mission complete and leave the loop running, so the menu stays usable.

@@ -1,5 +1,4 @@
 using Falcon.Constants;
-using Falcon.Missions;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Falcon.Game2.ScriptableObjects;
 using Falcon.Utilities;
 using UnityEngine;
 

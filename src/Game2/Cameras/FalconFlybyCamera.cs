@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Falcon.Audio;
-using Falcon.Game2.Camera;
 using Falcon.Targeting;
 using Falcon.UniversalAircraft;
 using Falcon.Utilities;

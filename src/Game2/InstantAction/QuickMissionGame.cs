@@ -1,15 +1,11 @@
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
-using Falcon.Camera;
 using Falcon.Constants;
 using Falcon.Factions;
-using Falcon.Geography;
 using Falcon.Stores;
-using Falcon.UI.Menu;
 using Falcon.UniversalAircraft;
 using Falcon.World;
-using Falcon.World.Objects;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -57,7 +57,7 @@ namespace Falcon.Game2.InstantAction
             SetTransformAltitude(RedAnchor, meters);
         }
 
-        public static (Matrix4x4, Matrix4x4) GetBothDogfightAnchors(Vector3 position, Quaternion rotation,
+        public static (Matrix4x4 BlueMatrix, Matrix4x4 RedMatrix) GetBothDogfightAnchors(Vector3 position, Quaternion rotation,
             DogfightSituation situation, float altitudeMeters, float separationMeters)
         {
             return (GetDogfightAnchor(position, rotation, true, situation, altitudeMeters, separationMeters),

@@ -1,4 +1,3 @@
-using CallbackField;
 using Falcon.Database;
 using Falcon.Factions;
 using Falcon.Game2.InstantAction;

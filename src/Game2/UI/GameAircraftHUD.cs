@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Falcon.Game2.Cameras;
-using Falcon.Game2.Data;
-using Falcon.Game2.GameHub;
 using Falcon.Game2.Settings;
 using Falcon.UniversalAircraft;
 using Falcon.Stores;
@@ -401,7 +399,7 @@ namespace Falcon.Game2.UI {
                 Draw.BlendMode = ShapesBlendMode.Transparent;
                 Draw.Color = BaseColor;
                 Draw.ZTest = CompareFunction.Disabled;
-                Draw.ScaleMode = ScaleMode.Coordinate;
+                Draw.ScaleMode = Shapes.ScaleMode.Coordinate;
                 Draw.Thickness = 1;
                 Draw.ThicknessSpace = ThicknessSpace.Meters;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using Falcon.Database;
 using Falcon.Game2.InstantAction;
-using Falcon.UI.Menu;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
