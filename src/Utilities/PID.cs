@@ -3,6 +3,62 @@ using UnityEngine;
 namespace Falcon.Utilities
 {
     /// <summary>
+    /// Proportional-integral-derivative controller on the error setPoint - actual. timeFrame is the
+    /// step the integral and derivative are taken over; a step of zero or less only gives the
+    /// proportional part.
+    /// </summary>
+    public class PID
+    {
+        private float pFactor;
+        private float iFactor;
+        private float dFactor;
+
+        private float integral;
+        private float lastError;
+        private bool hasLastError;
+
+        //====================================================================================================================
+
+        public PID(float p, float i, float d)
+        {
+            SetPidValues(p, i, d);
+        }
+
+        //====================================================================================================================
+
+        /// <summary>
+        /// Changes the gains only. The integral and the last error carry on, so retuning in flight
+        /// does not kick the output.
+        /// </summary>
+        public void SetPidValues(float p, float i, float d)
+        {
+            pFactor = p;
+            iFactor = i;
+            dFactor = d;
+        }
+
+        //====================================================================================================================
+
+        public float Update(float setPoint, float actual, float timeFrame)
+        {
+            float error = setPoint - actual;
+
+            if (timeFrame <= 0f)
+            {
+                return error * pFactor;
+            }
+
+            integral += error * timeFrame;
+            // The first update has no earlier error to compare with, so it adds no derivative.
+            float derivative = hasLastError ? (error - lastError) / timeFrame : 0f;
+            lastError = error;
+            hasLastError = true;
+
+            return error * pFactor + integral * iFactor + derivative * dFactor;
+        }
+    }
+
+    /// <summary>
     /// One PID per control channel, all built from a single PIDValues asset.
     /// </summary>
     public class FlightPIDs

@@ -1,0 +1,154 @@
+using System;
+using Falcon.Utilities;
+using Falcon.Weapons;
+using Falcon.World;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Falcon.Tests
+{
+    // The game's own controllers, solvers and world services that flight, AI and turrets rest on.
+    public class OwnClassesTests
+    {
+        static void AssertNear(Vector3 expected, Vector3 actual, float tolerance, string what)
+        {
+            float distance = Vector3.Distance(expected, actual);
+            Assert.True(distance <= tolerance, $"{what}: {actual} is {distance} from {expected}");
+        }
+
+        // The autopilot's throttle channel holds a speed against drag; the integral takes out the
+        // steady error that the proportional part alone leaves.
+        [Fact]
+        public void ThrottlePidSettlesOnTheTargetSpeed()
+        {
+            Player.Reset();
+            PIDValues values = ScriptableObject.CreateInstance<PIDValues>();
+            values.throttleP = 0.05f;
+            values.throttleI = 0.02f;
+            values.throttleD = 0.01f;
+            FlightPIDs pids = new FlightPIDs(values);
+
+            const float dt = 0.02f;
+            float speed = 150f;
+            for (float t = 0f; t < 120f; t += dt)
+            {
+                float throttle = Mathf.Clamp01(pids.UpdateThrottle(300f, speed, dt));
+                speed += (40f * throttle - 0.1f * speed) * dt;
+            }
+
+            Assert.InRange(speed, 299f, 301f);
+        }
+
+        // A round fired at the lead point meets a crossing target, with and without gravity on
+        // the round (aircraft guns and flak turrets).
+        [Fact]
+        public void GunLeadMeetsACrossingTarget()
+        {
+            Player.Reset();
+            Vector3 firePosition = new Vector3(0f, 1000f, 0f);
+            Vector3 shooterVelocity = new Vector3(0f, 0f, 150f);
+            Vector3 targetPosition = new Vector3(-300f, 1100f, 1200f);
+            Vector3 targetVelocity = new Vector3(220f, 0f, 40f);
+            const float muzzleVelocity = 1000f;
+
+            Vector3 lead = GunCalculator.ComputeGunLead(targetPosition, targetVelocity, firePosition, shooterVelocity, muzzleVelocity);
+            Vector3 roundVelocity = shooterVelocity + (lead - firePosition).normalized * muzzleVelocity;
+            Assert.True(ClosestApproach(firePosition, roundVelocity, Vector3.zero, targetPosition, targetVelocity) < 0.5f);
+            // Aiming straight at the target misses it by tens of metres.
+            Vector3 straight = shooterVelocity + (targetPosition - firePosition).normalized * muzzleVelocity;
+            Assert.True(ClosestApproach(firePosition, straight, Vector3.zero, targetPosition, targetVelocity) > 50f);
+
+            Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+            bool solved = GunCalculator.GetTargetLeadingVelocityQuadratic(new GunCalculator.LaunchParams()
+            {
+                distance = Vector3.Distance(firePosition, targetPosition),
+                iterations = 10,
+                launcherVelocity = Vector3.zero,
+                launchPosition = firePosition,
+                projectileAcceleration = gravity,
+                projectileSpeed = 600f,
+                targetAcceleration = Vector3.zero,
+                targetPosition = targetPosition,
+                targetVelocity = targetVelocity
+            }, out Vector3 solution);
+            Assert.True(solved);
+            Assert.True(ClosestApproach(firePosition, solution.normalized * 600f, gravity, targetPosition, targetVelocity) < 1f);
+
+            // Rounds slower than a receding target find no intercept.
+            Assert.False(GunCalculator.GetTargetLeadingVelocityQuadratic(new GunCalculator.LaunchParams()
+            {
+                distance = 1000f, iterations = 5, launchPosition = Vector3.zero, projectileSpeed = 100f,
+                targetPosition = new Vector3(0f, 0f, 1000f), targetVelocity = new Vector3(0f, 0f, 300f)
+            }, out _));
+        }
+
+        static float ClosestApproach(Vector3 origin, Vector3 velocity, Vector3 acceleration, Vector3 target, Vector3 targetVelocity)
+        {
+            float closest = float.MaxValue;
+            for (float t = 0f; t < 5f; t += 0.0005f)
+            {
+                Vector3 round = origin + velocity * t + acceleration * (0.5f * t * t);
+                closest = Mathf.Min(closest, Vector3.Distance(round, target + targetVelocity * t));
+            }
+            return closest;
+        }
+
+        // Far from the origin the world is moved back under the reference object: every world
+        // position (Unity position plus TotalOffset) stays, cached positions follow through the
+        // event, and ResetOrigin puts Unity and world space back together.
+        [Fact]
+        public void OriginShiftKeepsWorldPositions()
+        {
+            Player.Reset();
+            FloatingOrigin origin = null;
+            Transform aircraft = null, hangar = null, door = null;
+            Player.RegisterScene("World", () =>
+            {
+                origin = new GameObject("FloatingOrigin").AddComponent<FloatingOrigin>();
+                aircraft = new GameObject("Aircraft").transform;
+                hangar = new GameObject("Hangar").transform;
+                door = new GameObject("Door").transform;
+                door.SetParent(hangar);
+            });
+            Player.LoadFirstScene("World");
+            origin.ResetOrigin();
+
+            aircraft.position = new Vector3(10f, 500f, -20f);
+            hangar.position = new Vector3(300f, 0f, 800f);
+            door.localPosition = new Vector3(0f, 0f, 12f);
+            origin.ReferenceObject = aircraft;
+            Player.Frame();
+            Assert.Equal(Vector3.zero, FloatingOrigin.TotalOffset);
+
+            aircraft.position = new Vector3(60000f, 3000f, -45000f);
+            Vector3 aircraftWorld = aircraft.position.ToWorldSpace();
+            Vector3 hangarWorld = hangar.position.ToWorldSpace();
+            Vector3 doorWorld = door.position.ToWorldSpace();
+            Vector3 cached = hangar.position;
+            Action<Vector3> follow = offset => cached += offset;
+            FloatingOrigin.OnOriginShiftFinished += follow;
+            try
+            {
+                Player.Frame();
+
+                Assert.True(aircraft.position.magnitude < 1f);
+                Assert.NotEqual(Vector3.zero, FloatingOrigin.TotalOffset);
+                AssertNear(aircraftWorld, aircraft.position + FloatingOrigin.TotalOffset, 0.01f, "aircraft");
+                AssertNear(hangarWorld, hangar.position + FloatingOrigin.TotalOffset, 0.01f, "hangar");
+                AssertNear(doorWorld, door.position.ToWorldSpace(), 0.01f, "door");
+                AssertNear(hangar.position, cached, 0.01f, "cached position");
+
+                origin.ReferenceObject = null;
+                origin.ResetOrigin();
+                Assert.Equal(Vector3.zero, FloatingOrigin.TotalOffset);
+                AssertNear(hangarWorld, hangar.position, 0.01f, "hangar after reset");
+                AssertNear(hangar.position, cached, 0.01f, "cached position after reset");
+            }
+            finally
+            {
+                FloatingOrigin.OnOriginShiftFinished -= follow;
+            }
+        }
+    }
+}
