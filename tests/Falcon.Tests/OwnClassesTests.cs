@@ -1,5 +1,6 @@
 using System;
 using Falcon.Utilities;
+using Falcon.Vehicles;
 using Falcon.Weapons;
 using Falcon.World;
 using UnityEngine;
@@ -92,6 +93,59 @@ namespace Falcon.Tests
                 closest = Mathf.Min(closest, Vector3.Distance(round, target + targetVelocity * t));
             }
             return closest;
+        }
+
+        // A turret turns onto its aim point at its motion speeds, reports aimed only when the
+        // barrels point there (which gates firing), stops at its traverse limit and returns to
+        // rest when idle.
+        [Fact]
+        public void TurretTurnsOntoItsAimWithinItsLimits()
+        {
+            Player.Reset();
+            TurretAim aim = null;
+            GameObject model = null;
+            Player.RegisterScene("Range", () =>
+            {
+                GameObject vehicle = new GameObject("Vehicle");
+                model = new GameObject("Model");
+                model.transform.SetParent(vehicle.transform);
+                Transform turretBase = new GameObject("TurretBase").transform;
+                turretBase.SetParent(model.transform);
+                turretBase.localPosition = new Vector3(0f, 2f, 0f);
+                Transform barrels = new GameObject("Barrels").transform;
+                barrels.SetParent(turretBase);
+                barrels.localPosition = new Vector3(0f, 0.5f, 1f);
+                aim = new GameObject("Turret").AddComponent<TurretAim>();
+                aim.transform.SetParent(vehicle.transform);
+                vehicle.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            });
+            Player.LoadFirstScene("Range");
+            VehicleTurretData data = new VehicleTurretData();
+            data.Model.TurretBase = "TurretBase";
+            data.Model.Barrels = "Barrels";
+            data.Motion = new VehicleTurretMotionData { IsTraverseLimited = true, LeftLimit = 90f, RightLimit = 90f, TraverseSpeed = 45f, ElevationSpeed = 20f, Elevation = 60f, Depression = 5f };
+            aim.Initialize(data, model);
+            Assert.Same(model.transform.Find("TurretBase/Barrels"), aim.Barrels);
+
+            // 60 degrees right of the vehicle's nose and 20 degrees up: under 2 s of traverse.
+            Vector3 pivot = aim.Barrels.position;
+            Vector3 target = pivot + Quaternion.Euler(-20f, 90f + 60f, 0f) * Vector3.forward * 800f;
+            aim.AimPosition = target;
+            aim.IsIdle = false;
+            Player.RunSeconds(0.5f);
+            Assert.False(aim.IsAimed);
+            Assert.True(Player.RunUntil(() => aim.IsAimed, 2f));
+            Assert.True(Vector3.Angle(aim.Barrels.forward, target - aim.Barrels.position) < 2f);
+
+            // 150 degrees right is past the 90 degree limit: the turret stops there and never aims.
+            aim.AimPosition = aim.Barrels.position + Quaternion.Euler(0f, 90f + 150f, 0f) * Vector3.forward * 800f;
+            Player.RunSeconds(6f);
+            Assert.False(aim.IsAimed);
+            Assert.Equal(90f, Vector3.Angle(aim.Barrels.forward, Quaternion.Euler(0f, 90f, 0f) * Vector3.forward), 1);
+
+            aim.IsIdle = true;
+            Player.RunSeconds(5f);
+            Assert.True(Vector3.Angle(aim.Barrels.forward, Quaternion.Euler(0f, 90f, 0f) * Vector3.forward) < 0.1f);
         }
 
         // Far from the origin the world is moved back under the reference object: every world
