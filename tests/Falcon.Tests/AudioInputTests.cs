@@ -95,6 +95,23 @@ namespace Falcon.Tests
         }
 
         [Fact]
+        public void ListenerReachesFmodOneFixedStepAhead()
+        {
+            Player.Reset();
+            var listener = new GameObject("Listener").AddComponent<FalconStudioListenerPro>();
+            listener.ListenerNumber = 1;
+            listener.Set3DAttributes(new Vector3(10f, 500f, 2000f), new Vector3(0f, 0f, 300f), Vector3.forward, Vector3.up);
+
+            Assert.Equal(FMOD.RESULT.OK, RuntimeManager.StudioSystem.getListenerAttributes(1, out FMOD.ATTRIBUTES_3D attributes));
+            Assert.Equal(2006f, attributes.position.z, 3);
+            Assert.Equal(500f, attributes.position.y, 3);
+            Assert.Equal(300f, attributes.velocity.z, 3);
+            Assert.Equal(1f, attributes.up.y, 3);
+            RuntimeManager.StudioSystem.getListenerAttributes(0, out attributes);
+            Assert.Equal(0f, attributes.position.z);
+        }
+
+        [Fact]
         public void PauseMutesTheMasterBusAndStopsGameTime()
         {
             Player.Reset();
