@@ -58,6 +58,8 @@ namespace UnityEngine
         {
             var keys = Virtual(axisName, "Axis");
             float value = axisName == ScrollAxis ? Axes.Value(axisName) * ScrollAxisPerLine : Axes.Value(axisName);
+            if (keys.positive.Length == 0) return value;
+            // Key-driven axes run from -1 to 1; mouse movement is not bounded.
             if (Any(keys.positive, Keys.Held)) value += 1f;
             if (Any(keys.negative, Keys.Held)) value -= 1f;
             return Mathf.Clamp(value, -1f, 1f);
