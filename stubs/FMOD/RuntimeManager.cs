@@ -1,6 +1,7 @@
 // Stand-in for FMOD for Unity's RuntimeManager and RuntimeUtils (with the project's listener calls
 // SetListenerLocationAndVelocity): the Studio system, buses, events by path or GUID, one-shots, instances
-// attached to transforms (their 3D attributes follow the transform each frame while they play), listeners.
+// attached to transforms (their 3D attributes follow the transform, and its body's velocity, each frame while
+// they play), listeners.
 using System;
 using System.Collections.Generic;
 using FMOD;
@@ -33,6 +34,7 @@ namespace FMODUnity
         {
             public EventInstance Instance;
             public Transform Transform;
+            public Rigidbody Rigidbody;
         }
 
         static readonly List<Attachment> s_Attached = new List<Attachment>();
@@ -79,18 +81,21 @@ namespace FMODUnity
 
         static void PlayOneShotAttached(EventInstance instance, GameObject gameObject)
         {
-            Attach(instance, gameObject.transform);
+            AttachInstanceToGameObject(instance, gameObject.transform, gameObject.GetComponent<Rigidbody>());
             instance.start();
             instance.release();
         }
 
-        internal static void Attach(EventInstance instance, Transform transform)
+        public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, Rigidbody rigidBody)
         {
-            instance.set3DAttributes(RuntimeUtils.To3DAttributes(transform, Vector3.zero));
-            s_Attached.Add(new Attachment { Instance = instance, Transform = transform });
+            instance.set3DAttributes(RuntimeUtils.To3DAttributes(transform, rigidBody));
+            s_Attached.Add(new Attachment { Instance = instance, Transform = transform, Rigidbody = rigidBody });
         }
 
         internal static void Detach(EventInstance instance) => s_Attached.RemoveAll(a => a.Instance.m_State == instance.m_State);
+
+        public static void SetListenerLocation(int listenerIndex, GameObject gameObject, Rigidbody rigidBody = null) =>
+            StudioSystem.setListenerAttributes(listenerIndex, RuntimeUtils.To3DAttributes(gameObject.transform, rigidBody));
 
         public static void SetListenerLocationAndVelocity(int listenerIndex, Transform transform, Vector3 velocity) =>
             StudioSystem.setListenerAttributes(listenerIndex, RuntimeUtils.To3DAttributes(transform, velocity));
@@ -115,7 +120,7 @@ namespace FMODUnity
                 if (!a.Instance.isValid() || state == PLAYBACK_STATE.STOPPED || a.Transform == null)
                     s_Attached.RemoveAt(i);
                 else
-                    a.Instance.set3DAttributes(RuntimeUtils.To3DAttributes(a.Transform, Vector3.zero));
+                    a.Instance.set3DAttributes(RuntimeUtils.To3DAttributes(a.Transform, a.Rigidbody));
             }
         }
 
@@ -143,6 +148,9 @@ namespace FMODUnity
             forward = ToFMODVector(Vector3.forward),
             up = ToFMODVector(Vector3.up)
         };
+
+        public static ATTRIBUTES_3D To3DAttributes(Transform transform, Rigidbody rigidbody = null) =>
+            To3DAttributes(transform, rigidbody != null ? rigidbody.velocity : Vector3.zero);
 
         internal static ATTRIBUTES_3D To3DAttributes(Transform transform, Vector3 velocity) => new ATTRIBUTES_3D
         {

@@ -54,7 +54,7 @@ namespace FMODUnity
             if (!m_Instance.isValid())
             {
                 m_Instance = m_Description.CreateInstance();
-                RuntimeManager.Attach(m_Instance, transform);
+                RuntimeManager.AttachInstanceToGameObject(m_Instance, transform, GetComponent<Rigidbody>());
             }
             m_Instance.start();
         }
