@@ -111,6 +111,44 @@ namespace Falcon.Tests
             Assert.Equal(0f, attributes.position.z);
         }
 
+        static StudioEventEmitter FlybyPast(float speed)
+        {
+            new GameObject("Camera").AddComponent<FalconStudioListenerPro>();
+            var aircraft = new GameObject("Aircraft");
+            aircraft.transform.position = new Vector3(0f, 20f, -300f);
+            var body = aircraft.AddComponent<Rigidbody>();
+            body.useGravity = false;
+            body.velocity = new Vector3(0f, 0f, speed);
+            var audio = new GameObject("Flyby");
+            audio.transform.SetParent(aircraft.transform, false);
+            var emitter = audio.AddComponent<StudioEventEmitter>();
+            var flyby = audio.AddComponent<FlybyAudio>();
+            flyby.FlybyEventName = "event:/Flyby/Fighter";
+            typeof(FlybyAudio).GetField("emitter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(flyby, emitter);
+            return emitter;
+        }
+
+        [Fact]
+        public void FlybyPlaysAboutASecondBeforeAFastPassAndNotAgainInItsCooldown()
+        {
+            Player.Reset();
+            StudioEventEmitter emitter = FlybyPast(200f);
+            // 300 m out at 200 m/s: the sound starts when the pass is a second away at 1.2 times the speed.
+            Assert.True(Player.RunUntil(emitter.IsPlaying, 2f));
+            Assert.InRange(emitter.transform.position.z, -245f, -235f);
+            emitter.EventInstance.getParameterByName("FlybyDistance", out float distance);
+            Assert.Equal(20f, distance, 2);
+
+            emitter.Stop();
+            Player.RunSeconds(1f);
+            Assert.False(emitter.IsPlaying());
+
+            Player.Reset();
+            emitter = FlybyPast(80f);
+            Player.RunSeconds(4f);
+            Assert.False(emitter.IsPlaying());
+        }
+
         [Fact]
         public void PauseMutesTheMasterBusAndStopsGameTime()
         {
