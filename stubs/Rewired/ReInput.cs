@@ -129,15 +129,19 @@ namespace Rewired
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
         {
             if (callback == null) throw new ArgumentNullException(nameof(callback));
-            m_Registrations.Add(new Registration { Callback = callback, EventType = eventType, ActionId = actionId });
+            lock (m_Registrations)
+                m_Registrations.Add(new Registration { Callback = callback, EventType = eventType, ActionId = actionId });
         }
 
-        // Removes every registration of the callback.
+        // Removes every registration of the callback (the game may do so from a finalizer, off the main thread).
         public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
         {
-            foreach (Registration r in m_Registrations)
-                if (r.Callback == callback) r.Removed = true;
-            m_Registrations.RemoveAll(r => r.Removed);
+            lock (m_Registrations)
+            {
+                foreach (Registration r in m_Registrations)
+                    if (r.Callback == callback) r.Removed = true;
+                m_Registrations.RemoveAll(r => r.Removed);
+            }
         }
 
         internal void SetAction(int actionId, float value, ControllerType source, bool pulse)
@@ -151,7 +155,7 @@ namespace Rewired
         {
             Actions.Clear();
             m_Sources.Clear();
-            m_Registrations.Clear();
+            lock (m_Registrations) m_Registrations.Clear();
         }
 
         internal ControllerType SourceOf(int actionId) => m_Sources.TryGetValue(actionId, out ControllerType t) ? t : ControllerType.Keyboard;
@@ -160,7 +164,9 @@ namespace Rewired
         // for the next frame, removed ones do not fire.
         internal void FireEvents()
         {
-            foreach (Registration r in m_Registrations.ToArray())
+            Registration[] registrations;
+            lock (m_Registrations) registrations = m_Registrations.ToArray();
+            foreach (Registration r in registrations)
             {
                 if (r.Removed || !Happened(r.EventType, r.ActionId)) continue;
                 r.Callback(new InputActionEventData(this, r.ActionId));
