@@ -48,7 +48,7 @@ namespace UnityEngine
         }
 
         // Axis-aligned world box around the collider.
-        public Bounds bounds => GetShape(false).bounds;
+        public Bounds bounds => QueryShape.bounds;
 
         // The point of the collider nearest to position (position itself when inside).
         public Vector3 ClosestPoint(Vector3 position)
@@ -59,6 +59,56 @@ namespace UnityEngine
 
         // The world shape; asBody: as a part of a moving body (a mesh then counts as its bounds box).
         internal virtual Shape GetShape(bool asBody) => default;
+
+        // The shape that queries see, kept while the collider and the transforms above it stay as they were.
+        [NonSerialized] Shape m_QueryShape;
+        [NonSerialized] bool m_QueryValid;
+        [NonSerialized] Transform[] m_Chain;
+        [NonSerialized] Vector3[] m_ChainPosition, m_ChainScale;
+        [NonSerialized] Quaternion[] m_ChainRotation;
+
+        internal ref readonly Shape QueryShape
+        {
+            get
+            {
+                if (!m_QueryValid || !ChainUnchanged())
+                {
+                    m_QueryShape = GetShape(false);
+                    m_QueryValid = true;
+                    int depth = 0;
+                    for (Transform t = transform; t != null; t = t.m_Parent) depth++;
+                    if (m_Chain == null || m_Chain.Length != depth)
+                    {
+                        m_Chain = new Transform[depth];
+                        m_ChainPosition = new Vector3[depth];
+                        m_ChainScale = new Vector3[depth];
+                        m_ChainRotation = new Quaternion[depth];
+                    }
+                    int k = 0;
+                    for (Transform t = transform; t != null; t = t.m_Parent, k++)
+                    {
+                        m_Chain[k] = t;
+                        m_ChainPosition[k] = t.m_LocalPosition;
+                        m_ChainRotation[k] = t.m_LocalRotation;
+                        m_ChainScale[k] = t.m_LocalScale;
+                    }
+                }
+                return ref m_QueryShape;
+            }
+        }
+
+        bool ChainUnchanged()
+        {
+            int k = 0;
+            for (Transform t = transform; t != null; t = t.m_Parent, k++)
+                if (k >= m_Chain.Length || !ReferenceEquals(m_Chain[k], t) || !t.m_LocalPosition.Equals(m_ChainPosition[k])
+                    || !t.m_LocalRotation.Equals(m_ChainRotation[k]) || !t.m_LocalScale.Equals(m_ChainScale[k]))
+                    return false;
+            return k == m_Chain.Length;
+        }
+
+        // A shape property changed.
+        protected void Reshape() => m_QueryValid = false;
 
         // Counts in queries and in the physics step.
         internal bool Active => m_Enabled && m_Live && !m_Destroyed;
@@ -72,13 +122,13 @@ namespace UnityEngine
         public Vector3 center
         {
             get => m_Center;
-            set => m_Center = value;
+            set { m_Center = value; Reshape(); }
         }
 
         public Vector3 size
         {
             get => m_Size;
-            set => m_Size = value;
+            set { m_Size = value; Reshape(); }
         }
 
         internal override Shape GetShape(bool asBody)
@@ -97,13 +147,13 @@ namespace UnityEngine
         public Vector3 center
         {
             get => m_Center;
-            set => m_Center = value;
+            set { m_Center = value; Reshape(); }
         }
 
         public float radius
         {
             get => m_Radius;
-            set => m_Radius = value;
+            set { m_Radius = value; Reshape(); }
         }
 
         internal override Shape GetShape(bool asBody)
@@ -126,26 +176,26 @@ namespace UnityEngine
         public Vector3 center
         {
             get => m_Center;
-            set => m_Center = value;
+            set { m_Center = value; Reshape(); }
         }
 
         public float radius
         {
             get => m_Radius;
-            set => m_Radius = value;
+            set { m_Radius = value; Reshape(); }
         }
 
         public float height
         {
             get => m_Height;
-            set => m_Height = value;
+            set { m_Height = value; Reshape(); }
         }
 
         // The axis of the capsule's length: 0 = X, 1 = Y, 2 = Z.
         public int direction
         {
             get => m_Direction;
-            set => m_Direction = value;
+            set { m_Direction = value; Reshape(); }
         }
 
         internal override Shape GetShape(bool asBody)
@@ -179,6 +229,7 @@ namespace UnityEngine
             {
                 m_SharedMesh = value;
                 m_Tree = null;
+                Reshape();
             }
         }
 
@@ -207,7 +258,7 @@ namespace UnityEngine
         {
             TriangleTree tree = Tree;
             if (tree == null || tree.TriangleCount == 0) return default;
-            Matrix4x4 m = transform.localToWorldMatrix;
+            Matrix4x4 m = Geometry.LocalToWorld(transform);
             return asBody ? Shape.Box(tree.Bounds, m) : Shape.Mesh(tree, m);
         }
     }

@@ -67,14 +67,16 @@ namespace UnityEngine
         internal static void Reset() => gravity = s_DefaultGravity;
 
         // Colliders that queries see: live, enabled, on a layer of the mask.
-        internal static IEnumerable<Collider> Candidates(int layerMask)
+        static List<Collider> Candidates(int layerMask)
         {
             List<Component> live = Lifecycle.Live(typeof(Collider));
+            List<Collider> result = new List<Collider>();
             for (int i = 0; i < live.Count; i++)
             {
                 Collider c = (Collider)live[i];
-                if (c != null && c.Active && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
+                if (c != null && c.Active && (layerMask & (1 << c.gameObject.layer)) != 0) result.Add(c);
             }
+            return result;
         }
 
         // ---- Raycasts ----
@@ -86,22 +88,12 @@ namespace UnityEngine
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
         // The nearest hit.
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = default;
-            bool found = false;
-            foreach (RaycastHit hit in RaycastHits(origin, direction, maxDistance, layerMask))
-                if (!found || hit.distance < hitInfo.distance)
-                {
-                    hitInfo = hit;
-                    found = true;
-                }
-            return found;
-        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
+            Nearest(RaycastHits(origin, direction, maxDistance, layerMask), out hitInfo);
 
         // Every collider on the ray (one hit each, the nearest on it), in no particular order.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) =>
-            new List<RaycastHit>(RaycastHits(origin, direction, maxDistance, layerMask)).ToArray();
+            RaycastHits(origin, direction, maxDistance, layerMask).ToArray();
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) =>
             RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask);
@@ -109,53 +101,47 @@ namespace UnityEngine
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask) =>
             Fill(RaycastHits(origin, direction, maxDistance, layerMask), results);
 
-        static IEnumerable<RaycastHit> RaycastHits(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        static List<RaycastHit> RaycastHits(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
-            if (direction.sqrMagnitude < 1e-20f || !(maxDistance > 0f)) yield break;
+            List<RaycastHit> hits = new List<RaycastHit>();
+            if (direction.sqrMagnitude < 1e-20f || !(maxDistance > 0f)) return hits;
             Vector3 dir = direction.normalized;
             foreach (Collider c in Candidates(layerMask))
             {
-                Shape shape = c.GetShape(false);
+                ref readonly Shape shape = ref c.QueryShape;
                 if (shape.kind != ShapeKind.None && shape.Raycast(origin, dir, maxDistance, out float distance, out Vector3 normal))
-                    yield return new RaycastHit(c, origin + dir * distance, normal, distance);
+                    hits.Add(new RaycastHit(c, origin + dir * distance, normal, distance));
             }
+            return hits;
         }
 
         // ---- Sphere casts ----
 
         // The nearest hit; colliders that the sphere overlaps at its start are not reported.
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = default;
-            bool found = false;
-            foreach (RaycastHit hit in SphereCastHits(origin, radius, direction, maxDistance, layerMask, false))
-                if (!found || hit.distance < hitInfo.distance)
-                {
-                    hitInfo = hit;
-                    found = true;
-                }
-            return found;
-        }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
+            Nearest(SphereCastHits(origin, radius, direction, maxDistance, layerMask, false), out hitInfo);
 
         // Colliders that the sphere overlaps at its start are reported at distance 0, point zero, the normal
         // against the sweep.
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask) =>
             Fill(SphereCastHits(origin, radius, direction, maxDistance, layerMask, true), results);
 
-        static IEnumerable<RaycastHit> SphereCastHits(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool withStartOverlaps)
+        static List<RaycastHit> SphereCastHits(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool withStartOverlaps)
         {
-            if (direction.sqrMagnitude < 1e-20f || !(maxDistance >= 0f)) yield break;
+            List<RaycastHit> hits = new List<RaycastHit>();
+            if (direction.sqrMagnitude < 1e-20f || !(maxDistance >= 0f)) return hits;
             Vector3 dir = direction.normalized;
             foreach (Collider c in Candidates(layerMask))
             {
-                Shape shape = c.GetShape(false);
+                ref readonly Shape shape = ref c.QueryShape;
                 if (shape.kind == ShapeKind.None || !shape.SphereCast(origin, radius, dir, maxDistance, out float distance, out Vector3 normal, out Vector3 point, out bool inside))
                     continue;
                 if (!inside)
-                    yield return new RaycastHit(c, point, normal, distance);
+                    hits.Add(new RaycastHit(c, point, normal, distance));
                 else if (withStartOverlaps)
-                    yield return new RaycastHit(c, Vector3.zero, -dir, 0f);
+                    hits.Add(new RaycastHit(c, Vector3.zero, -dir, 0f));
             }
+            return hits;
         }
 
         // ---- Overlaps ----
@@ -163,36 +149,39 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
-            new List<Collider>(Overlapping(position, radius, layerMask)).ToArray();
+            Overlapping(position, radius, layerMask).ToArray();
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask)
         {
-            int count = 0;
-            foreach (Collider c in Overlapping(position, radius, layerMask))
-            {
-                if (count >= results.Length) break;
-                results[count++] = c;
-            }
+            List<Collider> found = Overlapping(position, radius, layerMask);
+            int count = Math.Min(found.Count, results.Length);
+            found.CopyTo(0, results, 0, count);
             return count;
         }
 
-        static IEnumerable<Collider> Overlapping(Vector3 position, float radius, int layerMask)
+        static List<Collider> Overlapping(Vector3 position, float radius, int layerMask)
         {
-            foreach (Collider c in Candidates(layerMask))
+            List<Collider> found = Candidates(layerMask);
+            found.RemoveAll(c =>
             {
-                Shape shape = c.GetShape(false);
-                if (shape.kind != ShapeKind.None && shape.OverlapsSphere(position, radius)) yield return c;
-            }
+                ref readonly Shape shape = ref c.QueryShape;
+                return shape.kind == ShapeKind.None || !shape.OverlapsSphere(position, radius);
+            });
+            return found;
         }
 
-        static int Fill(IEnumerable<RaycastHit> hits, RaycastHit[] results)
+        static bool Nearest(List<RaycastHit> hits, out RaycastHit nearest)
         {
-            int count = 0;
-            foreach (RaycastHit hit in hits)
-            {
-                if (count >= results.Length) break;
-                results[count++] = hit;
-            }
+            nearest = default;
+            for (int i = 0; i < hits.Count; i++)
+                if (i == 0 || hits[i].distance < nearest.distance) nearest = hits[i];
+            return hits.Count > 0;
+        }
+
+        static int Fill(List<RaycastHit> hits, RaycastHit[] results)
+        {
+            int count = Math.Min(hits.Count, results.Length);
+            hits.CopyTo(0, results, 0, count);
             return count;
         }
     }

@@ -112,7 +112,7 @@ namespace UnityEngine
         // In the body's own (unscaled) space, relative to its position; from the colliders until set.
         public Vector3 centerOfMass
         {
-            get => m_CenterOfMassSet ? m_CenterOfMass : MassBox(Colliders()).center;
+            get => m_CenterOfMassSet ? m_CenterOfMass : ColliderBox().center;
             set
             {
                 m_CenterOfMass = value;
@@ -123,7 +123,7 @@ namespace UnityEngine
         // Principal moments in body space; from a box around the colliders and the mass until set.
         public Vector3 inertiaTensor
         {
-            get => m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(MassBox(Colliders()).size);
+            get => m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(ColliderBox().size);
             set
             {
                 m_InertiaTensor = value;
@@ -131,7 +131,11 @@ namespace UnityEngine
             }
         }
 
-        public void ResetInertiaTensor() => m_InertiaTensorSet = false;
+        public void ResetInertiaTensor()
+        {
+            m_InertiaTensorSet = false;
+            m_ColliderBoxValid = false;
+        }
 
         internal Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
@@ -211,8 +215,21 @@ namespace UnityEngine
             return list;
         }
 
-        // The box around the colliders in body space.
-        internal Bounds MassBox(List<Collider> colliders)
+        // The box around the colliders in body space, as of the last step (or now, for a new body).
+        [NonSerialized] Bounds m_ColliderBox;
+        [NonSerialized] bool m_ColliderBoxValid;
+
+        Bounds ColliderBox()
+        {
+            if (!m_ColliderBoxValid)
+            {
+                m_ColliderBox = MassBox(Colliders());
+                m_ColliderBoxValid = true;
+            }
+            return m_ColliderBox;
+        }
+
+        Bounds MassBox(List<Collider> colliders)
         {
             Transform t = transform;
             Quaternion inverse = Quaternion.Inverse(t.rotation);
@@ -252,9 +269,10 @@ namespace UnityEngine
 
         internal void BeginStep(List<Collider> colliders)
         {
-            Bounds box = m_CenterOfMassSet && m_InertiaTensorSet ? default : MassBox(colliders);
-            m_StepCenter = m_CenterOfMassSet ? m_CenterOfMass : box.center;
-            m_StepInertia = m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(box.size);
+            m_ColliderBox = MassBox(colliders);
+            m_ColliderBoxValid = true;
+            m_StepCenter = m_CenterOfMassSet ? m_CenterOfMass : m_ColliderBox.center;
+            m_StepInertia = m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(m_ColliderBox.size);
             m_StepRotation = transform.rotation;
         }
 

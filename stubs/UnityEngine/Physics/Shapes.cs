@@ -22,7 +22,7 @@ namespace UnityEngine
         public Vector3 center, ax, ay, az, half;
         public Vector3 a, b, c;
         public TriangleTree tree;
-        public Matrix4x4 toWorld, toLocal;
+        public Matrix4x4 toWorld;
         public Bounds bounds;
 
         public static Shape Round(Vector3 p0, Vector3 p1, float radius)
@@ -65,12 +65,12 @@ namespace UnityEngine
 
         public static Shape Mesh(TriangleTree tree, Matrix4x4 toWorld)
         {
-            Shape s = new Shape { kind = ShapeKind.Mesh, tree = tree, toWorld = toWorld, toLocal = toWorld.inverse };
+            Shape s = new Shape { kind = ShapeKind.Mesh, tree = tree, toWorld = toWorld };
             s.bounds = Geometry.Transform(tree.Bounds, toWorld);
             return s;
         }
 
-        public Vector3 Center => kind switch
+        public readonly Vector3 Center => kind switch
         {
             ShapeKind.Round => (p0 + p1) * 0.5f,
             ShapeKind.Box => center,
@@ -79,25 +79,25 @@ namespace UnityEngine
         };
 
         // The radius of a sphere that fits inside the shape (how far it may move in a step without a sweep).
-        public float InnerRadius => kind switch
+        public readonly float InnerRadius => kind switch
         {
             ShapeKind.Round => radius,
             ShapeKind.Box => Math.Min(half.x, Math.Min(half.y, half.z)),
             _ => Math.Min(bounds.extents.x, Math.Min(bounds.extents.y, bounds.extents.z))
         };
 
-        public Vector3 Corner(int i) => center + ax * ((i & 1) != 0 ? half.x : -half.x)
+        public readonly Vector3 Corner(int i) => center + ax * ((i & 1) != 0 ? half.x : -half.x)
                                                 + ay * ((i & 2) != 0 ? half.y : -half.y)
                                                 + az * ((i & 4) != 0 ? half.z : -half.z);
 
-        public bool ContainsInBox(Vector3 p, float tolerance)
+        public readonly bool ContainsInBox(Vector3 p, float tolerance)
         {
             Vector3 d = p - center;
             return Math.Abs(Vector3.Dot(d, ax)) <= half.x + tolerance && Math.Abs(Vector3.Dot(d, ay)) <= half.y + tolerance
                 && Math.Abs(Vector3.Dot(d, az)) <= half.z + tolerance;
         }
 
-        public Vector3 ClosestPointOnBox(Vector3 p)
+        public readonly Vector3 ClosestPointOnBox(Vector3 p)
         {
             Vector3 d = p - center;
             return center + ax * Mathf.Clamp(Vector3.Dot(d, ax), -half.x, half.x)
@@ -106,11 +106,11 @@ namespace UnityEngine
         }
 
         // Triangles of a mesh (in world space) whose bounds meet a world box.
-        public List<Shape> TrianglesIn(Bounds world)
+        public readonly List<Shape> TrianglesIn(Bounds world)
         {
             List<Shape> result = new List<Shape>();
             List<int> ids = Geometry.Scratch();
-            tree.Overlap(Geometry.Transform(world, toLocal), ids);
+            tree.Overlap(Geometry.Transform(world, Geometry.Inverse(toWorld)), ids);
             foreach (int t in ids)
             {
                 tree.GetTriangle(t, out Vector3 a, out Vector3 b, out Vector3 c);
@@ -123,7 +123,7 @@ namespace UnityEngine
 
         // The first entry of a ray (unit direction) into the shape within maxDistance; a ray that starts
         // inside a solid shape does not hit it. Meshes are hit on both sides of their triangles.
-        public bool Raycast(Vector3 origin, Vector3 dir, float maxDistance, out float distance, out Vector3 normal)
+        public readonly bool Raycast(Vector3 origin, Vector3 dir, float maxDistance, out float distance, out Vector3 normal)
         {
             distance = 0f;
             normal = Vector3.zero;
@@ -144,6 +144,7 @@ namespace UnityEngine
                 {
                     // Through the mesh's local space, up to a little past the far side of its bounds.
                     float end = Math.Min(exit + 1e-3f * (1f + bounds.extents.magnitude), maxDistance);
+                    Matrix4x4 toLocal = Geometry.Inverse(toWorld);
                     Vector3 localFrom = toLocal.MultiplyPoint3x4(origin);
                     Vector3 localStep = toLocal.MultiplyPoint3x4(origin + dir * end) - localFrom;
                     if (!tree.Raycast(localFrom, localStep, out float t, out int tri)) return false;
@@ -158,7 +159,7 @@ namespace UnityEngine
 
         // The first touch of a sphere moving from origin along dir (unit) within maxDistance. A sphere that
         // overlaps the shape at its start is reported by startsInside and no distance.
-        public bool SphereCast(Vector3 origin, float r, Vector3 dir, float maxDistance, out float distance, out Vector3 normal, out Vector3 point, out bool startsInside)
+        public readonly bool SphereCast(Vector3 origin, float r, Vector3 dir, float maxDistance, out float distance, out Vector3 normal, out Vector3 point, out bool startsInside)
         {
             distance = 0f;
             normal = Vector3.zero;
@@ -209,7 +210,7 @@ namespace UnityEngine
             return true;
         }
 
-        public bool OverlapsSphere(Vector3 p, float r)
+        public readonly bool OverlapsSphere(Vector3 p, float r)
         {
             Bounds grown = bounds;
             grown.extents += Vector3.one * r;
@@ -233,7 +234,7 @@ namespace UnityEngine
         }
 
         // The nearest point of a solid shape (the point itself when inside); of a mesh, its bounds box.
-        public Vector3 ClosestPoint(Vector3 p)
+        public readonly Vector3 ClosestPoint(Vector3 p)
         {
             switch (kind)
             {
@@ -254,51 +255,45 @@ namespace UnityEngine
         }
     }
 
-    // Triangles of a mesh in a bounding volume hierarchy (in the mesh's own space), for casts and overlaps.
-    internal sealed class TriangleTree
+    // A bounding volume hierarchy over boxes (of triangles, of colliders): what a ray or a box may meet.
+    internal sealed class BoundsTree
     {
         const int LeafSize = 4;
 
         struct Node
         {
             public Vector3 min, max;
-            public int first, count;   // leaf: triangles [first, first+count); inner (count 0): children first and right
+            public int first, count;   // leaf: items [first, first+count) of Items; inner (count 0): children first and right
             public int right;
         }
 
-        readonly Vector3[] m_Vertices;
-        readonly int[] m_Indices;      // three a triangle, in tree order
         readonly List<Node> m_Nodes = new List<Node>();
+        readonly Vector3[] m_Min, m_Max;
         [ThreadStatic] static int[] s_Stack;
 
-        public Bounds Bounds { get; }
-        public int TriangleCount => m_Indices.Length / 3;
+        // The items in tree order.
+        public readonly int[] Items;
 
-        public TriangleTree(Vector3[] vertices, int[] triangles)
+        public BoundsTree(Vector3[] min, Vector3[] max)
         {
-            m_Vertices = vertices;
-            int count = triangles.Length / 3;
-            int[] order = new int[count];
-            Vector3[] centroids = new Vector3[count];
-            for (int i = 0; i < count; i++)
-            {
-                order[i] = i;
-                centroids[i] = (vertices[triangles[3 * i]] + vertices[triangles[3 * i + 1]] + vertices[triangles[3 * i + 2]]) / 3f;
-            }
-            if (count > 0) Build(order, centroids, triangles, 0, count);
-            m_Indices = new int[count * 3];
-            for (int i = 0; i < count; i++)
-            {
-                m_Indices[3 * i] = triangles[3 * order[i]];
-                m_Indices[3 * i + 1] = triangles[3 * order[i] + 1];
-                m_Indices[3 * i + 2] = triangles[3 * order[i] + 2];
-            }
-            Bounds b = default;
-            if (m_Nodes.Count > 0) b.SetMinMax(m_Nodes[0].min, m_Nodes[0].max);
-            Bounds = b;
+            m_Min = min;
+            m_Max = max;
+            Items = new int[min.Length];
+            for (int i = 0; i < Items.Length; i++) Items[i] = i;
+            if (Items.Length > 0) Build(0, Items.Length);
         }
 
-        int Build(int[] order, Vector3[] centroids, int[] triangles, int start, int end)
+        public Bounds Bounds
+        {
+            get
+            {
+                Bounds b = default;
+                if (m_Nodes.Count > 0) b.SetMinMax(m_Nodes[0].min, m_Nodes[0].max);
+                return b;
+            }
+        }
+
+        int Build(int start, int end)
         {
             int index = m_Nodes.Count;
             m_Nodes.Add(default);
@@ -306,15 +301,12 @@ namespace UnityEngine
             Vector3 cmin = min, cmax = max;
             for (int i = start; i < end; i++)
             {
-                int t = order[i];
-                for (int k = 0; k < 3; k++)
-                {
-                    Vector3 v = m_Vertices[triangles[3 * t + k]];
-                    min = Vector3.Min(min, v);
-                    max = Vector3.Max(max, v);
-                }
-                cmin = Vector3.Min(cmin, centroids[t]);
-                cmax = Vector3.Max(cmax, centroids[t]);
+                int t = Items[i];
+                min = Vector3.Min(min, m_Min[t]);
+                max = Vector3.Max(max, m_Max[t]);
+                Vector3 c = (m_Min[t] + m_Max[t]) * 0.5f;
+                cmin = Vector3.Min(cmin, c);
+                cmax = Vector3.Max(cmax, c);
             }
             Node node = new Node { min = min, max = max, first = start, count = end - start };
             if (end - start > LeafSize)
@@ -323,24 +315,17 @@ namespace UnityEngine
                 int axis = extent.x >= extent.y && extent.x >= extent.z ? 0 : extent.y >= extent.z ? 1 : 2;
                 float[] keys = new float[end - start];
                 int[] part = new int[end - start];
-                Array.Copy(order, start, part, 0, part.Length);
-                for (int i = 0; i < part.Length; i++) keys[i] = centroids[part[i]][axis];
+                Array.Copy(Items, start, part, 0, part.Length);
+                for (int i = 0; i < part.Length; i++) keys[i] = m_Min[part[i]][axis] + m_Max[part[i]][axis];
                 Array.Sort(keys, part);
-                Array.Copy(part, 0, order, start, part.Length);
+                Array.Copy(part, 0, Items, start, part.Length);
                 int mid = (start + end) / 2;
-                node.first = Build(order, centroids, triangles, start, mid);
-                node.right = Build(order, centroids, triangles, mid, end);
+                node.first = Build(start, mid);
+                node.right = Build(mid, end);
                 node.count = 0;
             }
             m_Nodes[index] = node;
             return index;
-        }
-
-        public void GetTriangle(int t, out Vector3 a, out Vector3 b, out Vector3 c)
-        {
-            a = m_Vertices[m_Indices[3 * t]];
-            b = m_Vertices[m_Indices[3 * t + 1]];
-            c = m_Vertices[m_Indices[3 * t + 2]];
         }
 
         int[] Stack()
@@ -349,25 +334,17 @@ namespace UnityEngine
             return s_Stack;
         }
 
-        // The nearest triangle along origin + step * t, t in [0, 1].
-        public bool Raycast(Vector3 origin, Vector3 step, out float t, out int triangle)
+        // Visits the items whose boxes the ray (unit direction) meets within reach; visit may shorten the reach.
+        public void Raycast(Vector3 origin, Vector3 dir, float reach, RayVisitor visit)
         {
-            t = 1f;
-            triangle = -1;
-            if (m_Nodes.Count == 0) return false;
-            float length = step.magnitude;
-            if (length <= 0f) return false;
-            Vector3 dir = step / length;
-            float best = length;
+            if (m_Nodes.Count == 0) return;
             int[] stack = Stack();
             int top = 0;
             stack[top++] = 0;
             while (top > 0)
             {
                 Node node = m_Nodes[stack[--top]];
-                Bounds nb = default;
-                nb.SetMinMax(node.min, node.max);
-                if (!Geometry.RayBounds(origin, dir, nb, best, out _, out _)) continue;
+                if (!Geometry.RayBox(origin, dir, node.min, node.max, reach)) continue;
                 if (node.count == 0)
                 {
                     stack[top++] = node.first;
@@ -375,42 +352,96 @@ namespace UnityEngine
                     continue;
                 }
                 for (int i = node.first; i < node.first + node.count; i++)
-                {
-                    GetTriangle(i, out Vector3 a, out Vector3 b, out Vector3 c);
-                    if (Geometry.RayTriangle(origin, dir, a, b, c, out float d) && d <= best)
-                    {
-                        best = d;
-                        triangle = i;
-                    }
-                }
+                    if (Geometry.RayBox(origin, dir, m_Min[Items[i]], m_Max[Items[i]], reach))
+                        visit(Items[i], ref reach);
             }
-            if (triangle < 0) return false;
-            t = best / length;
-            return true;
         }
 
-        public void Overlap(Bounds box, List<int> result)
+        public delegate void RayVisitor(int item, ref float reach);
+
+        // The items whose boxes meet a box.
+        public void Overlap(Vector3 min, Vector3 max, List<int> result)
         {
             result.Clear();
             if (m_Nodes.Count == 0) return;
-            Vector3 min = box.min, max = box.max;
             int[] stack = Stack();
             int top = 0;
             stack[top++] = 0;
             while (top > 0)
             {
                 Node node = m_Nodes[stack[--top]];
-                if (node.min.x > max.x || node.max.x < min.x || node.min.y > max.y || node.max.y < min.y || node.min.z > max.z || node.max.z < min.z)
-                    continue;
+                if (!Geometry.Meet(node.min, node.max, min, max)) continue;
                 if (node.count == 0)
                 {
                     stack[top++] = node.first;
                     stack[top++] = node.right;
                     continue;
                 }
-                for (int i = node.first; i < node.first + node.count; i++) result.Add(i);
+                for (int i = node.first; i < node.first + node.count; i++)
+                    if (Geometry.Meet(m_Min[Items[i]], m_Max[Items[i]], min, max)) result.Add(Items[i]);
             }
         }
+    }
+
+    // The triangles of a mesh (in the mesh's own space) in a bounding volume hierarchy.
+    internal sealed class TriangleTree
+    {
+        readonly Vector3[] m_Vertices;
+        readonly int[] m_Triangles;
+        readonly BoundsTree m_Tree;
+
+        public Bounds Bounds => m_Tree.Bounds;
+        public int TriangleCount => m_Triangles.Length / 3;
+
+        public TriangleTree(Vector3[] vertices, int[] triangles)
+        {
+            m_Vertices = vertices;
+            m_Triangles = triangles;
+            int count = triangles.Length / 3;
+            Vector3[] min = new Vector3[count], max = new Vector3[count];
+            for (int i = 0; i < count; i++)
+            {
+                GetTriangle(i, out Vector3 a, out Vector3 b, out Vector3 c);
+                min[i] = Vector3.Min(a, Vector3.Min(b, c));
+                max[i] = Vector3.Max(a, Vector3.Max(b, c));
+            }
+            m_Tree = new BoundsTree(min, max);
+        }
+
+        public void GetTriangle(int t, out Vector3 a, out Vector3 b, out Vector3 c)
+        {
+            a = m_Vertices[m_Triangles[3 * t]];
+            b = m_Vertices[m_Triangles[3 * t + 1]];
+            c = m_Vertices[m_Triangles[3 * t + 2]];
+        }
+
+        // The nearest triangle along origin + step * t, t in [0, 1].
+        public bool Raycast(Vector3 origin, Vector3 step, out float t, out int triangle)
+        {
+            t = 1f;
+            triangle = -1;
+            float length = step.magnitude;
+            if (length <= 0f) return false;
+            Vector3 dir = step / length;
+            int found = -1;
+            m_Tree.Raycast(origin, dir, length, (int i, ref float reach) =>
+            {
+                GetTriangle(i, out Vector3 a, out Vector3 b, out Vector3 c);
+                if (Geometry.RayTriangle(origin, dir, a, b, c, out float d) && d <= reach)
+                {
+                    reach = d;
+                    found = i;
+                }
+            });
+            if (found < 0) return false;
+            triangle = found;
+            GetTriangle(found, out Vector3 ta, out Vector3 tb, out Vector3 tc);
+            Geometry.RayTriangle(origin, dir, ta, tb, tc, out float dist);
+            t = dist / length;
+            return true;
+        }
+
+        public void Overlap(Bounds box, List<int> result) => m_Tree.Overlap(box.min, box.max, result);
     }
 
     internal static class Geometry
@@ -418,6 +449,47 @@ namespace UnityEngine
         [ThreadStatic] static List<int> s_Ids;
 
         public static List<int> Scratch() => s_Ids ??= new List<int>();
+
+        // A transform's local-to-world matrix (positions, rotations and scales down its parents).
+        public static Matrix4x4 LocalToWorld(Transform t)
+        {
+            Matrix4x4 local = Matrix4x4.TRS(t.m_LocalPosition, t.m_LocalRotation, t.m_LocalScale);
+            return t.m_Parent == null ? local : Multiply(LocalToWorld(t.m_Parent), local);
+        }
+
+        // Product of two affine matrices.
+        public static Matrix4x4 Multiply(in Matrix4x4 a, in Matrix4x4 b) => new Matrix4x4
+        {
+            m00 = a.m00 * b.m00 + a.m01 * b.m10 + a.m02 * b.m20, m01 = a.m00 * b.m01 + a.m01 * b.m11 + a.m02 * b.m21,
+            m02 = a.m00 * b.m02 + a.m01 * b.m12 + a.m02 * b.m22, m03 = a.m00 * b.m03 + a.m01 * b.m13 + a.m02 * b.m23 + a.m03,
+            m10 = a.m10 * b.m00 + a.m11 * b.m10 + a.m12 * b.m20, m11 = a.m10 * b.m01 + a.m11 * b.m11 + a.m12 * b.m21,
+            m12 = a.m10 * b.m02 + a.m11 * b.m12 + a.m12 * b.m22, m13 = a.m10 * b.m03 + a.m11 * b.m13 + a.m12 * b.m23 + a.m13,
+            m20 = a.m20 * b.m00 + a.m21 * b.m10 + a.m22 * b.m20, m21 = a.m20 * b.m01 + a.m21 * b.m11 + a.m22 * b.m21,
+            m22 = a.m20 * b.m02 + a.m21 * b.m12 + a.m22 * b.m22, m23 = a.m20 * b.m03 + a.m21 * b.m13 + a.m22 * b.m23 + a.m23,
+            m33 = 1f
+        };
+
+        // Inverse of an affine matrix.
+        public static Matrix4x4 Inverse(in Matrix4x4 m)
+        {
+            float c00 = m.m11 * m.m22 - m.m12 * m.m21, c01 = m.m02 * m.m21 - m.m01 * m.m22, c02 = m.m01 * m.m12 - m.m02 * m.m11;
+            float c10 = m.m12 * m.m20 - m.m10 * m.m22, c11 = m.m00 * m.m22 - m.m02 * m.m20, c12 = m.m02 * m.m10 - m.m00 * m.m12;
+            float c20 = m.m10 * m.m21 - m.m11 * m.m20, c21 = m.m01 * m.m20 - m.m00 * m.m21, c22 = m.m00 * m.m11 - m.m01 * m.m10;
+            float det = m.m00 * c00 + m.m01 * c10 + m.m02 * c20;
+            if (Math.Abs(det) < 1e-30f) return Matrix4x4.zero;
+            float k = 1f / det;
+            Matrix4x4 r = new Matrix4x4
+            {
+                m00 = c00 * k, m01 = c01 * k, m02 = c02 * k,
+                m10 = c10 * k, m11 = c11 * k, m12 = c12 * k,
+                m20 = c20 * k, m21 = c21 * k, m22 = c22 * k,
+                m33 = 1f
+            };
+            r.m03 = -(r.m00 * m.m03 + r.m01 * m.m13 + r.m02 * m.m23);
+            r.m13 = -(r.m10 * m.m03 + r.m11 * m.m13 + r.m12 * m.m23);
+            r.m23 = -(r.m20 * m.m03 + r.m21 * m.m13 + r.m22 * m.m23);
+            return r;
+        }
 
         public static Bounds Transform(Bounds b, Matrix4x4 m)
         {
@@ -430,6 +502,31 @@ namespace UnityEngine
 
         // How far along any ray from origin the far side of a box can be.
         public static float Far(Vector3 origin, Bounds b) => (b.center - origin).magnitude + b.extents.magnitude;
+
+        public static bool Meet(Vector3 aMin, Vector3 aMax, Vector3 bMin, Vector3 bMax) =>
+            aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
+
+        // Whether a ray (unit direction) meets a box within reach.
+        public static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, float reach)
+        {
+            float enter = 0f, exit = reach;
+            for (int i = 0; i < 3; i++)
+            {
+                float oi = o[i], di = d[i];
+                if (Math.Abs(di) < 1e-12f)
+                {
+                    if (oi < min[i] || oi > max[i]) return false;
+                    continue;
+                }
+                float inv = 1f / di;
+                float t1 = (min[i] - oi) * inv, t2 = (max[i] - oi) * inv;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > enter) enter = t1;
+                if (t2 < exit) exit = t2;
+                if (enter > exit) return false;
+            }
+            return true;
+        }
 
         // Slab test of a ray (unit direction) against a box: the entry and exit distances within [0, maxDistance].
         public static bool RayBounds(Vector3 o, Vector3 d, Bounds b, float maxDistance, out float enter, out float exit)

@@ -83,7 +83,7 @@ namespace UnityEngine
                 Collider col = (Collider)c;
                 if (col == null || !col.Active) continue;
                 Rigidbody body = col.attachedRigidbody;
-                Entry e = new Entry { collider = col, body = body, shape = col.GetShape(body != null) };
+                Entry e = new Entry { collider = col, body = body, shape = body != null ? col.GetShape(true) : col.QueryShape };
                 if (e.shape.kind == ShapeKind.None) continue;
                 if (body == null) statics.Add(e);
                 else
