@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using Falcon.Audio;
 using Falcon.Game;
+using Falcon.UI;
+using Cysharp.Threading.Tasks;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Headless;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Falcon.Tests
@@ -182,6 +185,27 @@ namespace Falcon.Tests
         }
 
         [Fact]
+        public void BindingsScreenRunsUntilItsDoneButtonAndTheHandlerGoes()
+        {
+            Player.Reset();
+            var mapper = new GameObject("ControlMapper").AddComponent<Rewired.UI.ControlMapper.ControlMapper>();
+            var handler = new GameObject("BindingsHandler").AddComponent<BindingsHandler>();
+            typeof(BindingsHandler).GetField("mapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(handler, mapper);
+
+            UniTask.Awaiter screen = handler.RunBindingsScreen().GetAwaiter();
+            Player.RunFrames(10);
+            Assert.True(mapper.isOpen);
+            Assert.False(screen.IsCompleted);
+
+            Assert.True(UserInterface.Click("Done"));
+            Player.RunFrames(3);
+            Assert.False(mapper.isOpen);
+            Assert.True(screen.IsCompleted);
+            Assert.True(handler == null);
+            Assert.False(UserInterface.Click("Done"));
+        }
+
+        [Fact]
         public void WithoutSteamAndDiscordTheGameRunsStandalone()
         {
             Player.Reset();
@@ -195,12 +219,14 @@ namespace Falcon.Tests
                     var go = new GameObject("Platform");
                     go.AddComponent<SteamStuff>();
                     go.AddComponent<DiscordStuff>();
+                    go.AddComponent<SteamStatusDisplay>().steamText = new GameObject("Status").AddComponent<Text>();
                 });
                 Player.LoadFirstScene("GameEssentials");
                 Player.RunFrames(3);
 
                 Assert.False(SteamStuff.IsInitialized);
                 Assert.False(SteamStuff.IsOnline);
+                Assert.Equal("Standalone", Object.FindObjectOfType<SteamStatusDisplay>().steamText.text);
                 // Steam's failed start is logged as a warning; Discord's absence is silent.
                 Assert.Single(logs);
                 Assert.Equal(LogType.Warning, logs[0].type);
