@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Falcon;
+using Falcon.Effects;
+using Falcon.Effects.Utilities;
+using Falcon.ShapesUI;
+using Falcon.Weapons;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Falcon.Tests
+{
+    // Cameras, renderers and particles as the game's effects and HUD drawers use them.
+    public class RenderTests
+    {
+        static readonly List<string> s_Exceptions = new List<string>();
+
+        static RenderTests()
+        {
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                if (type == LogType.Exception) s_Exceptions.Add(text);
+            };
+        }
+
+        // A scene with a main camera at the origin looking down +z, plus what the test builds.
+        static Camera LoadScene(Action build)
+        {
+            Player.Reset();
+            s_Exceptions.Clear();
+            Camera cam = null;
+            Player.RegisterScene("Render", () =>
+            {
+                GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
+                cam = go.AddComponent<Camera>();
+                build();
+            });
+            Player.LoadFirstScene("Render");
+            return cam;
+        }
+
+        static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        // Width in world units that shows as `pixels` at `distance` with the camera's vertical fov and the screen height.
+        static float WidthForPixels(float pixels, float distance, float fov) => pixels * distance * fov / (Mathf.Rad2Deg * Screen.height);
+
+        [Fact]
+        public void PixelPerfectTrailWidensAFarTrailToItsMinimumPixelSize()
+        {
+            TrailRenderer trail = null;
+            Camera cam = LoadScene(() =>
+            {
+                GameObject go = new GameObject("Tracer");
+                go.transform.position = new Vector3(0f, 0f, 50f);
+                trail = go.AddComponent<TrailRenderer>();
+                trail.widthMultiplier = 0.05f;
+                Set(go.AddComponent<PixelPerfectTrail>(), "trail", trail);
+            });
+
+            Player.Frame();
+            Assert.Equal(WidthForPixels(1.5f, 50f, 60f), trail.widthMultiplier, 5);
+
+            // Zooming in (narrower fov) makes the trail big enough on screen: back to its own width.
+            cam.fieldOfView = 10f;
+            Player.Frame();
+            Assert.Equal(0.05f, trail.widthMultiplier, 5);
+            Assert.Empty(s_Exceptions);
+        }
+
+        [Fact]
+        public void PixelPerfectLineMeasuresALongLineFromItsEndsAndMiddle()
+        {
+            LineRenderer line = null;
+            LoadScene(() =>
+            {
+                GameObject go = new GameObject("Laser");
+                line = go.AddComponent<LineRenderer>();
+                line.widthMultiplier = 0.1f;
+                line.positionCount = 3;
+                line.SetPositions(new[] { new Vector3(0f, 0f, 100f), new Vector3(0f, 0f, 200f), new Vector3(0f, 0f, 300f) });
+                PixelPerfectLine ppl = go.AddComponent<PixelPerfectLine>();
+                Set(ppl, "line", line);
+                Set(ppl, "isLongLine", true);
+            });
+
+            Player.Frame();
+            Assert.Equal(WidthForPixels(1.5f, 200f, 60f), line.widthMultiplier, 5);
+        }
+
+        [Fact]
+        public void EachEnabledCameraRendersAndTheLastInDepthOrderSetsTheWidth()
+        {
+            TrailRenderer trail = null;
+            Camera far = null;
+            Camera near = LoadScene(() =>
+            {
+                GameObject go = new GameObject("Tracer");
+                go.transform.position = new Vector3(0f, 0f, 300f);
+                trail = go.AddComponent<TrailRenderer>();
+                trail.widthMultiplier = 0.05f;
+                Set(go.AddComponent<PixelPerfectTrail>(), "trail", trail);
+                far = new GameObject("Overview").AddComponent<Camera>();
+                far.transform.position = new Vector3(0f, 0f, -300f);
+                far.depth = -1f;
+            });
+            near.transform.position = new Vector3(0f, 0f, 200f);
+
+            Player.Frame();
+            Assert.Equal(WidthForPixels(1.5f, 100f, 60f), trail.widthMultiplier, 5);
+
+            // The main camera now renders first; the other one, 600 m away, last.
+            near.depth = -2f;
+            Player.Frame();
+            Assert.Equal(WidthForPixels(1.5f, 600f, 60f), trail.widthMultiplier, 5);
+
+            far.enabled = false;
+            Player.Frame();
+            Assert.Equal(WidthForPixels(1.5f, 100f, 60f), trail.widthMultiplier, 5);
+        }
+
+        [Fact]
+        public void PixelPerfectMinParticleSizeFollowsTheScreenWidth()
+        {
+            ParticleSystemRenderer renderer = null;
+            LoadScene(() =>
+            {
+                GameObject go = new GameObject("Smoke");
+                go.AddComponent<ParticleSystem>();
+                renderer = go.AddComponent<ParticleSystemRenderer>();
+                Set(go.AddComponent<PixelPerfectMinParticleSize>(), "particleRenderer", renderer);
+            });
+
+            Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
+            try
+            {
+                Player.Frame();
+                Assert.Equal(1f / 1280f, renderer.minParticleSize, 6);
+            }
+            finally
+            {
+                Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            }
+        }
+
+        [Fact]
+        public void BillboardTurnsToEachCameraOnlyWhileItsMeshIsVisible()
+        {
+            GameObject board = null;
+            MeshRenderer mesh = null;
+            Camera cam = LoadScene(() =>
+            {
+                board = new GameObject("Sign");
+                board.transform.position = new Vector3(10f, 0f, 10f);
+                mesh = board.AddComponent<MeshRenderer>();
+                board.AddComponent<Billboard>();
+            });
+
+            Player.Frame();
+            Assert.True((board.transform.forward - new Vector3(-1f, 0f, -1f).normalized).magnitude < 1e-4f);
+
+            mesh.enabled = false;
+            cam.transform.position = new Vector3(10f, 0f, 0f);
+            Player.Frame();
+            Assert.True((board.transform.forward - new Vector3(-1f, 0f, -1f).normalized).magnitude < 1e-4f);
+
+            mesh.enabled = true;
+            Player.Frame();
+            Assert.True((board.transform.forward - Vector3.back).magnitude < 1e-4f);
+        }
+
+        [Fact]
+        public void VectorNumberDrawsForEveryCameraWithoutErrors()
+        {
+            ShapesUIVectorNumber number = null;
+            LoadScene(() =>
+            {
+                GameObject go = new GameObject("Counter");
+                go.transform.position = new Vector3(1f, 2f, 3f);
+                number = go.AddComponent<ShapesUIVectorNumber>();
+                number.Number = -4071;
+                number.LeadingZeroes = 6;
+                new GameObject("Second Camera").AddComponent<Camera>();
+            });
+
+            Player.Frame();
+            // The drawer leaves its own space as the draw matrix after drawing for the last camera.
+            Assert.Equal(number.transform.localToWorldMatrix, Shapes.Draw.Matrix);
+            Assert.Equal(Shapes.ThicknessSpace.Noots, Shapes.Draw.ThicknessSpace);
+            Assert.Empty(s_Exceptions);
+        }
+
+        [Fact]
+        public void CamouflageGivesEachRendererItsOwnMaterialAndLeavesTheSharedOneAlone()
+        {
+            Material shared = new Material((Shader)null) { name = "Hull" };
+            Texture[] camos = { new Texture2D(4, 4), new Texture2D(4, 4) };
+            MeshRenderer wing = null, tail = null;
+            LoadScene(() =>
+            {
+                GameObject plane = new GameObject("Plane");
+                wing = new GameObject("Wing").AddComponent<MeshRenderer>();
+                tail = new GameObject("Tail").AddComponent<MeshRenderer>();
+                foreach (MeshRenderer r in new[] { wing, tail })
+                {
+                    r.transform.SetParent(plane.transform);
+                    r.sharedMaterial = shared;
+                }
+                Camouflage camo = plane.AddComponent<Camouflage>();
+                Set(camo, "CamoTextures", camos);
+                Set(camo, "StartsWithCamo", true);
+                Set(camo, "StartCamoIndex", 5);
+            });
+
+            Player.Frame();
+            int factor = Shader.PropertyToID("_CamoFactor");
+            Assert.NotSame(wing.sharedMaterial, tail.sharedMaterial);
+            Assert.NotSame(shared, wing.sharedMaterial);
+            Assert.Equal(1f, wing.sharedMaterial.GetFloat(factor));
+            Assert.Same(camos[1], tail.sharedMaterial.GetTexture("_CamoTex"));
+            Assert.Equal(new Vector4(0.2f, 0.2f, 0f, 0f), tail.sharedMaterial.GetVector("_CamoTex_TO"));
+            Assert.Equal(0f, shared.GetFloat(factor));
+
+            // Later changes go to the same per-renderer instances.
+            Material wingOwn = wing.sharedMaterial;
+            wing.GetComponentInParent<Camouflage>().SetCamouflage(false, 0);
+            Assert.Same(wingOwn, wing.material);
+            Assert.Equal(0f, wingOwn.GetFloat(factor));
+        }
+
+        [Fact]
+        public void CullWithDistanceSwitchesEmissionAndTheParticlesDieOut()
+        {
+            ParticleSystem smoke = null;
+            Camera cam = LoadScene(() =>
+            {
+                GameObject go = new GameObject("Smoke");
+                go.transform.position = new Vector3(0f, 0f, 50f);
+                smoke = go.AddComponent<ParticleSystem>();
+                var main = smoke.main;
+                main.startLifetime = 1f;
+                var emission = smoke.emission;
+                emission.rateOverTime = 30f;
+                go.AddComponent<CullWithDistance>().TargetParticleSystem = smoke;
+            });
+
+            Player.RunSeconds(2f);
+            Assert.True(smoke.isEmitting);
+            Assert.InRange(smoke.particleCount, 28, 31); // one second of particles alive at 30 a second
+
+            cam.transform.position = new Vector3(0f, 0f, -100f);
+            Player.RunSeconds(0.5f);
+            Assert.False(smoke.emission.enabled);
+            Assert.InRange(smoke.particleCount, 13, 16);
+            Player.RunSeconds(0.6f);
+            Assert.Equal(0, smoke.particleCount);
+            Assert.True(smoke.isPlaying);
+        }
+
+        [Fact]
+        public void ThrottleableParticleSystemStopsAndLetsItsParticlesFinish()
+        {
+            ParticleSystem exhaust = null;
+            LoadScene(() =>
+            {
+                exhaust = new GameObject("Exhaust").AddComponent<ParticleSystem>();
+                var main = exhaust.main;
+                main.startLifetime = new ParticleSystem.MinMaxCurve(0.5f, 1f);
+                var emission = exhaust.emission;
+                emission.rateOverTime = 40f;
+            });
+            ThrottleableParticleSystem throttled = new ThrottleableParticleSystem(exhaust) { ThrottleUpSpeed = 0f };
+
+            Player.Frame();
+            Assert.True(throttled.IsPlaying); // played on activation
+            throttled.Throttle = 0.25f;
+            Assert.Equal(10f, exhaust.emission.rateOverTime.constant);
+            Player.RunSeconds(3f);
+            Assert.InRange(exhaust.particleCount, 4, 12);
+
+            throttled.Stop();
+            Assert.False(exhaust.isEmitting);
+            Assert.True(throttled.IsPlaying);
+            Player.RunSeconds(1.1f);
+            Assert.True(throttled.IsStopped);
+            Assert.Equal(0, exhaust.particleCount);
+
+            throttled.IsPaused = true; // from stopped: nothing to pause
+            Assert.True(throttled.IsStopped);
+            throttled.Play();
+            Assert.True(exhaust.isEmitting);
+        }
+    }
+}
