@@ -266,6 +266,7 @@ namespace UnityEngine
         [NonSerialized] internal Vector3 m_StepCenter;
         [NonSerialized] internal Vector3 m_StepInertia;
         [NonSerialized] internal Quaternion m_StepRotation;
+        [NonSerialized] internal Vector3 m_StepStart;
 
         internal void BeginStep(List<Collider> colliders)
         {
@@ -274,6 +275,7 @@ namespace UnityEngine
             m_StepCenter = m_CenterOfMassSet ? m_CenterOfMass : m_ColliderBox.center;
             m_StepInertia = m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(m_ColliderBox.size);
             m_StepRotation = transform.rotation;
+            m_StepStart = StepWorldCenter;
         }
 
         internal Vector3 StepWorldCenter => transform.position + transform.rotation * m_StepCenter;
@@ -340,13 +342,45 @@ namespace UnityEngine
             t.position = center + move - m_StepRotation * m_StepCenter;
         }
 
-        // A contact's impulse at a world point.
-        internal void ApplyImpulse(Vector3 impulse, Vector3 point)
+        // A contact's impulse at a world point: on the velocities, or on the push that moves the body out of
+        // what it went into (which then leaves no speed behind).
+        [NonSerialized] internal Vector3 m_PushVelocity, m_PushAngularVelocity;
+
+        internal void ApplyImpulse(Vector3 impulse, Vector3 point, bool push)
         {
             if (m_IsKinematic) return;
-            m_Velocity += impulse / m_Mass;
-            m_AngularVelocity += InverseInertia(Vector3.Cross(point - StepWorldCenter, impulse));
-            ApplyConstraints();
+            Vector3 linear = impulse / m_Mass;
+            Vector3 angular = InverseInertia(Vector3.Cross(point - StepWorldCenter, impulse));
+            for (int i = 0; i < 3; i++)
+            {
+                if (((int)m_Constraints & (2 << i)) != 0) linear[i] = 0f;
+                if (((int)m_Constraints & (16 << i)) != 0) angular[i] = 0f;
+            }
+            if (push)
+            {
+                m_PushVelocity += linear;
+                m_PushAngularVelocity += angular;
+            }
+            else
+            {
+                m_Velocity += linear;
+                m_AngularVelocity += angular;
+            }
+        }
+
+        internal Vector3 PushPointVelocity(Vector3 r) => m_PushVelocity + Vector3.Cross(m_PushAngularVelocity, r);
+
+        internal void ApplyPush(float dt)
+        {
+            if (m_IsKinematic) return;
+            Transform t = transform;
+            Vector3 center = StepWorldCenter + m_PushVelocity * dt;
+            float angle = m_PushAngularVelocity.magnitude * dt;
+            if (angle > 1e-9f)
+                t.rotation = (Quaternion.AngleAxis(angle * Mathf.Rad2Deg, m_PushAngularVelocity.normalized) * t.rotation).normalized;
+            m_StepRotation = t.rotation;
+            t.position = center - m_StepRotation * m_StepCenter;
+            m_PushVelocity = m_PushAngularVelocity = Vector3.zero;
         }
     }
 }

@@ -13,7 +13,8 @@ namespace UnityEngine
         const int Iterations = 10;
         const float Friction = 0.6f;
         const float Slop = 0.01f;
-        const float Correction = 0.8f;
+        const float Margin = 0.01f;     // shapes this close count as touching (their contacts hold them apart)
+        const float Correction = 0.5f;
         const int MaxContactsPerPair = 8;
 
         struct Entry
@@ -43,7 +44,7 @@ namespace UnityEngine
         {
             public Pair pair;
             public Vector3 point, normal, rA, rB;
-            public float normalMass, accumulated;
+            public float normalMass, accumulated, bias, gap, pushAccumulated;
             public Vector3 friction;
         }
 
@@ -125,9 +126,12 @@ namespace UnityEngine
             }
 
             List<Pair> pairs = FindPairs(order, byBody, statics);
-            Solve(pairs);
-            PushOut(pairs);
-            foreach (Rigidbody body in bodies) body.ApplyConstraints();
+            Solve(pairs, dt);
+            foreach (Rigidbody body in bodies)
+            {
+                body.ApplyPush(dt);
+                body.ApplyConstraints();
+            }
             SendMessages(pairs);
         }
 
@@ -212,16 +216,24 @@ namespace UnityEngine
             if (trigger)
             {
                 // Overlap of the two shapes: a body-side box or round against the other.
-                Shape probe = e.shape;
-                if (!Overlaps(probe, o.shape)) return;
+                if (!Overlaps(e.shape, o.shape, e.body.m_StepStart)) return;
             }
             else
             {
-                Collide(e.shape, o.shape, pair.contacts);
+                Collide(e.shape, o.shape, pair.contacts, e.body.m_StepStart);
                 if (pair.contacts.Count == 0) return;
+                // One contact where several triangles or corners meet at a point.
+                pair.contacts.Sort((x, y) => y.depth.CompareTo(x.depth));
+                for (int i = pair.contacts.Count - 1; i > 0; i--)
+                    for (int j = 0; j < i; j++)
+                        if ((pair.contacts[i].point - pair.contacts[j].point).sqrMagnitude < Margin * Margin
+                            && Vector3.Dot(pair.contacts[i].normal, pair.contacts[j].normal) > 0.99f)
+                        {
+                            pair.contacts.RemoveAt(i);
+                            break;
+                        }
                 if (pair.contacts.Count > MaxContactsPerPair)
                 {
-                    pair.contacts.Sort((x, y) => y.depth.CompareTo(x.depth));
                     pair.contacts.RemoveRange(MaxContactsPerPair, pair.contacts.Count - MaxContactsPerPair);
                 }
                 pair.relativeVelocity = (o.body != null ? o.body.velocity : Vector3.zero) - e.body.velocity;
@@ -229,23 +241,44 @@ namespace UnityEngine
             pairs.Add(pair);
         }
 
-        static bool Overlaps(in Shape a, in Shape b)
+        static bool Overlaps(in Shape a, in Shape b, Vector3 side)
         {
             List<Contact> found = new List<Contact>();
-            Collide(a, b, found);
+            Collide(a, b, found, side);
             return found.Count > 0;
         }
 
-        // Contacts of a body's shape (round or box) with another shape; normals point from b to a.
-        static void Collide(in Shape a, in Shape b, List<Contact> result)
+        // Contacts of a body's shape (round or box) with another shape; normals point from b to a. A mesh's
+        // triangles are thin: they push toward side (where the body was), whichever side a part has gone past.
+        static void Collide(in Shape a, in Shape b, List<Contact> result, Vector3 side)
         {
             switch (b.kind)
             {
                 case ShapeKind.Mesh:
                 {
                     Bounds reach = a.bounds;
-                    reach.extents += Vector3.one * Slop;
-                    foreach (Shape tri in b.TrianglesIn(reach)) Collide(a, tri, result);
+                    reach.extents += Vector3.one * Margin;
+                    List<Shape> triangles = b.TrianglesIn(reach);
+                    if (a.kind == ShapeKind.Box)
+                    {
+                        foreach (Shape tri in triangles) BoxAgainst(a, tri, result, side);
+                        return;
+                    }
+                    // A sphere on faces of the mesh keeps those; only off every face does it rest on an edge or corner
+                    // (so it rolls over the edges between faces).
+                    List<Contact> faces = new List<Contact>(), edges = new List<Contact>();
+                    foreach (Vector3 c in Samples(a))
+                    {
+                        faces.Clear();
+                        edges.Clear();
+                        foreach (Shape tri in triangles) SphereAgainst(c, a.radius, tri, faces, false, side, edges);
+                        if (faces.Count > 0) result.AddRange(faces);
+                        else if (edges.Count > 0)
+                        {
+                            edges.Sort((x, y) => y.depth.CompareTo(x.depth));
+                            result.Add(edges[0]);
+                        }
+                    }
                     return;
                 }
                 case ShapeKind.Round when a.kind == ShapeKind.Round:
@@ -255,15 +288,15 @@ namespace UnityEngine
             if (a.kind == ShapeKind.Round)
             {
                 foreach (Vector3 c in Samples(a))
-                    SphereAgainst(c, a.radius, b, result, false);
+                    SphereAgainst(c, a.radius, b, result, false, side);
             }
             else if (b.kind == ShapeKind.Round)
             {
                 foreach (Vector3 c in Samples(b))
-                    SphereAgainst(c, b.radius, a, result, true);
+                    SphereAgainst(c, b.radius, a, result, true, side);
             }
             else
-                BoxAgainst(a, b, result);
+                BoxAgainst(a, b, result, side);
         }
 
         // Sphere centres along a capsule's line, about a radius apart (a sphere: its centre).
@@ -280,13 +313,13 @@ namespace UnityEngine
             Geometry.ClosestSegmentSegment(a.p0, a.p1, b.p0, b.p1, out Vector3 ca, out Vector3 cb);
             Vector3 d = ca - cb;
             float dist = d.magnitude, reach = a.radius + b.radius;
-            if (dist >= reach) return;
+            if (dist >= reach + Margin) return;
             Vector3 n = dist > 1e-6f ? d / dist : Vector3.up;
             result.Add(new Contact { point = cb + n * b.radius, normal = n, depth = reach - dist });
         }
 
         // A sphere against a box or triangle. flip: the sphere is the b side (normals then point into it).
-        static void SphereAgainst(Vector3 c, float r, in Shape other, List<Contact> result, bool flip)
+        static void SphereAgainst(Vector3 c, float r, in Shape other, List<Contact> result, bool flip, Vector3 side, List<Contact> offFace = null)
         {
             Vector3 q, n;
             float depth;
@@ -295,7 +328,7 @@ namespace UnityEngine
                 q = other.ClosestPointOnBox(c);
                 Vector3 d = c - q;
                 float dist = d.magnitude;
-                if (dist >= r) return;
+                if (dist >= r + Margin) return;
                 if (dist > 1e-6f)
                 {
                     n = d / dist;
@@ -323,22 +356,41 @@ namespace UnityEngine
                 q = Geometry.ClosestOnTriangle(c, other.a, other.b, other.c);
                 Vector3 d = c - q;
                 float dist = d.magnitude;
-                if (dist >= r) return;
-                n = dist > 1e-6f ? d / dist : Geometry.FacingNormal(other.a, other.b, other.c, Vector3.up);
-                depth = r - dist;
+                if (dist >= r + Margin) return;
+                Vector3 face = Geometry.FacingNormal(other.a, other.b, other.c, side - other.a);
+                float height = Vector3.Dot(c - other.a, face);
+                if (height < 0f)
+                {
+                    // Past the surface: back out along its face.
+                    n = face;
+                    depth = r - height;
+                    q = c - face * height;
+                }
+                else
+                {
+                    n = dist > 1e-6f ? d / dist : face;
+                    depth = r - dist;
+                    if (offFace != null && (q - (c - face * height)).sqrMagnitude > 1e-8f)
+                    {
+                        offFace.Add(new Contact { point = q, normal = n, depth = depth });
+                        return;
+                    }
+                }
             }
             else return;
             result.Add(flip ? new Contact { point = c - n * (r - depth), normal = -n, depth = depth } : new Contact { point = q, normal = n, depth = depth });
         }
 
-        // A box against a box or triangle by separating axes; the contacts are the corners that went in.
-        static void BoxAgainst(in Shape a, in Shape b, List<Contact> result)
+        // A box against a box or triangle by separating axes; the contacts are the corners of each that went
+        // into the other (else the deepest corner).
+        static void BoxAgainst(in Shape a, in Shape b, List<Contact> result, Vector3 side)
         {
             Vector3[] va = new Vector3[8];
             for (int i = 0; i < 8; i++) va[i] = a.Corner(i);
             Vector3[] vb;
             List<Vector3> faces = new List<Vector3> { a.ax, a.ay, a.az };
             Vector3[] edgesB;
+            Vector3 face = Vector3.zero;
             if (b.kind == ShapeKind.Box)
             {
                 vb = new Vector3[8];
@@ -349,7 +401,8 @@ namespace UnityEngine
             else
             {
                 vb = new[] { b.a, b.b, b.c };
-                faces.Add(Vector3.Cross(b.b - b.a, b.c - b.a));
+                face = Geometry.FacingNormal(b.a, b.b, b.c, side - b.a);
+                faces.Add(face);
                 edgesB = new[] { b.b - b.a, b.c - b.b, b.a - b.c };
             }
 
@@ -363,7 +416,11 @@ namespace UnityEngine
                 Project(va, axis, out float minA, out float maxA);
                 Project(vb, axis, out float minB, out float maxB);
                 float up = maxB - minA, down = maxA - minB;
-                if (up <= 0f || down <= 0f) return false;
+                if (up <= -Margin || down <= -Margin) return false;
+                // A triangle is only left on its face's side.
+                float facing = Vector3.Dot(axis, face);
+                if (facing > 1e-4f) down = float.PositiveInfinity;
+                else if (facing < -1e-4f) up = float.PositiveInfinity;
                 float overlap = Math.Min(up, down);
                 if (overlap * preference < depth)
                 {
@@ -378,24 +435,22 @@ namespace UnityEngine
                 foreach (Vector3 eb in edgesB)
                     if (!Axis(Vector3.Cross(ea, eb), 1.05f)) return;
 
-            // Corners of a that went past b's face, over b; else corners of b inside a; else the deepest corner.
-            Project(vb, normal, out _, out float top);
             int before = result.Count;
+            Project(vb, normal, out _, out float top);
             foreach (Vector3 v in va)
             {
                 float d = top - Vector3.Dot(v, normal);
-                if (d <= 0f) continue;
+                if (d <= -Margin) continue;
                 Vector3 onB = v + normal * d;
-                bool over = b.kind == ShapeKind.Box ? b.ContainsInBox(onB, 1e-3f)
-                    : (onB - Geometry.ClosestOnTriangle(onB, b.a, b.b, b.c)).sqrMagnitude < 1e-6f;
+                bool over = b.kind == ShapeKind.Box ? b.ContainsInBox(onB, Margin)
+                    : (onB - Geometry.ClosestOnTriangle(onB, b.a, b.b, b.c)).sqrMagnitude < Margin * Margin;
                 if (over) result.Add(new Contact { point = onB, normal = normal, depth = Math.Min(d, depth + Slop) });
             }
-            if (result.Count > before) return;
             Project(va, normal, out float bottom, out _);
             foreach (Vector3 v in vb)
             {
                 float d = Vector3.Dot(v, normal) - bottom;
-                if (d > 0f && a.ContainsInBox(v, 1e-3f))
+                if (d > -Margin && a.ContainsInBox(v - normal * Math.Max(d, 0f), Margin))
                     result.Add(new Contact { point = v, normal = normal, depth = Math.Min(d, depth + Slop) });
             }
             if (result.Count > before) return;
@@ -430,15 +485,17 @@ namespace UnityEngine
             return k;
         }
 
-        static void Apply(SolverContact c, Vector3 impulse)
+        static void Apply(SolverContact c, Vector3 impulse, bool push = false)
         {
-            c.pair.bodyA?.ApplyImpulse(impulse, c.point);
-            c.pair.bodyB?.ApplyImpulse(-impulse, c.point);
-            c.pair.impulseOnA += impulse;
+            c.pair.bodyA?.ApplyImpulse(impulse, c.point, push);
+            c.pair.bodyB?.ApplyImpulse(-impulse, c.point, push);
+            if (!push) c.pair.impulseOnA += impulse;
         }
 
-        // Sequential impulses: no contact may close further; friction up to Friction times the normal impulse.
-        static void Solve(List<Pair> pairs)
+        // Sequential impulses: no contact may close further, friction up to Friction times the normal impulse;
+        // apart from the velocities, pushes that take the bodies out of each other, leaving a small overlap so
+        // that resting contacts persist.
+        static void Solve(List<Pair> pairs, float dt)
         {
             List<SolverContact> list = new List<SolverContact>();
             foreach (Pair p in pairs)
@@ -452,6 +509,8 @@ namespace UnityEngine
                     float k = MassAlong(p.bodyA, s.rA, p.bodyB, s.rB, c.normal);
                     if (k <= 0f) continue;
                     s.normalMass = 1f / k;
+                    s.bias = Math.Max(c.depth - Slop, 0f) * Correction / dt;
+                    s.gap = Math.Max(-c.depth, 0f);
                     list.Add(s);
                 }
             }
@@ -460,7 +519,8 @@ namespace UnityEngine
                 foreach (SolverContact c in list)
                 {
                     Vector3 rel = PointVelocity(c.pair.bodyA, c.rA) - PointVelocity(c.pair.bodyB, c.rB);
-                    float vn = Vector3.Dot(rel, c.normal);
+                    // A contact not yet touching lets the gap close within the step.
+                    float vn = Vector3.Dot(rel, c.normal) + c.gap / dt;
                     float total = Math.Max(c.accumulated - vn * c.normalMass, 0f);
                     float delta = total - c.accumulated;
                     c.accumulated = total;
@@ -469,50 +529,31 @@ namespace UnityEngine
                     rel = PointVelocity(c.pair.bodyA, c.rA) - PointVelocity(c.pair.bodyB, c.rB);
                     Vector3 slide = rel - c.normal * Vector3.Dot(rel, c.normal);
                     float speed = slide.magnitude;
-                    if (speed < 1e-6f) continue;
-                    Vector3 t = slide / speed;
-                    float k = MassAlong(c.pair.bodyA, c.rA, c.pair.bodyB, c.rB, t);
-                    if (k <= 0f) continue;
-                    Vector3 friction = c.friction - t * (speed / k);
-                    float limit = Friction * c.accumulated;
-                    if (friction.sqrMagnitude > limit * limit) friction = friction.normalized * limit;
-                    Vector3 change = friction - c.friction;
-                    c.friction = friction;
-                    Apply(c, change);
+                    if (speed > 1e-6f)
+                    {
+                        Vector3 t = slide / speed;
+                        float k = MassAlong(c.pair.bodyA, c.rA, c.pair.bodyB, c.rB, t);
+                        if (k > 0f)
+                        {
+                            Vector3 friction = c.friction - t * (speed / k);
+                            float limit = Friction * c.accumulated;
+                            if (friction.sqrMagnitude > limit * limit) friction = friction.normalized * limit;
+                            Vector3 change = friction - c.friction;
+                            c.friction = friction;
+                            Apply(c, change);
+                        }
+                    }
+
+                    float pushSpeed = Vector3.Dot(PushVelocity(c.pair.bodyA, c.rA) - PushVelocity(c.pair.bodyB, c.rB), c.normal);
+                    float pushed = Math.Max(c.pushAccumulated + (c.bias - pushSpeed) * c.normalMass, 0f);
+                    float pushDelta = pushed - c.pushAccumulated;
+                    c.pushAccumulated = pushed;
+                    if (pushDelta != 0f) Apply(c, c.normal * pushDelta, true);
                 }
             }
         }
 
-        // Moves bodies out of what they went into, leaving a small overlap so resting contacts persist.
-        static void PushOut(List<Pair> pairs)
-        {
-            Dictionary<Rigidbody, Vector3> moved = new Dictionary<Rigidbody, Vector3>();
-            foreach (Pair p in pairs)
-            {
-                if (p.trigger) continue;
-                Contact deepest = p.contacts[0];
-                foreach (Contact c in p.contacts)
-                    if (c.depth > deepest.depth) deepest = c;
-                float wa = p.bodyA.InverseMass, wb = p.bodyB != null ? p.bodyB.InverseMass : 0f;
-                if (wa + wb <= 0f) continue;
-                float push = Math.Max(deepest.depth - Slop, 0f) * Correction;
-                Move(moved, p.bodyA, deepest.normal, push * wa / (wa + wb));
-                if (p.bodyB != null) Move(moved, p.bodyB, -deepest.normal, push * wb / (wa + wb));
-            }
-        }
-
-        static void Move(Dictionary<Rigidbody, Vector3> moved, Rigidbody body, Vector3 normal, float distance)
-        {
-            if (distance <= 0f || !body.Dynamic) return;
-            moved.TryGetValue(body, out Vector3 done);
-            float needed = distance - Vector3.Dot(done, normal);
-            if (needed <= 0f) return;
-            Vector3 delta = normal * needed;
-            for (int i = 0; i < 3; i++)
-                if (((int)body.constraints & (2 << i)) != 0) delta[i] = 0f;
-            body.transform.position += delta;
-            moved[body] = done + delta;
-        }
+        static Vector3 PushVelocity(Rigidbody body, Vector3 r) => body == null ? Vector3.zero : body.PushPointVelocity(r);
 
         // ---- Messages ----
 
