@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture, Sprite, ImageConversion and ScreenCapture: sizes
+// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture, ImageConversion and ScreenCapture: sizes
 // and pixels kept; nothing is rendered, so what a texture reads back from the screen is black.
 using System;
 using System.IO;
@@ -73,11 +73,6 @@ namespace UnityEngine
         {
             if (temp != null) Destroy(temp);
         }
-    }
-
-    public sealed class Sprite : Object
-    {
-        Sprite() { }
     }
 
     public static class ScreenCapture
