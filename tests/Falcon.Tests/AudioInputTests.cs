@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using Falcon.Audio;
 using Falcon.Game;
+using Falcon.ShapesUI;
 using Falcon.UI;
 using Cysharp.Threading.Tasks;
 using FMODUnity;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using Xunit;
@@ -45,6 +47,29 @@ namespace Falcon.Tests
             Devices.PressKey(KeyCode.H);
             Player.RunFrames(5);
             Assert.Equal(3, builds);
+        }
+
+        [Fact]
+        public void NavigationKeysSelectTheMenusFirstControlWhenNothingIsSelected()
+        {
+            Player.Reset();
+            var system = new GameObject("EventSystem").AddComponent<EventSystem>();
+            system.gameObject.AddComponent<ShapesUIStandaloneInputModule>();
+            system.firstSelectedGameObject = new GameObject("Play").AddComponent<Button>().gameObject;
+
+            Devices.PressMouseButton(0);
+            Devices.SetInputAxis("Mouse X", 1f);
+            Player.RunFrames(3);
+            Assert.Null(system.currentSelectedGameObject);
+
+            Devices.PressKey(KeyCode.DownArrow);
+            Player.RunFrames(2);
+            Assert.Equal(system.firstSelectedGameObject, system.currentSelectedGameObject);
+
+            system.SetSelectedGameObject(null);
+            Devices.PressKey(KeyCode.Return);
+            Player.RunFrames(2);
+            Assert.Equal(system.firstSelectedGameObject, system.currentSelectedGameObject);
         }
 
         [Fact]
