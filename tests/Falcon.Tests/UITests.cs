@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Cysharp.Threading.Tasks;
+using Falcon.Game2.UI;
 using Falcon.ShapesUI;
 using Falcon.UI;
 using TMPro;
@@ -14,6 +16,98 @@ namespace Falcon.Tests
     // Menus and dialogs of the game driven as a player does: clicks, selection and moves through the event system.
     public class UITests
     {
+        [Fact]
+        public void ConfirmDialogAnswersWithTheButtonClicked()
+        {
+            StartScene();
+            GameObject root = Inactive("ConfirmDialog");
+            ModalConfirmDialog dialog = root.AddComponent<ModalConfirmDialog>();
+            Wire(dialog, "TitleText", Text(root, "Title"));
+            Wire(dialog, "Confirm", Control<Button>(root, "Confirm", out _));
+            Wire(dialog, "Deny", Control<Button>(root, "Deny", out _));
+
+            UniTask<bool>.Awaiter answer = dialog.ShowDialog("Abandon the mission?", "Abandon", "Keep flying").GetAwaiter();
+            Player.RunFrames(5);
+            Assert.False(answer.IsCompleted);
+            Assert.Equal(new[] { "Title: Abandon the mission?", "[Confirm] Abandon", "[Deny] Keep flying" }, UserInterface.Lines());
+            Assert.True(UserInterface.Click("Abandon"));
+            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
+            Assert.True(answer.GetResult());
+            Assert.False(root.activeSelf);
+
+            // The next question starts afresh: the earlier answer's listeners are gone.
+            answer = dialog.ShowDialog("Restart?", "Restart", "Cancel").GetAwaiter();
+            Assert.True(UserInterface.Click("Deny"));
+            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
+            Assert.False(answer.GetResult());
+        }
+
+        [Fact]
+        public void DontShowAgainDialogReturnsTheToggleWhenClosed()
+        {
+            StartScene();
+            GameObject root = Inactive("DontShowAgain");
+            DialogDontShowThisAgain dialog = root.AddComponent<DialogDontShowThisAgain>();
+            Wire(dialog, "Header", Text(root, "Header"));
+            Wire(dialog, "Text", Text(root, "Body"));
+            Toggle toggle = Control<Toggle>(root, "DontShow", out _);
+            Wire(dialog, "DontShowAgainToggle", toggle);
+            Wire(dialog, "CloseButton", Control<Button>(root, "Close", out _));
+            root.SetActive(true);
+
+            UniTask<bool>.Awaiter answer = dialog.RunDontShotDialog("Head tracking", "Recentre with F12.").GetAwaiter();
+            UserInterface.Click("DontShow");
+            UserInterface.Click("DontShow");
+            UserInterface.Click("DontShow");
+            Assert.True(toggle.isOn);
+            Player.RunFrames(3);
+            Assert.False(answer.IsCompleted);
+            UserInterface.Click("Close");
+            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
+            Assert.True(answer.GetResult());
+            Player.Frame();
+            Assert.True(dialog == null);
+        }
+
+        [Fact]
+        public void MultiSelectDialogPagesAndReturnsThePickOrTheDefault()
+        {
+            StartScene();
+            GameObject root = Inactive("MultiSelect");
+            MultiSelectDialog dialog = root.AddComponent<MultiSelectDialog>();
+            Wire(dialog, "TitleText", Text(root, "Title"));
+            Wire(dialog, "CancelButton", Control<Button>(root, "Cancel", out _));
+            Wire(dialog, "SelectButtonPrefab", Player.CreateAsset(() => Control<Button>(new GameObject("Entry"), "Option", out _)));
+            GameObject list = new GameObject("List");
+            list.transform.SetParent(root.transform);
+            Wire(dialog, "ListParent", list.transform);
+            GameObject pager = new GameObject("Pager");
+            pager.transform.SetParent(root.transform);
+            Wire(dialog, "PageSelctorParent", pager);
+            Wire(dialog, "NextPageButton", Control<Button>(pager, "Next", out _));
+            Wire(dialog, "PreviousPageButton", Control<Button>(pager, "Previous", out _));
+            Wire(dialog, "PageCounter", Text(pager, "Page"));
+            Wire(dialog, "ItemsPerPage", 2);
+
+            string[] aircraft = { "AV-8B", "F-16", "MiG-29", "Su-27", "Tornado" };
+            UniTask<string>.Awaiter pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            Player.Frame();
+            Assert.Contains("Page: 01/03", UserInterface.Lines());
+            Assert.False(UserInterface.Click("Tornado"));
+            for (int i = 0; i < 3; i++) UserInterface.Click("Next");
+            Assert.Contains("Page: 03/03", UserInterface.Lines());
+            Player.Frame();
+            Assert.Contains("[Option(Clone)] Tornado", UserInterface.Lines());
+            Assert.True(UserInterface.Click("Tornado"));
+            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
+            Assert.Equal("Tornado", pick.GetResult());
+
+            pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            UserInterface.Click("Cancel");
+            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
+            Assert.Equal("F-16", pick.GetResult());
+        }
+
         [Fact]
         public void DialogBoxButtonsRunTheCallbacksAndNegativeCloses()
         {

@@ -125,7 +125,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            foreach (T t in EnumerateInChildren<T>(this, includeInactive))
+            foreach (T t in Subtree<T>(this, includeInactive))
                 return t;
             return default;
         }
@@ -133,7 +133,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
-            new List<T>(EnumerateInChildren<T>(this, includeInactive)).ToArray();
+            new List<T>(Subtree<T>(this, includeInactive)).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
@@ -163,14 +163,19 @@ namespace UnityEngine
         }
 
         // Depth first, this object first; inactive objects are skipped unless asked for.
-        internal static IEnumerable<T> EnumerateInChildren<T>(GameObject root, bool includeInactive)
+        internal static IEnumerable<T> EnumerateInChildren<T>(GameObject root, bool includeInactive) =>
+            includeInactive || root.activeInHierarchy ? Subtree<T>(root, includeInactive) : Array.Empty<T>();
+
+        // This object whatever its state (as GetComponent(s)InChildren search it), then the children that are
+        // active themselves, unless inactive ones are asked for too.
+        static IEnumerable<T> Subtree<T>(GameObject go, bool includeInactive)
         {
-            if (!includeInactive && !root.activeInHierarchy) yield break;
-            foreach (Component c in root.m_Components.ToArray())
+            foreach (Component c in go.m_Components.ToArray())
                 if (c is T t && !c.m_Destroyed) yield return t;
-            foreach (Transform child in root.m_Transform.m_Children.ToArray())
-                foreach (T t in EnumerateInChildren<T>(child.m_GameObject, includeInactive))
-                    yield return t;
+            foreach (Transform child in go.m_Transform.m_Children.ToArray())
+                if (includeInactive || child.m_GameObject.m_ActiveSelf)
+                    foreach (T t in Subtree<T>(child.m_GameObject, includeInactive))
+                        yield return t;
         }
 
         // ---- Find ----

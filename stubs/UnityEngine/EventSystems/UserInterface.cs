@@ -43,7 +43,7 @@ namespace UnityEngine.Headless
         // releases and clicks. True when a click handler took the click (a control only while interactable).
         public static bool Click(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy) return false;
+            if (!IsShown(target)) return false;
             Hover(target);
             EventSystem system = EventSystem.current;
             PointerEventData data = new PointerEventData(system) { pointerEnter = target };
@@ -59,13 +59,18 @@ namespace UnityEngine.Headless
             return control == null || control.IsInteractable();
         }
 
-        // Clicks the shown control of that name, else the first active object of that name.
+        // Clicks the shown control of that name or else of that label, else the first active object of that name.
         public static bool Click(string name) => Click(Find(name));
 
         public static GameObject Find(string name)
         {
             foreach (Selectable s in Shown<Selectable>())
                 if (s.name == name) return s.gameObject;
+            foreach (Selectable s in Shown<Selectable>())
+            {
+                Graphic label = Label(s.gameObject);
+                if (label != null && TextOf(label) == name) return s.gameObject;
+            }
             return GameObject.Find(name);
         }
 
@@ -162,7 +167,16 @@ namespace UnityEngine.Headless
         static IEnumerable<T> Shown<T>() where T : Behaviour
         {
             foreach (T c in Lifecycle.Live<T>())
-                if (c.isActiveAndEnabled) yield return c;
+                if (c.isActiveAndEnabled && IsShown(c.gameObject)) yield return c;
+        }
+
+        // Active, and under no disabled canvas (a canvas draws and takes the pointer only while enabled).
+        static bool IsShown(GameObject go)
+        {
+            if (go == null || !go.activeInHierarchy) return false;
+            foreach (Canvas canvas in go.GetComponentsInParent<Canvas>())
+                if (!canvas.enabled) return false;
+            return true;
         }
     }
 }
