@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using Falcon.Constants;
+using Falcon.Damage;
+using Falcon.Targeting;
 using Falcon.Utilities;
 using Falcon.Vehicles;
 using Falcon.Weapons;
@@ -146,6 +150,101 @@ namespace Falcon.Tests
             aim.IsIdle = true;
             Player.RunSeconds(5f);
             Assert.True(Vector3.Angle(aim.Barrels.forward, Quaternion.Euler(0f, 90f, 0f) * Vector3.forward) < 0.1f);
+        }
+
+        // An aircraft gun set up as UniAircraft does it fires its data's rate while the trigger
+        // is held and stops when the ammo runs out; every round flies out through the aircraft's
+        // own collider and lands on the wall ahead as damage from this gun and this aircraft.
+        [Fact]
+        public void GunFiresAtItsDataRateUntilItsAmmoRunsOut()
+        {
+            Player.Reset();
+            Player.RegisterResource("Aircraft/_AircraftGun", () => new GameObject("_AircraftGun").AddComponent<Gun>());
+            Gun gun = null;
+            Transform barrel = null;
+            Target owner = null;
+            Damageable wall = null;
+            Player.RegisterScene("Range", () =>
+            {
+                GameObject aircraft = new GameObject("Aircraft");
+                aircraft.layer = LayerIDs.Aircraft.ID;
+                aircraft.AddComponent<Rigidbody>().isKinematic = true;
+                aircraft.AddComponent<BoxCollider>().size = new Vector3(10f, 3f, 20f);
+                owner = aircraft.AddComponent<Target>();
+                barrel = new GameObject("GunBarrel00").transform;
+                barrel.SetParent(aircraft.transform);
+                barrel.localPosition = new Vector3(1f, 0f, 4f);
+                gun = UnityEngine.Object.Instantiate(Resources.Load<Gun>("Aircraft/_AircraftGun"), aircraft.transform);
+
+                GameObject target = new GameObject("Wall");
+                target.layer = LayerIDs.Hitbox.ID;
+                target.transform.position = new Vector3(0f, 0f, 600f);
+                target.AddComponent<BoxCollider>().size = new Vector3(60f, 60f, 2f);
+                wall = target.AddComponent<Damageable>();
+            });
+            Player.LoadFirstScene("Range");
+            wall.MaxHitpoints = 1000000;
+
+            GunData data = GunLoader.GunData["GAU12"];
+            gun.InitializeFixedGun(data, new List<Transform> { barrel }, 0f);
+            int fired = 0;
+            var hits = new List<DamageSource>();
+            gun.OnFired.AddListener(() => fired++);
+            wall.OnDamaged.AddListener(hits.Add);
+
+            gun.IsFiring = true;
+            Player.RunSeconds(2f);
+            // One round per FireDelay (0.0167 s, drawn within 10 % each time): more than one
+            // round in some physics steps.
+            Assert.InRange(fired, 108, 134);
+            Assert.Equal(data.AmmoCount - fired, gun.AmmoCount);
+
+            Assert.True(Player.RunUntil(() => !gun.HasAmmo, 15f));
+            Player.RunSeconds(1f);
+            Assert.Equal(data.AmmoCount, fired);
+            Assert.Equal(0, gun.AmmoCount);
+            Assert.Equal(fired, hits.Count);
+            Assert.All(hits, hit => Assert.Equal("GAU12", hit.Weapon));
+            Assert.All(hits, hit => Assert.Same(owner, hit.SourceTarget));
+            Assert.Equal(1000000 - hits.Count * hits[0].Damage, wall.HitPoints);
+
+            gun.ReloadAmmo();
+            Assert.Equal(data.AmmoCount, gun.AmmoCount);
+        }
+
+        // The time-of-day presets set the sun: the scene's directional light points straight down
+        // at noon and 45 degrees down in the morning; Timescale runs the hours with game time and
+        // the sun goes out after sunset.
+        [Fact]
+        public void TimeOfDayPresetsTurnTheSun()
+        {
+            Player.Reset();
+            Falcon.World.Environment environment = null;
+            Light sun = null;
+            Player.RegisterScene("Sky", () =>
+            {
+                sun = new GameObject("Sun").AddComponent<Light>();
+                sun.type = LightType.Directional;
+                environment = new GameObject("Environment").AddComponent<Falcon.World.Environment>();
+            });
+            Player.LoadFirstScene("Sky");
+            environment.Timescale = 0;
+            Player.Frame();
+
+            environment.SetTimeOfDayPreset(TimeOfDay.Noon);
+            Assert.True(Vector3.Angle(sun.transform.forward, Vector3.down) < 0.01f);
+            environment.SetTimeOfDayPreset(TimeOfDay.Morning);
+            Assert.Equal(45f, Vector3.Angle(sun.transform.forward, Vector3.down), 2);
+            Player.RunSeconds(1f);
+            Assert.Equal(45f, Vector3.Angle(sun.transform.forward, Vector3.down), 2);
+
+            // An hour of the day per second of game time: three seconds after 9 it is noon.
+            environment.Timescale = 3600f;
+            Player.RunSeconds(3f);
+            Assert.True(Vector3.Angle(sun.transform.forward, Vector3.down) < 1f);
+            Assert.True(sun.enabled);
+            Player.RunSeconds(7f);
+            Assert.False(sun.enabled);
         }
 
         // Far from the origin the world is moved back under the reference object: every world
