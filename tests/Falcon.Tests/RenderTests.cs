@@ -1,13 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Cysharp.Threading.Tasks;
 using Falcon;
+using Falcon.Cockpits;
 using Falcon.Effects;
 using Falcon.Effects.Utilities;
+using Falcon.Game2.Arena2;
+using Falcon.Game2.Cameras;
 using Falcon.ShapesUI;
+using Falcon.UI;
 using Falcon.Weapons;
+using Shapes;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Headless;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Falcon.Tests
@@ -39,6 +49,13 @@ namespace Falcon.Tests
             });
             Player.LoadFirstScene("Render");
             return cam;
+        }
+
+        static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name, components);
+            go.transform.SetParent(parent.transform, false);
+            return go;
         }
 
         static void Set(object target, string field, object value) =>
@@ -187,8 +204,8 @@ namespace Falcon.Tests
 
             Player.Frame();
             // The drawer leaves its own space as the draw matrix after drawing for the last camera.
-            Assert.Equal(number.transform.localToWorldMatrix, Shapes.Draw.Matrix);
-            Assert.Equal(Shapes.ThicknessSpace.Noots, Shapes.Draw.ThicknessSpace);
+            Assert.Equal(number.transform.localToWorldMatrix, Draw.Matrix);
+            Assert.Equal(ThicknessSpace.Noots, Draw.ThicknessSpace);
             Assert.Empty(s_Exceptions);
         }
 
@@ -291,6 +308,158 @@ namespace Falcon.Tests
             Assert.True(throttled.IsStopped);
             throttled.Play();
             Assert.True(exhaust.isEmitting);
+        }
+
+        [Fact]
+        public void FlightPathMarkerSitsWhereTheVelocityProjectsOnTheScreen()
+        {
+            HudFlightPathMarker marker = null;
+            RectTransform self = null;
+            Image fpm = null;
+            Camera cam = LoadScene(() =>
+            {
+                GameObject hud = new GameObject("HUD", typeof(RectTransform));
+                hud.transform.position = new Vector3(960f, 540f, 0f); // the screen's middle
+                GameObject mark = Child(hud, "FPM", typeof(RectTransform));
+                fpm = mark.AddComponent<Image>();
+                self = mark.GetComponent<RectTransform>();
+                marker = hud.AddComponent<HudFlightPathMarker>();
+                Set(marker, "projectionRect", hud.GetComponent<RectTransform>());
+                Set(marker, "self", self);
+                Set(marker, "fpm", fpm);
+            });
+            marker.CockpitCamera = cam;
+            float tanHalfFov = Mathf.Tan(30f * Mathf.Deg2Rad);
+
+            // Climbing at a tenth of the forward speed: the marker is above the middle.
+            marker.velocity = new Vector3(0f, 10f, 100f);
+            Player.Frame();
+            Assert.True(fpm.enabled);
+            Assert.True((self.localPosition - new Vector3(0f, 0.1f / tanHalfFov * 540f, 0f)).magnitude < 0.01f);
+
+            // Yawed 10 degrees right of a straight flight path: the marker is left of the middle.
+            cam.transform.rotation = Quaternion.Euler(0f, 10f, 0f);
+            marker.velocity = Vector3.forward;
+            Player.RunSeconds(0.1f);
+            float x = -Mathf.Tan(10f * Mathf.Deg2Rad) / (tanHalfFov * 1920f / 1080f) * 960f;
+            Assert.True((self.localPosition - new Vector3(x, 0f, 0f)).magnitude < 0.01f);
+
+            // Flying backwards (relative to the view): hidden where it was.
+            marker.velocity = Vector3.back;
+            Player.RunSeconds(0.1f);
+            Assert.False(fpm.enabled);
+            Assert.True((self.localPosition - new Vector3(x, 0f, 0f)).magnitude < 0.01f);
+        }
+
+        [Fact]
+        public void StrategicTargetVisualFitsItsLabelToEachCamera()
+        {
+            StrategicTarget2Visual prefab = Player.CreateAsset(() =>
+            {
+                GameObject go = new GameObject("TargetVisual");
+                StrategicTarget2Visual v = go.AddComponent<StrategicTarget2Visual>();
+                foreach (string disc in new[] { "CaptureArc", "CaptureFill", "OutlineDisc" })
+                    Set(v, disc, Child(go, disc).AddComponent<Disc>());
+                Set(v, "NameText", Child(go, "Name").AddComponent<TextMeshPro>());
+                return v;
+            });
+            StrategicTarget2 target = null;
+            Camera cam = LoadScene(() =>
+            {
+                GameObject go = new GameObject("Factory");
+                target = go.AddComponent<StrategicTarget2>();
+                target.DebugFaction = "";
+                target.DisplayName = "Factory";
+                target.VisualsPrefab = prefab;
+            });
+            target.IsTargetArenaActive = true;
+            cam.transform.position = new Vector3(0f, 2000f, -Mathf.Sqrt(8000f * 8000f - 2000f * 2000f));
+            StrategicTarget2Visual visual = target.GetComponentInChildren<StrategicTarget2Visual>();
+            Transform label = visual.transform.Find("Name");
+
+            Player.Frame();
+            Assert.Equal(8000f / 6000f, label.localScale.x, 4);
+            Assert.True((label.forward - (label.position - cam.transform.position).normalized).magnitude < 1e-4f);
+            Disc arc = visual.transform.Find("CaptureArc").GetComponent<Disc>();
+            Assert.Equal(500f, arc.Radius);
+            Assert.Equal(2f * Mathf.PI, arc.AngRadiansEnd, 4);
+            Assert.Equal("Factory", label.GetComponent<TextMeshPro>().text.Trim());
+
+            // Zoomed to half the field of view, the label is drawn half the size.
+            cam.fieldOfView = 30f;
+            Player.Frame();
+            Assert.Equal(8000f / 6000f / 2f, label.localScale.x, 4);
+            Assert.Empty(s_Exceptions);
+        }
+
+        [Fact]
+        public void GEffectVisualSetsTheVolumesOwnOverridesWithinTheirRanges()
+        {
+            VolumeProfile shared = ScriptableObject.CreateInstance<VolumeProfile>();
+            shared.Add<Vignette>();
+            shared.Add<ColorAdjustments>();
+            Volume volume = null;
+            LoadScene(() =>
+            {
+                GameObject go = new GameObject("Blackout");
+                volume = go.AddComponent<Volume>();
+                volume.sharedProfile = shared;
+                GEffectVisual fx = go.AddComponent<GEffectVisual>();
+                Set(fx, "BlackoutVolume", volume);
+                fx.Blackout = 1f;
+                fx.Redout = 1f;
+                fx.RedoutColor.SetKeys(new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.red, 1f) },
+                    new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+            });
+
+            // Enabled at full blackout and redout: 1.5 vignette and -120 saturation, clamped.
+            volume.profile.TryGet(out Vignette vignette);
+            volume.profile.TryGet(out ColorAdjustments color);
+            Assert.Equal(1f, vignette.intensity.value);
+            Assert.Equal(-100f, color.saturation.value);
+            Assert.Equal(-12f, color.postExposure.value, 4);
+            Assert.Equal(Color.red, color.colorFilter.value);
+            shared.TryGet(out Vignette sharedVignette);
+            Assert.Equal(0f, sharedVignette.intensity.value);
+
+            // No player aircraft: the effect fades out on the first frame.
+            Player.Frame();
+            Assert.Equal(0f, vignette.intensity.value);
+            Assert.Equal(0f, color.saturation.value);
+            Assert.Equal(Color.white, color.colorFilter.value);
+        }
+
+        [Fact]
+        public void LoadingScreenWaitsForItsOpenAndCloseAnimations()
+        {
+            LoadingScreen screen = null;
+            Animation animation = null;
+            LoadScene(() =>
+            {
+                GameObject go = new GameObject("LoadingScreen", typeof(RectTransform));
+                animation = go.AddComponent<Animation>();
+                animation.AddClip(new AnimationClip { name = "LoadingOpen", length = 0.5f }, "LoadingOpen");
+                animation.AddClip(new AnimationClip { name = "LoadingClose", length = 0.25f }, "LoadingClose");
+                screen = go.AddComponent<LoadingScreen>();
+                Set(screen, "Animation", animation);
+                foreach (string text in new[] { "ProgressLabel", "ProgressSubLabel", "ProgressText" })
+                    Set(screen, text, Child(go, text, typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+                Set(screen, "ProgressBar", Child(go, "Bar", typeof(RectTransform)).GetComponent<RectTransform>());
+            });
+
+            UniTask.Awaiter open = screen.Open("Terrain").GetAwaiter();
+            Player.RunSeconds(0.4f);
+            Assert.True(animation.IsPlaying("LoadingOpen"));
+            Assert.False(open.IsCompleted);
+            Player.RunSeconds(0.15f);
+            Assert.True(open.IsCompleted);
+
+            UniTask.Awaiter close = screen.Close(true).GetAwaiter();
+            Player.RunSeconds(0.2f);
+            Assert.False(close.IsCompleted);
+            Player.RunSeconds(0.1f);
+            Assert.True(close.IsCompleted);
+            Assert.True(screen == null);
         }
     }
 }
