@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
 using Falcon;
@@ -461,5 +463,56 @@ namespace Falcon.Tests
             Assert.True(close.IsCompleted);
             Assert.True(screen == null);
         }
+
+        [Fact]
+        public void PhotoModeSavesAScreenSizedPngTakenWithTheOverlayHidden()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "falcon-photo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                GameObject overlay = null;
+                Image shutter = null;
+                LoadScene(() =>
+                {
+                    GameObject go = new GameObject("PhotoMode", typeof(RectTransform));
+                    overlay = Child(go, "Overlay", typeof(RectTransform));
+                    shutter = Child(go, "Shutter", typeof(RectTransform)).AddComponent<Image>();
+                    Game2.UI.PhotoModeUI ui = go.AddComponent<Game2.UI.PhotoModeUI>();
+                    Set(ui, "statusBox", Child(overlay, "Status", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+                    Set(ui, "UIParent", overlay);
+                    Set(ui, "Shutter", shutter);
+                });
+
+                Devices.SetMouseButton(1, true);
+                Player.Frame();
+                Assert.False(overlay.activeSelf);
+                Devices.PressMouseButton(0);
+                Player.RunFrames(2);
+                Devices.SetMouseButton(1, false);
+
+                string[] shots = Directory.GetFiles(Path.Combine(dir, "Screenshots"), "*.png");
+                Assert.Single(shots);
+                Assert.True(shutter.color.a > 0.8f); // the shutter flash has just started
+                byte[] png = File.ReadAllBytes(shots[0]);
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, png[..8]);
+                Assert.Equal(1920, ReadBigEndian(png, 16));
+                Assert.Equal(1080, ReadBigEndian(png, 20));
+                Assert.Equal(2, png[25]); // RGB, as the game's RGB24 texture
+                int idat = ReadBigEndian(png, 33);
+                using MemoryStream pixels = new MemoryStream();
+                using (ZLibStream z = new ZLibStream(new MemoryStream(png, 41, idat), CompressionMode.Decompress)) z.CopyTo(pixels);
+                Assert.Equal((1920 * 3 + 1) * 1080, pixels.Length);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static int ReadBigEndian(byte[] b, int at) => (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3];
     }
 }
