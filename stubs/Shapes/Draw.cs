@@ -1,5 +1,5 @@
 // Stand-in for the Shapes library's immediate-mode drawing (Draw, DrawCommand, StyleStack, DashStack): the draw
-// state (style and matrix, with its push/pop stack) is kept as the library keeps it; the shapes are not drawn.
+// state (style and matrix, with its push/pop stack) is kept; the shapes are not drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

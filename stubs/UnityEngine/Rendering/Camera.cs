@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Camera: a camera that renders nothing but projects for real. It looks down +z of its
 // transform (scale ignored), screen origin bottom-left, a projected point's z is its depth along the forward axis.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
