@@ -16,7 +16,7 @@ namespace UnityEngine
         static bool IsEngineType(Type t) => t.Assembly == s_EngineAssembly;
 
         static bool IsUserSerializable(Type t) =>
-            (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface
+            t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface
             && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace != null && t.Namespace.StartsWith("System"))
             && t.Assembly != typeof(object).Assembly && !t.IsGenericTypeDefinition;
 
@@ -30,7 +30,7 @@ namespace UnityEngine
                 return allowCollections && t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType(), false);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                 return allowCollections && IsSerializableType(t.GetGenericArguments()[0], false);
-            if (IsEngineType(t)) return t.IsValueType || (t.Attributes & TypeAttributes.Serializable) != 0 || typeof(Events.UnityEventBase).IsAssignableFrom(t);
+            if (IsEngineType(t)) return t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false) || typeof(Events.UnityEventBase).IsAssignableFrom(t);
             return IsUserSerializable(t);
         }
 
