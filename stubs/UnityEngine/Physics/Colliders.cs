@@ -218,16 +218,27 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         Mesh m_SharedMesh;
+        bool m_MeshAssigned;
         bool m_Convex;
         [NonSerialized] TriangleTree m_Tree;
         [NonSerialized] Mesh m_TreeMesh;
 
+        // Until assigned, the mesh of the object's MeshFilter (a collider added to a model takes the model's mesh).
         public Mesh sharedMesh
         {
-            get => m_SharedMesh;
+            get
+            {
+                if (!m_MeshAssigned && m_GameObject != null)
+                {
+                    MeshFilter filter = GetComponent<MeshFilter>();
+                    if (filter != null) sharedMesh = filter.sharedMesh;
+                }
+                return m_SharedMesh;
+            }
             set
             {
                 m_SharedMesh = value;
+                m_MeshAssigned = true;
                 m_Tree = null;
                 Reshape();
             }
@@ -244,11 +255,12 @@ namespace UnityEngine
         {
             get
             {
-                if (m_SharedMesh == null) return null;
-                if (m_Tree == null || !ReferenceEquals(m_TreeMesh, m_SharedMesh))
+                Mesh mesh = sharedMesh;
+                if (mesh == null) return null;
+                if (m_Tree == null || !ReferenceEquals(m_TreeMesh, mesh))
                 {
-                    m_Tree = new TriangleTree(m_SharedMesh.vertices, m_SharedMesh.triangles);
-                    m_TreeMesh = m_SharedMesh;
+                    m_Tree = new TriangleTree(mesh.vertices, mesh.triangles);
+                    m_TreeMesh = mesh;
                 }
                 return m_Tree;
             }
