@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Falcon.Audio;
 using Falcon.Game;
+using Falcon.Game2;
 using Falcon.ShapesUI;
 using Falcon.UI;
 using Cysharp.Threading.Tasks;
@@ -10,6 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using Xunit;
+using Actions = Falcon.RewiredConstants.Action;
 
 namespace Falcon.Tests
 {
@@ -72,54 +74,136 @@ namespace Falcon.Tests
             Assert.Equal(system.firstSelectedGameObject, system.currentSelectedGameObject);
         }
 
-        [Fact]
-        public void RewiredActionsReachTheGamesHandlersOnTheirEdges()
+        // The flight scene's order: Rewired's delegates, then FlightGame.Update hands the frame to PlayerInput.
+        static void Fly(PlayerInput input, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Player.Frame();
+                input.Update(Time.deltaTime, false);
+            }
+        }
+
+        static PlayerInput StartInput()
         {
             Player.Reset();
-            var list = new RewiredInputActionList();
-            var buttons = new List<(bool held, bool down, bool up)>();
-            var axis = new List<float>();
-            int doubles = 0;
-            list.RegisterButtonChanged(d => buttons.Add((d.GetButton(), d.GetButtonDown(), d.GetButtonUp())), RewiredConstants.Action.Flight_Control.ThrottleUp);
-            list.RegisterButtonDoublePressed(d => doubles += d.GetButtonDoublePressDown() ? 1 : 0, RewiredConstants.Action.Flight_Control.ThrottleUp);
-            list.RegisterAxis(d => axis.Add(d.GetAxis()), RewiredConstants.Action.Flight_Control.Pitch);
-
-            Devices.PressButton(RewiredConstants.Action.Flight_Control.ThrottleUp);
-            Devices.SetAxis(RewiredConstants.Action.Flight_Control.Pitch, -0.5f);
-            Player.RunFrames(3);
-            Devices.SetAxis(RewiredConstants.Action.Flight_Control.Pitch, 0f);
-            Player.RunFrames(3);
-
-            Assert.Equal(new[] { (true, true, false), (false, false, true) }, buttons);
-            Assert.Equal(0, doubles);
-            // Active for three frames, then once more as it returns to rest.
-            Assert.Equal(new[] { -0.5f, -0.5f, -0.5f, 0f }, axis);
-
-            // Two presses within the double-press time: the second is a double press.
-            Devices.PressButton(RewiredConstants.Action.Flight_Control.ThrottleUp);
-            Devices.PressButton(RewiredConstants.Action.Flight_Control.ThrottleUp);
-            Player.RunFrames(5);
-            Assert.Equal(1, doubles);
-            Assert.Equal(6, buttons.Count);
-
-            list.UnregisterAllActions();
-            Devices.PressButton(RewiredConstants.Action.Flight_Control.ThrottleUp);
-            Player.RunFrames(3);
-            Assert.Equal(6, buttons.Count);
+            GameSettings.Controls = new ControlSettings();
+            var input = new PlayerInput();
+            input.InitializeInput();
+            return input;
         }
 
         [Fact]
-        public void AudioLevelsSetTheirMixerBuses()
+        public void StickAxesAndTheGearButtonReachTheFlightInput()
+        {
+            PlayerInput input = StartInput();
+            int gearToggles = 0;
+            input.OnGearToggled += () => gearToggles++;
+
+            Devices.SetAxis(Actions.Flight_Control.Pitch, -0.5f);
+            Devices.SetAxis(Actions.Flight_Control.Roll, 1f);
+            Fly(input, 3);
+            // The stick curve (2 by default) keeps the sign: -0.5 gives -0.25.
+            Assert.Equal(-0.25f, input.FlightInput.Pitch, 4);
+            Assert.Equal(1f, input.FlightInput.Roll, 4);
+
+            Devices.SetAxis(Actions.Flight_Control.Pitch, 0f);
+            Devices.SetButton(Actions.Flight_Control.GearToggle, true);
+            Fly(input, 5);
+            Assert.Equal(0f, input.FlightInput.Pitch);
+            Assert.Equal(1, gearToggles);
+
+            // While the game blocks input, the stick stays where it was and no press gets through.
+            input.IsInputBlockedFromGame = true;
+            Devices.SetButton(Actions.Flight_Control.GearToggle, false);
+            Devices.PressButton(Actions.Flight_Control.GearToggle);
+            Devices.SetAxis(Actions.Flight_Control.Roll, -1f);
+            Fly(input, 5);
+            Assert.Equal(1f, input.FlightInput.Roll, 4);
+            Assert.Equal(1, gearToggles);
+
+            input.IsInputBlockedFromGame = false;
+            input.ShutdownInput();
+            Devices.PressButton(Actions.Flight_Control.GearToggle);
+            Fly(input, 3);
+            Assert.Equal(1, gearToggles);
+        }
+
+        [Fact]
+        public void ThrottleButtonsMoveTheThrottleAndADoublePressSetsIdle()
+        {
+            PlayerInput input = StartInput();
+            Assert.Equal(0.5f, input.FlightInput.Throttle);
+
+            // Held for a quarter of a second at the default speed of one full travel a second.
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, true);
+            Fly(input, 15);
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, false);
+            Fly(input, 10);
+            Assert.Equal(0.75f, input.FlightInput.Throttle, 3);
+
+            Devices.PressButton(Actions.Flight_Control.ThrottleDown);
+            Fly(input, 10);
+            Assert.Equal(0.75f - 1f / 60f, input.FlightInput.Throttle, 3);
+
+            // Pressing up again at full throttle lights the afterburner; letting go cuts it.
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, true);
+            Fly(input, 30);
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, false);
+            Fly(input, 1);
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, true);
+            Fly(input, 2);
+            Assert.Equal(1f, input.FlightInput.Afterburner);
+            Devices.SetButton(Actions.Flight_Control.ThrottleUp, false);
+            Fly(input, 2);
+            Assert.Equal(0f, input.FlightInput.Afterburner);
+
+            Devices.PressButton(Actions.Flight_Control.ThrottleDown);
+            Devices.PressButton(Actions.Flight_Control.ThrottleDown);
+            Fly(input, 5);
+            Assert.Equal(0f, input.FlightInput.Throttle);
+        }
+
+        [Fact]
+        public void AudioSettingsSlidersSetTheMixerBusesAndTheCockpitFilter()
         {
             Player.Reset();
-            AudioLevels.Weapons.Volume = 0.3f;
-            AudioLevels.Master.Volume = 0.8f;
+            GameSettings.Audio = new AudioSettings();
+            var cockpitAudio = new GameObject("CockpitAudio");
+            cockpitAudio.SetActive(false);
+            var filtering = cockpitAudio.AddComponent<CockpitAudioFiltering>();
+            filtering.cockpitIDName = "CockpitFilter";
+            cockpitAudio.SetActive(true);
+            var page = new GameObject("AudioPage").AddComponent<SettingsPageAudio>();
+            var sliders = new Dictionary<string, Slider>();
+            foreach (var field in typeof(SettingsPageAudio).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                var slider = new GameObject(field.Name).AddComponent<Slider>();
+                slider.maxValue = 100f;
+                field.SetValue(page, slider);
+                sliders[field.Name] = slider;
+            }
+            Player.RunFrames(2);
+            filtering.SetInCockpit(true);
+            Assert.Equal(50f, sliders["jetEngines"].value);
 
-            Assert.Equal(0.3f, BusVolume("bus:/Master/External/Weapons"));
-            Assert.Equal(0.8f, BusVolume("bus:/Master"));
-            Assert.Equal(1f, BusVolume("bus:/Master/External/JetEngines"));
+            sliders["weapons"].value = 30f;
+            Assert.Equal(0.3f, BusVolume("bus:/Master/External/Weapons"), 4);
+            Assert.Equal(0.5f, BusVolume("bus:/Master/External/JetEngines"), 4);
+            Assert.Equal(1f, BusVolume("bus:/Master"));
+
+            sliders["master"].value = 40f;
+            sliders["cockpitFiltering"].value = 80f;
+            Assert.Equal(0.4f, BusVolume("bus:/Master"), 4);
+            RuntimeManager.StudioSystem.getParameterByName("CockpitFilter", out float filter);
+            Assert.Equal(0.8f, filter, 4);
+
+            // Outside the cockpit the filter is off, whatever the setting.
+            filtering.SetInCockpit(false);
+            RuntimeManager.StudioSystem.getParameterByName("CockpitFilter", out filter);
+            Assert.Equal(0f, filter);
             // A new handle on a bus starts from the mixer's volume.
-            Assert.Equal(0.3f, new AudioMixerBus("bus:/Master/External/Weapons").Volume);
+            Assert.Equal(0.4f, new AudioMixerBus("bus:/Master").Volume, 4);
         }
 
         [Fact]
