@@ -164,16 +164,62 @@ namespace Falcon.Tests
             Assert.Equal(0f, input.FlightInput.Throttle);
         }
 
-        [Fact]
-        public void AudioSettingsSlidersSetTheMixerBusesAndTheCockpitFilter()
+        // The scene's cockpit filter, its FMOD parameter named before it wakes.
+        static CockpitAudioFiltering CockpitFilter()
         {
-            Player.Reset();
-            GameSettings.Audio = new AudioSettings();
             var cockpitAudio = new GameObject("CockpitAudio");
             cockpitAudio.SetActive(false);
             var filtering = cockpitAudio.AddComponent<CockpitAudioFiltering>();
             filtering.cockpitIDName = "CockpitFilter";
             cockpitAudio.SetActive(true);
+            return filtering;
+        }
+
+        static float Parameter(StudioEventEmitter emitter, string name)
+        {
+            Assert.Equal(FMOD.RESULT.OK, emitter.EventInstance.getParameterByName(name, out float value));
+            return value;
+        }
+
+        [Fact]
+        public void JetEngineSoundFollowsTheThrottleAndTheCockpitView()
+        {
+            Player.Reset();
+            CockpitAudioFiltering filtering = CockpitFilter();
+            var engine = new GameObject("Engine").AddComponent<JetEngineAudio>();
+            engine.IsPlayerOwned = true;
+            engine.InitializeWithEventName("event:/Engines/Cockpit/F414", "event:/Engines/Close/F414", "event:/Engines/Distant/Fighter");
+            StudioEventEmitter[] emitters = engine.GetComponents<StudioEventEmitter>();
+            engine.Throttle = 0.5f;
+            Player.RunFrames(2);
+
+            // Outside, the player hears the close and distant engine; half throttle is halfway from idle (60) to 100.
+            Assert.Equal(new[] { false, true, true }, System.Array.ConvertAll(emitters, e => e.IsPlaying()));
+            Assert.Equal(80f, Parameter(emitters[1], "RPM"), 3);
+            Assert.Equal(80f, Parameter(emitters[2], "RPM"), 3);
+
+            filtering.SetInCockpit(true);
+            engine.Afterburner = 0.5f;
+            Player.RunFrames(2);
+            Assert.Equal(new[] { true, false, false }, System.Array.ConvertAll(emitters, e => e.IsPlaying()));
+            Assert.Equal(100f, Parameter(emitters[0], "RPM"), 3);
+            Assert.Equal(50f, Parameter(emitters[0], "Afterburn"), 3);
+
+            // Another aircraft's engine is heard from outside even from the player's cockpit.
+            engine.IsPlayerOwned = false;
+            engine.IsRunning = false;
+            Player.RunFrames(2);
+            Assert.Equal(new[] { false, true, true }, System.Array.ConvertAll(emitters, e => e.IsPlaying()));
+            Assert.Equal(0f, Parameter(emitters[1], "RPM"));
+            Assert.Equal(0f, Parameter(emitters[1], "Afterburn"));
+        }
+
+        [Fact]
+        public void AudioSettingsSlidersSetTheMixerBusesAndTheCockpitFilter()
+        {
+            Player.Reset();
+            GameSettings.Audio = new AudioSettings();
+            CockpitAudioFiltering filtering = CockpitFilter();
             var page = new GameObject("AudioPage").AddComponent<SettingsPageAudio>();
             var sliders = new Dictionary<string, Slider>();
             foreach (var field in typeof(SettingsPageAudio).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
