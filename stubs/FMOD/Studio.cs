@@ -137,8 +137,6 @@ namespace FMOD.Studio
     {
         internal bool m_Valid;
 
-        public bool isValid() => m_Valid;
-
         public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
         {
             parameter = default;
@@ -238,12 +236,6 @@ namespace FMOD.Studio
 
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Change(s => s.Attributes = attributes);
 
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            attributes = Live?.Attributes ?? default;
-            return Live == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
         {
             InstanceState s = Live;
@@ -288,8 +280,6 @@ namespace FMOD.Studio
     public struct Bus
     {
         internal BusModel m_Model;
-
-        public bool isValid() => m_Model != null;
 
         public RESULT setVolume(float volume)
         {

@@ -31,14 +31,13 @@ namespace Rewired
 
     public class Controller
     {
-        internal readonly ControllerType m_Type;
-        internal Controller(string name, ControllerType type) { this.name = name; m_Type = type; }
+        internal Controller(string name) { this.name = name; }
         public string name { get; }
     }
 
     public class ControllerWithAxes : Controller
     {
-        internal ControllerWithAxes(string name, ControllerType type) : base(name, type) { }
+        internal ControllerWithAxes(string name) : base(name) { }
 
         // The mouse's axes: 0 horizontal and 1 vertical movement, 2 the wheel.
         public float GetAxis(int index) => index switch
@@ -52,7 +51,7 @@ namespace Rewired
 
     public sealed class Mouse : ControllerWithAxes
     {
-        internal Mouse() : base("Mouse", ControllerType.Mouse) { }
+        internal Mouse() : base("Mouse") { }
 
         public bool GetButton(int index) => index >= 0 && index <= 6 && UnityEngine.Input.GetMouseButton(index);
     }
@@ -73,8 +72,8 @@ namespace Rewired
 
     public struct InputActionEventData
     {
-        public readonly int actionId;
         readonly Player m_Player;
+        readonly int actionId;
 
         internal InputActionEventData(Player player, int actionId)
         {
@@ -114,13 +113,10 @@ namespace Rewired
         readonly Dictionary<int, ControllerType> m_Sources = new Dictionary<int, ControllerType>();
         readonly List<Registration> m_Registrations = new List<Registration>();
 
-        internal Player(int id)
+        internal Player()
         {
-            this.id = id;
-            controllers = new ControllerHelper(new ControllerMap(new Controller("Keyboard", ControllerType.Keyboard)), new ControllerMap(ReInput.controllers.Mouse));
+            controllers = new ControllerHelper(new ControllerMap(new Controller("Keyboard")), new ControllerMap(ReInput.controllers.Mouse));
         }
-
-        public int id { get; }
 
         public ControllerHelper controllers { get; }
 
@@ -214,7 +210,7 @@ namespace Rewired
 
         public sealed class PlayerHelper
         {
-            readonly Player[] m_Players = { new Player(0) };
+            readonly Player[] m_Players = { new Player() };
 
             public IList<Player> Players => Array.AsReadOnly(m_Players);
 
