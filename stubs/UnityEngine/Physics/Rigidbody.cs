@@ -112,7 +112,7 @@ namespace UnityEngine
         // In the body's own (unscaled) space, relative to its position; from the colliders until set.
         public Vector3 centerOfMass
         {
-            get => m_CenterOfMassSet ? m_CenterOfMass : MassBox(Colliders()).center;
+            get => m_CenterOfMassSet ? m_CenterOfMass : ColliderBox().center;
             set
             {
                 m_CenterOfMass = value;
@@ -123,7 +123,7 @@ namespace UnityEngine
         // Principal moments in body space; from a box around the colliders and the mass until set.
         public Vector3 inertiaTensor
         {
-            get => m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(MassBox(Colliders()).size);
+            get => m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(ColliderBox().size);
             set
             {
                 m_InertiaTensor = value;
@@ -131,7 +131,11 @@ namespace UnityEngine
             }
         }
 
-        public void ResetInertiaTensor() => m_InertiaTensorSet = false;
+        public void ResetInertiaTensor()
+        {
+            m_InertiaTensorSet = false;
+            m_ColliderBoxValid = false;
+        }
 
         internal Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
@@ -211,8 +215,21 @@ namespace UnityEngine
             return list;
         }
 
-        // The box around the colliders in body space.
-        internal Bounds MassBox(List<Collider> colliders)
+        // The box around the colliders in body space, as of the last step (or now, for a new body).
+        [NonSerialized] Bounds m_ColliderBox;
+        [NonSerialized] bool m_ColliderBoxValid;
+
+        Bounds ColliderBox()
+        {
+            if (!m_ColliderBoxValid)
+            {
+                m_ColliderBox = MassBox(Colliders());
+                m_ColliderBoxValid = true;
+            }
+            return m_ColliderBox;
+        }
+
+        Bounds MassBox(List<Collider> colliders)
         {
             Transform t = transform;
             Quaternion inverse = Quaternion.Inverse(t.rotation);
@@ -249,13 +266,16 @@ namespace UnityEngine
         [NonSerialized] internal Vector3 m_StepCenter;
         [NonSerialized] internal Vector3 m_StepInertia;
         [NonSerialized] internal Quaternion m_StepRotation;
+        [NonSerialized] internal Vector3 m_StepStart;
 
         internal void BeginStep(List<Collider> colliders)
         {
-            Bounds box = m_CenterOfMassSet && m_InertiaTensorSet ? default : MassBox(colliders);
-            m_StepCenter = m_CenterOfMassSet ? m_CenterOfMass : box.center;
-            m_StepInertia = m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(box.size);
+            m_ColliderBox = MassBox(colliders);
+            m_ColliderBoxValid = true;
+            m_StepCenter = m_CenterOfMassSet ? m_CenterOfMass : m_ColliderBox.center;
+            m_StepInertia = m_InertiaTensorSet ? m_InertiaTensor : BoxInertia(m_ColliderBox.size);
             m_StepRotation = transform.rotation;
+            m_StepStart = StepWorldCenter;
         }
 
         internal Vector3 StepWorldCenter => transform.position + transform.rotation * m_StepCenter;
@@ -322,13 +342,45 @@ namespace UnityEngine
             t.position = center + move - m_StepRotation * m_StepCenter;
         }
 
-        // A contact's impulse at a world point.
-        internal void ApplyImpulse(Vector3 impulse, Vector3 point)
+        // A contact's impulse at a world point: on the velocities, or on the push that moves the body out of
+        // what it went into (which then leaves no speed behind).
+        [NonSerialized] internal Vector3 m_PushVelocity, m_PushAngularVelocity;
+
+        internal void ApplyImpulse(Vector3 impulse, Vector3 point, bool push)
         {
             if (m_IsKinematic) return;
-            m_Velocity += impulse / m_Mass;
-            m_AngularVelocity += InverseInertia(Vector3.Cross(point - StepWorldCenter, impulse));
-            ApplyConstraints();
+            Vector3 linear = impulse / m_Mass;
+            Vector3 angular = InverseInertia(Vector3.Cross(point - StepWorldCenter, impulse));
+            for (int i = 0; i < 3; i++)
+            {
+                if (((int)m_Constraints & (2 << i)) != 0) linear[i] = 0f;
+                if (((int)m_Constraints & (16 << i)) != 0) angular[i] = 0f;
+            }
+            if (push)
+            {
+                m_PushVelocity += linear;
+                m_PushAngularVelocity += angular;
+            }
+            else
+            {
+                m_Velocity += linear;
+                m_AngularVelocity += angular;
+            }
+        }
+
+        internal Vector3 PushPointVelocity(Vector3 r) => m_PushVelocity + Vector3.Cross(m_PushAngularVelocity, r);
+
+        internal void ApplyPush(float dt)
+        {
+            if (m_IsKinematic) return;
+            Transform t = transform;
+            Vector3 center = StepWorldCenter + m_PushVelocity * dt;
+            float angle = m_PushAngularVelocity.magnitude * dt;
+            if (angle > 1e-9f)
+                t.rotation = (Quaternion.AngleAxis(angle * Mathf.Rad2Deg, m_PushAngularVelocity.normalized) * t.rotation).normalized;
+            m_StepRotation = t.rotation;
+            t.position = center - m_StepRotation * m_StepCenter;
+            m_PushVelocity = m_PushAngularVelocity = Vector3.zero;
         }
     }
 }
