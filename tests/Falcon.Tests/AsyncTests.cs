@@ -28,11 +28,7 @@ namespace Falcon.Tests
             Application.logMessageReceived += OnLog;
         }
 
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            Time.timeScale = 1f;
-        }
+        public void Dispose() => Application.logMessageReceived -= OnLog;
 
         void OnLog(string text, string stack, LogType type)
         {
