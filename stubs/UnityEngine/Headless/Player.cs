@@ -32,6 +32,7 @@ namespace UnityEngine.Headless
         {
             int index = SceneRegistry.Builders.FindIndex(b => b.name == name);
             if (index < 0) throw new ArgumentException($"Scene '{name}' is not registered.");
+            MainThreadContext.Install();
             SceneData scene = new SceneData { name = name, buildIndex = index };
             SceneRegistry.Build(scene, SceneRegistry.Builders[index].build);
             SceneManager.SetActiveScene(new Scene(scene));
@@ -58,6 +59,7 @@ namespace UnityEngine.Headless
 
         public static void Frame()
         {
+            MainThreadContext.Install();
             Time.frameCount++;
             Time.unscaledDeltaTime = Time.FrameLength;
             Time.unscaledTime += Time.FrameLength;
@@ -85,6 +87,7 @@ namespace UnityEngine.Headless
 
             PreUpdate?.Invoke();
             Lifecycle.RunMessage(m => m.Update);
+            MainThreadContext.Instance.RunPosted();
             Coroutines.Run(Coroutines.Phase.Update);
             AfterUpdate?.Invoke();
             Lifecycle.RunMessage(m => m.LateUpdate);
@@ -102,6 +105,8 @@ namespace UnityEngine.Headless
         public static void Reset()
         {
             Resetting?.Invoke();
+            MainThreadContext.Install();
+            MainThreadContext.Instance.Clear();
             SceneRegistry.Reset();
             SceneRegistry.Builders.Clear();
             Lifecycle.Reset();
