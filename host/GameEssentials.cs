@@ -151,15 +151,16 @@ namespace Host
         {
             StartupDialogManager manager = Add<StartupDialogManager>("StartupDialogManager", null);
 
-            Canvas newVersionCanvas = Hidden(Canvas("DialogNewVersion"));
-            DialogNewVersion newVersion = newVersionCanvas.gameObject.AddComponent<DialogNewVersion>();
+            // The dialog hides its canvas while the changelog viewer (a canvas of its own beside it) is open.
+            DialogNewVersion newVersion = Hidden(Add<DialogNewVersion>("DialogNewVersion", null));
+            Canvas newVersionCanvas = Canvas("NewVersionCanvas", newVersion.transform);
             Set(newVersion, "Canvas", newVersionCanvas);
-            DialogChangelog changelog = Hidden(Add<DialogChangelog>("ChangelogViewer", newVersionCanvas.transform));
+            DialogChangelog changelog = Hidden(Canvas("ChangelogViewer", newVersion.transform).gameObject.AddComponent<DialogChangelog>());
             Furnish(changelog);
             Button back = Button("BackButton", changelog.transform);
             back.onClick.AddListener(() => changelog.gameObject.SetActive(false));
             Set(newVersion, "ChangelogViewer", changelog.gameObject);
-            Set(manager, "Changelog", Furnish(newVersion));
+            Set(manager, "Changelog", Furnish(newVersion, newVersionCanvas.transform));
 
             DialogEarlyAccess earlyAccess = Hidden(Add<DialogEarlyAccess>("DialogEarlyAccess", Canvas("EarlyAccessCanvas").transform));
             Label(earlyAccess.transform, "Early Access");

@@ -53,10 +53,10 @@ namespace UnityEngine.Headless
             GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (pressed == null) pressed = clickHandler;
             ExecuteEvents.Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
-            if (pressed != clickHandler || !ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)))
-                return false;
-            Selectable control = clickHandler.GetComponent<Selectable>();
-            return control == null || control.IsInteractable();
+            // Whether the control takes the click is read before it: a click may disable the control it was on.
+            Selectable control = clickHandler != null ? clickHandler.GetComponent<Selectable>() : null;
+            bool taken = control == null || control.IsInteractable();
+            return pressed == clickHandler && ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)) && taken;
         }
 
         // Clicks the shown control of that name or else of that label, else the first active object of that name.
