@@ -321,7 +321,6 @@ namespace Falcon.Tests
             Camera cam = LoadScene(() =>
             {
                 GameObject hud = new GameObject("HUD", typeof(RectTransform));
-                hud.transform.position = new Vector3(960f, 540f, 0f); // the screen's middle
                 GameObject mark = Child(hud, "FPM", typeof(RectTransform));
                 fpm = mark.AddComponent<Image>();
                 self = mark.GetComponent<RectTransform>();
@@ -332,6 +331,11 @@ namespace Falcon.Tests
             });
             marker.CockpitCamera = cam;
             float tanHalfFov = Mathf.Tan(30f * Mathf.Deg2Rad);
+            // The HUD canvas faces the camera 100 m ahead, a unit a pixel, and moves with it.
+            Transform hudTransform = marker.transform;
+            hudTransform.SetParent(cam.transform, false);
+            hudTransform.localPosition = new Vector3(0f, 0f, 100f);
+            hudTransform.localScale = Vector3.one * (2f * 100f * tanHalfFov / 1080f);
 
             // Climbing at a tenth of the forward speed: the marker is above the middle.
             marker.velocity = new Vector3(0f, 10f, 100f);

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
+using Falcon.Audio;
+using Falcon.Game2;
 using Falcon.Game2.UI;
 using Falcon.ShapesUI;
 using Falcon.UI;
@@ -213,6 +215,43 @@ namespace Falcon.Tests
             Player.Frame();
             Assert.Equal(100f, raised);
             Assert.Contains("Value: 42%", UserInterface.Lines());
+        }
+
+        [Fact]
+        public void AudioPageSlidersShowAndSetTheVolumes()
+        {
+            StartScene();
+            GameSettings.Audio = new AudioSettings { MasterVolume = 0.8f };
+            GameObject root = Inactive("AudioPage");
+            SettingsPageAudio page = root.AddComponent<SettingsPageAudio>();
+            Dictionary<string, Slider> sliders = new Dictionary<string, Slider>();
+            foreach (string name in new[] { "master", "cockpitFiltering", "explosions", "jetEngines", "vehicleEngines", "soundEffects", "weapons" })
+            {
+                Slider slider = Control<Slider>(root, name, out _);
+                slider.maxValue = 100f;
+                slider.wholeNumbers = true;
+                Wire(page, name, slider);
+                sliders[name] = slider;
+            }
+            root.SetActive(true);
+            Player.Frame();
+            Assert.Equal(80f, sliders["master"].value);
+            Assert.Equal(50f, sliders["jetEngines"].value);
+            Assert.Equal(0.8f, GameSettings.Audio.MasterVolume);
+
+            UserInterface.Select(sliders["master"].gameObject);
+            UserInterface.Move(MoveDirection.Left);
+            UserInterface.Move(MoveDirection.Left);
+            Assert.Equal(0.78f, GameSettings.Audio.MasterVolume, 4);
+            Assert.Equal(0.78f, AudioLevels.Master.Volume, 4);
+            sliders["weapons"].value = 30f;
+            Assert.Equal(0.3f, GameSettings.Audio.Weapons, 4);
+
+            // Defaults show on the sliders without being written back through them.
+            page.ResetToDefaults();
+            Assert.Equal(100f, sliders["master"].value);
+            Assert.Equal(1f, GameSettings.Audio.MasterVolume);
+            Assert.Equal(0.78f, AudioLevels.Master.Volume, 4);
         }
 
         [Fact]
