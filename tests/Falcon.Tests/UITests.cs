@@ -149,6 +149,42 @@ namespace Falcon.Tests
         }
 
         [Fact]
+        public void NewVersionDialogHidesBehindTheChangelogUntilItCloses()
+        {
+            StartScene();
+            GameSettings.OneTime = new OneTimeSettingsLocal { Version = "0.9" };
+            GameObject root = Inactive("NewVersion");
+            DialogNewVersion dialog = root.AddComponent<DialogNewVersion>();
+            Wire(dialog, "Canvas", root.GetComponent<Canvas>());
+            Wire(dialog, "Title", Text(root, "Title"));
+            Wire(dialog, "ViewChangeLogButton", Control<Button>(root, "ViewChangeLog", out _));
+            Wire(dialog, "ContinueButton", Control<Button>(root, "Continue", out _));
+            GameObject viewer = Inactive("Changelog");
+            DialogChangelog changelog = viewer.AddComponent<DialogChangelog>();
+            Wire(changelog, "Header", Text(viewer, "Header"));
+            Wire(changelog, "ChangelogText", Text(viewer, "Log"));
+            Wire(changelog, "ScrollView", viewer.AddComponent<ScrollRect>());
+            Wire(dialog, "ChangelogViewer", viewer);
+            root.SetActive(true);
+
+            dialog.OpenIfNecessary(false);
+            Assert.True(dialog.IsOpen);
+            Assert.Contains($"Title: NEW VERSION | <color=grey>0.9</color> => <color=white>v{Application.version}</color>", UserInterface.Lines());
+            Assert.True(UserInterface.Click("ViewChangeLog"));
+            Player.Frame();
+            List<string> shown = UserInterface.Lines();
+            Assert.Contains($"Header: Changelog Version {Application.version}", shown);
+            Assert.DoesNotContain(shown, line => line.StartsWith("Title:") || line.StartsWith("[Continue]"));
+            Assert.False(UserInterface.Click("Continue"));
+
+            viewer.SetActive(false);
+            Player.Frame();
+            Assert.False(dialog.IsOpen);
+            Assert.False(root.activeSelf);
+            Assert.True(root.GetComponent<Canvas>().enabled);
+        }
+
+        [Fact]
         public void SettingsSelectorStepsThroughItsValuesAndWraps()
         {
             StartScene();
