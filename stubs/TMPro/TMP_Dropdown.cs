@@ -15,8 +15,6 @@ namespace TMPro
         {
             [SerializeField] string m_Text;
 
-            public OptionData() { }
-
             public OptionData(string text) { m_Text = text; }
 
             public string text
@@ -33,11 +31,7 @@ namespace TMPro
         [SerializeField] int m_Value;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public List<OptionData> options
-        {
-            get => m_Options;
-            set => m_Options = value;
-        }
+        public List<OptionData> options => m_Options;
 
         public int value
         {
@@ -45,11 +39,7 @@ namespace TMPro
             set => SetValue(value, true);
         }
 
-        public DropdownEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
+        public DropdownEvent onValueChanged => m_OnValueChanged;
 
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
 

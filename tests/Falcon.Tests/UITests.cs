@@ -28,20 +28,18 @@ namespace Falcon.Tests
             Wire(dialog, "Confirm", Control<Button>(root, "Confirm", out _));
             Wire(dialog, "Deny", Control<Button>(root, "Deny", out _));
 
-            UniTask<bool>.Awaiter answer = dialog.ShowDialog("Abandon the mission?", "Abandon", "Keep flying").GetAwaiter();
+            UniTask<bool> answer = dialog.ShowDialog("Abandon the mission?", "Abandon", "Keep flying");
             Player.RunFrames(5);
-            Assert.False(answer.IsCompleted);
+            Assert.False(answer.GetAwaiter().IsCompleted);
             Assert.Equal(new[] { "Title: Abandon the mission?", "[Confirm] Abandon", "[Deny] Keep flying" }, UserInterface.Lines());
             Assert.True(UserInterface.Click("Abandon"));
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.True(answer.GetResult());
+            Assert.True(Answer(answer));
             Assert.False(root.activeSelf);
 
             // The next question starts afresh: the earlier answer's listeners are gone.
-            answer = dialog.ShowDialog("Restart?", "Restart", "Cancel").GetAwaiter();
+            answer = dialog.ShowDialog("Restart?", "Restart", "Cancel");
             Assert.True(UserInterface.Click("Deny"));
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.False(answer.GetResult());
+            Assert.False(Answer(answer));
         }
 
         [Fact]
@@ -57,16 +55,15 @@ namespace Falcon.Tests
             Wire(dialog, "CloseButton", Control<Button>(root, "Close", out _));
             root.SetActive(true);
 
-            UniTask<bool>.Awaiter answer = dialog.RunDontShotDialog("Head tracking", "Recentre with F12.").GetAwaiter();
+            UniTask<bool> answer = dialog.RunDontShotDialog("Head tracking", "Recentre with F12.");
             UserInterface.Click("DontShow");
             UserInterface.Click("DontShow");
             UserInterface.Click("DontShow");
             Assert.True(toggle.isOn);
             Player.RunFrames(3);
-            Assert.False(answer.IsCompleted);
+            Assert.False(answer.GetAwaiter().IsCompleted);
             UserInterface.Click("Close");
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.True(answer.GetResult());
+            Assert.True(Answer(answer));
             Player.Frame();
             Assert.True(dialog == null);
         }
@@ -92,7 +89,7 @@ namespace Falcon.Tests
             Wire(dialog, "ItemsPerPage", 2);
 
             string[] aircraft = { "AV-8B", "F-16", "MiG-29", "Su-27", "Tornado" };
-            UniTask<string>.Awaiter pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            UniTask<string> pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16");
             Player.Frame();
             Assert.Contains("Page: 01/03", UserInterface.Lines());
             Assert.False(UserInterface.Click("Tornado"));
@@ -101,13 +98,11 @@ namespace Falcon.Tests
             Player.Frame();
             Assert.Contains("[Option(Clone)] Tornado", UserInterface.Lines());
             Assert.True(UserInterface.Click("Tornado"));
-            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
-            Assert.Equal("Tornado", pick.GetResult());
+            Assert.Equal("Tornado", Answer(pick));
 
-            pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16");
             UserInterface.Click("Cancel");
-            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
-            Assert.Equal("F-16", pick.GetResult());
+            Assert.Equal("F-16", Answer(pick));
         }
 
         [Fact]
@@ -310,6 +305,21 @@ namespace Falcon.Tests
             Assert.Same(items[2].gameObject, EventSystem.current.currentSelectedGameObject);
             UserInterface.Move(MoveDirection.Up);
             Assert.Same(items[2].gameObject, EventSystem.current.currentSelectedGameObject);
+        }
+
+        // The dialog's result, once it comes within a second of frames.
+        static T Answer<T>(UniTask<T> task)
+        {
+            T result = default;
+            bool done = false;
+            async UniTaskVoid Wait()
+            {
+                result = await task;
+                done = true;
+            }
+            Wait().Forget();
+            Assert.True(Player.RunUntil(() => done, 1f));
+            return result;
         }
 
         static void StartScene()

@@ -14,19 +14,13 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public GameObject selectedObject => m_EventSystem?.currentSelectedGameObject;
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     // The headless pointer: a left button over the object that the host points at.
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public GameObject pointerEnter { get; set; }
     }
 
     public class AxisEventData : BaseEventData

@@ -14,17 +14,7 @@ namespace UnityEngine.EventSystems
         [NonSerialized] GameObject m_CurrentSelected;
         [NonSerialized] bool m_SelectionGuard;
 
-        public static EventSystem current
-        {
-            get => s_Systems.Count > 0 ? s_Systems[0] : null;
-            set
-            {
-                int index = s_Systems.IndexOf(value);
-                if (index < 0) return;
-                s_Systems.RemoveAt(index);
-                s_Systems.Insert(0, value);
-            }
-        }
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
 
         public GameObject firstSelectedGameObject
         {

@@ -22,7 +22,7 @@ namespace UnityEngine.Headless
         {
             GameObject old = PointerOver;
             if (old == target) return;
-            PointerEventData data = new PointerEventData(EventSystem.current) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(EventSystem.current);
             Transform common = CommonParent(old, target);
             for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
                 ExecuteEvents.Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
@@ -46,7 +46,7 @@ namespace UnityEngine.Headless
             if (!IsShown(target)) return false;
             Hover(target);
             EventSystem system = EventSystem.current;
-            PointerEventData data = new PointerEventData(system) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(system);
             if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(target) != system.currentSelectedGameObject)
                 system.SetSelectedGameObject(null, data);
             GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));

@@ -56,11 +56,7 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public SliderEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
+        public SliderEvent onValueChanged => m_OnValueChanged;
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
