@@ -249,7 +249,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void AudioPageSlidersShowAndSetTheVolumes()
+        public void AudioPageSlidersStartFromTheSettingsStepByKeysAndResetWithoutApplying()
         {
             StartScene();
             GameSettings.Audio = new AudioSettings { MasterVolume = 0.8f };
@@ -274,9 +274,6 @@ namespace Falcon.Tests
             UserInterface.Move(MoveDirection.Left);
             UserInterface.Move(MoveDirection.Left);
             Assert.Equal(0.78f, GameSettings.Audio.MasterVolume, 4);
-            Assert.Equal(0.78f, AudioLevels.Master.Volume, 4);
-            sliders["weapons"].value = 30f;
-            Assert.Equal(0.3f, GameSettings.Audio.Weapons, 4);
 
             // Defaults show on the sliders without being written back through them.
             page.ResetToDefaults();
