@@ -24,6 +24,7 @@ namespace Host
                     Scenery.SetAsset(library, surface, new PhysicMaterial(surface));
                 return library;
             });
+            AircraftAssets.Register();
         }
     }
 }

@@ -151,9 +151,9 @@ namespace Falcon.UniversalAircraft
 		#endregion Game Difficulty Settings
 
 		public event Action<UniAircraft> OnAircraftDestroyed;
-		public FlightStats FlightStats;
+		public FlightStats FlightStats = new FlightStats();
 		public FlightInput FlightControls;
-		public WeaponInput WeaponControls;
+		public WeaponInput WeaponControls = new WeaponInput();
 		public UniAircraftData Data;
 
 		private List<WingDamage> destructibleWings = new List<WingDamage>();

@@ -35,8 +35,9 @@ namespace Falcon.UniversalAircraft
         public UniFlaps(float flapSpeed, List<FlapState> flapStates,  float cleanStallSpeedKt)
         {
             this.flapSpeed = flapSpeed;
-            // The caller's list is stored and then changed, since neutral is inserted into it. The
-            // same list must not be passed twice.
+            // A copy of the caller's list, with neutral inserted first; the caller's list (the
+            // shared aircraft data) stays as it is.
+            flapStates = new List<FlapState>(flapStates);
             this.flapStates = flapStates;
             var neutralFlaps = FlapState.GetNeutralState(cleanStallSpeedKt);
             flapStates.Insert(0, neutralFlaps);

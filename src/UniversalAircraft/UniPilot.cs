@@ -129,7 +129,7 @@ namespace Falcon.UniversalAircraft
             behaviors = new Behaviors(ownship);
         }
         public UniPilot(UniAircraft ownShip) 
-            : this(ownShip, ownShip.Data.DefaultTactics, PilotSkill.Veteran) { }
+            : this(ownShip, new PilotTactics(), PilotSkill.Veteran) { }
 
         #endregion
 

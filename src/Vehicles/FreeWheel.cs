@@ -282,8 +282,6 @@ namespace Falcon.Vehicles
                 transform.localEulerAngles = new Vector3(0f, turnAngle, 0f);
                 RotateWheel();
                 // The velocity comes from the position change, not from the rigidbody.
-                // lastPosition is updated only while the gear is extended, so the first step after
-                // extending sees the whole distance travelled while retracted.
                 WheelVelocity = (transform.position - lastPosition) / Time.fixedDeltaTime;
                 localVelocity = transform.InverseTransformDirection(WheelVelocity);
 
@@ -295,8 +293,8 @@ namespace Falcon.Vehicles
                 // All contributions are summed and applied at the suspension root, the point the
                 // tooltip calls most stable near the centre of mass.
                 rigid.AddForceAtPosition(totalForce, RootOffsetPoint);
-                lastPosition = transform.position;
             }
+            lastPosition = transform.position;
 
         }
 
@@ -338,6 +336,7 @@ namespace Falcon.Vehicles
 
         public void InitializeWheelWithData(Falcon.UniversalAircraft.UniLandingGearProperties gearData, Falcon.UniversalAircraft.UniWheelProperties wheelData)
         {
+            lastPosition = transform.position;
             useAnimation = wheelData.UseAnimation;
             GearUpAnimationName = gearData.GearUpAnimationName;
             retractTime = gearData.RetractTime;
