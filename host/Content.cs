@@ -15,6 +15,7 @@ namespace Host
         {
             Player.RegisterScene(GameScenes.G2GameEssentials, GameEssentials.Build);
             Player.RegisterScene(MapNames.ActionIsland, ActionIsland.Build);
+            Player.RegisterScene(GameScenes.G2FlightGame, FlightGameScene.Build);
 
             Player.RegisterResource("GameMaterials", () =>
             {

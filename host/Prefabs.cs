@@ -60,7 +60,7 @@ namespace Host
             return Furnish(selector);
         }
 
-        static BindingsHandler BindingsScreen() => Prefab(() =>
+        public static BindingsHandler BindingsScreen() => Prefab(() =>
         {
             BindingsHandler handler = Canvas("BindingsScreen").gameObject.AddComponent<BindingsHandler>();
             Set(handler, "mapper", Add<ControlMapper>("ControlMapper", handler.transform));

@@ -1,0 +1,118 @@
+// The scene "FlightGame", loaded over a map for each quick mission and arena session: the flight's flow
+// (FlightGame with its pause menu, rearm dialog, cameras and floating origin), the HUDs, the flight and mission
+// messages, the arena tickets, the blackout effect and the pause indicator.
+using Falcon;
+using Falcon.Audio;
+using Falcon.Game2;
+using Falcon.Game2.Arena2.UI;
+using Falcon.Game2.Cameras;
+using Falcon.Game2.UI;
+using Falcon.UI;
+using Falcon.World;
+using PhotoModeUI = Falcon.Game2.UI.PhotoModeUI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
+using static Host.Scenery;
+
+namespace Host
+{
+    internal static class FlightGameScene
+    {
+        public static void Build()
+        {
+            FlightGame game = Add<FlightGame>("FlightGame", null);
+            game.FloatingOrigin = Add<FloatingOrigin>("FloatingOrigin", null);
+            game.PauseMenu = BuildPauseMenu();
+            game.RearmRefuel = BuildRearmRefuelDialog();
+            Canvas eventLog = Canvas("EventLog");
+            game.Cameras = BuildCameras(eventLog);
+
+            foreach (FlightMessageType type in new[] { FlightMessageType.Flight, FlightMessageType.Mission })
+            {
+                FlightMessages2 messages = Add<FlightMessages2>(type + "Messages", eventLog.transform);
+                messages.Type = type;
+                Set(messages, "flightMessagePrefab", Prefab(() => Add<TextMeshProUGUI>("FlightMessage", null)));
+            }
+
+            Furnish(Add<GameScreenHUD>("GameScreenHUD", Canvas("GameScreenHUDCanvas").transform));
+            Furnish(Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform));
+            ArenaGameUI arena = Add<ArenaGameUI>("ArenaGameUI", Canvas("ArenaGameUICanvas").transform);
+            GameObject situation = Object("SituationBar", arena.transform);
+            Set(arena, "SituationBar", situation);
+            Furnish(arena, situation.transform);
+
+            VolumeProfile blackout = ScriptableObject.CreateInstance<VolumeProfile>();
+            blackout.Add<Vignette>();
+            blackout.Add<ColorAdjustments>();
+            GameObject effect = Object("GEffectVisual", null, typeof(Volume));
+            effect.GetComponent<Volume>().sharedProfile = blackout;
+            GEffectVisual visual = effect.AddComponent<GEffectVisual>();
+            visual.blackoutIDName = "Blackout";
+            Set(visual, "BlackoutVolume", effect.GetComponent<Volume>());
+
+            Furnish(Add<CornerPause>("CornerPause", Canvas("CornerPauseCanvas").transform));
+        }
+
+        static PauseMenu BuildPauseMenu()
+        {
+            PauseMenu menu = Canvas("PauseMenu").gameObject.AddComponent<PauseMenu>();
+            Transform root = Hidden(Object("PauseRoot", menu.transform).transform);
+            Transform dialog = Object("DialogParent", root).transform;
+            Set(menu, "PauseRoot", root.gameObject);
+            Set(menu, "DialogParent", dialog.gameObject);
+            Set(menu, "ModalConfirm", GameEssentials.ConfirmDialog("ModalConfirmDialog", menu.transform));
+            Set(menu, "SettingsMenuPrefab", Prefabs.SettingsMenu);
+            Set(menu, "BindingsMenuPrefab", Prefabs.BindingsScreen());
+            return Furnish(menu, dialog);
+        }
+
+        static RearmRefuelDialog BuildRearmRefuelDialog()
+        {
+            Canvas canvas = Canvas("RearmRefuel");
+            RearmRefuelDialog dialog = Hidden(Add<RearmRefuelDialog>("RearmRefuelDialog", canvas.transform));
+            Set(dialog, "ModalConfirm", GameEssentials.ConfirmDialog("RearmConfirmDialog", canvas.transform));
+            MultiSelectDialog select = Hidden(Add<MultiSelectDialog>("LoadoutSelectDialog", canvas.transform));
+            Set(select, "SelectButtonPrefab", Prefabs.ListButton("SelectButton"));
+            Set(dialog, "MultiSelect", Furnish(select));
+            return Furnish(dialog);
+        }
+
+        // The camera rig: a view per mode, the cockpit audio filter, photo mode's overlay and the camera texts.
+        static FalconCameraController BuildCameras(Canvas eventLog)
+        {
+            FalconCameraController cameras = Add<FalconCameraController>("Cameras", null);
+            CockpitAudioFiltering filtering = cameras.gameObject.AddComponent<CockpitAudioFiltering>();
+            filtering.cockpitIDName = "CockpitFiltering";
+            Set(cameras, "CockpitAudio", filtering);
+
+            FalconCockpitCamera cockpit = View<FalconCockpitCamera>("Cockpit", cameras.transform);
+            cockpit.Camera.tag = "CockpitCamera";
+            FalconChaseCam chase = View<FalconChaseCam>("Chase", cameras.transform);
+            FalconFlybyCamera flyby = View<FalconFlybyCamera>("Flyby", cameras.transform);
+            flyby.Shake = flyby.Camera.gameObject.AddComponent<CameraShake>();
+            FalconFreeCamera free = View<FalconFreeCamera>("FreeCam", cameras.transform);
+            Set(cameras, "Cockpit", cockpit);
+            Set(cameras, "Chase", chase);
+            Set(cameras, "Flyby", flyby);
+            Set(cameras, "FreeCam", free);
+
+            PhotoModeUI photo = Hidden(Add<PhotoModeUI>("PhotoModeUI", Canvas("PhotoModeCanvas").transform));
+            Set(cameras, "PhotoModeUI", Furnish(photo));
+            Set(cameras, "EventLog", eventLog);
+            return Furnish(cameras, Canvas("CameraTextCanvas", cameras.transform).transform);
+        }
+
+        // A view's object (off until its mode is chosen) with its camera and listener.
+        static T View<T>(string name, Transform parent) where T : Component
+        {
+            T view = Hidden(Add<T>(name, parent));
+            GameObject eye = Object("Camera", view.transform, typeof(Camera), typeof(FalconStudioListenerPro));
+            Set(view, "Camera", eye.GetComponent<Camera>());
+            Set(view, "Listener", eye.GetComponent<FalconStudioListenerPro>());
+            return view;
+        }
+    }
+}
