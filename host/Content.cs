@@ -15,6 +15,7 @@ namespace Host
         {
             Player.RegisterScene(GameScenes.G2GameEssentials, GameEssentials.Build);
             Player.RegisterScene(MapNames.ActionIsland, ActionIsland.Build);
+            Player.RegisterScene(GameScenes.DatabaseMode, DatabaseScene.Build);
 
             Player.RegisterResource("GameMaterials", () =>
             {
@@ -24,6 +25,7 @@ namespace Host
                     Scenery.SetAsset(library, surface, new PhysicMaterial(surface));
                 return library;
             });
+            UnitAssets.Register();
         }
     }
 }

@@ -34,8 +34,8 @@ namespace Falcon.Targeting
     public class Signature
     {
         public SignatureData Data;
-        public InterpolatedCurve RCSCurve { get; private set; }
-        public InterpolatedCurve IRCurve { get; private set; }
+        public InterpolatedCurve RCSCurve { get; private set; } = new InterpolatedCurve();
+        public InterpolatedCurve IRCurve { get; private set; } = new InterpolatedCurve();
         [Range(0f, 1f)] public float EngineThrottle;
         public bool IsEngineRunning;
         public bool IsEngineAfterburning;
@@ -46,7 +46,6 @@ namespace Falcon.Targeting
         {
             Data = data;
 
-            // RCSCurve and IRCurve have no initializer here and must be set before this runs.
             RCSCurve.Clear();
             foreach (SignaturePoint point in Data.Radar)
             {
