@@ -45,12 +45,23 @@ namespace Falcon.Tests
             Viewable viewable = database.loadedVehicle.GetComponent<Viewable>();
             Assert.Equal(4.86f + 5f, viewable.MinimumDistance, 3);
             Assert.Same(viewable.ViewTarget, database.DatabaseCamera.Track);
+            Assert.Equal(new Vector3(0f, 1.25f, 0f), viewable.ViewTarget.localPosition);
             Assert.Contains("Directory: Vehicle / APC / M113", UserInterface.Lines());
             Assert.Contains("ObjectName: m113", UserInterface.Lines());
             Assert.Equal("<b>Description</b>\nTracked armoured personnel carrier.", database.Description.text);
             Assert.Contains("HP: <pos=9.5em>100\n", Statistics());
             Assert.Contains("Max Speed: <pos=9.5em>54 kph\n", Statistics());
             Assert.DoesNotContain("Targeting", Statistics());
+
+            // The orbit camera sits on the unit and turns about it with the view actions, in degrees a second.
+            var orbit = database.DatabaseCamera;
+            Assert.True((orbit.transform.position - viewable.ViewTarget.position).magnitude < 0.01f);
+            float azimuth = orbit.TargetAzimuth;
+            Devices.SetAxis(82, 1f);
+            Player.RunSeconds(1f);
+            Devices.SetAxis(82, 0f);
+            Assert.Equal(azimuth + orbit.RotateSpeed, orbit.TargetAzimuth, 0);
+            Assert.Equal(-orbit.TargetZoom, orbit.Camera.localPosition.z, 1);
         }
 
         [Fact]
