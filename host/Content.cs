@@ -15,6 +15,7 @@ namespace Host
         {
             Player.RegisterScene(GameScenes.G2GameEssentials, GameEssentials.Build);
             Player.RegisterScene(MapNames.ActionIsland, ActionIsland.Build);
+            Player.RegisterScene(GameScenes.G2FlightGame, FlightGameScene.Build);
             Player.RegisterScene(GameScenes.DatabaseMode, DatabaseScene.Build);
 
             Player.RegisterResource("GameMaterials", () =>
@@ -25,6 +26,7 @@ namespace Host
                     Scenery.SetAsset(library, surface, new PhysicMaterial(surface));
                 return library;
             });
+            AircraftAssets.Register();
             UnitAssets.Register();
         }
     }
