@@ -13,6 +13,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_Live;
         [NonSerialized] internal bool m_EnableCalled;
         [NonSerialized] internal bool m_StartQueued;
+        [NonSerialized] internal bool m_Started;
 
         public GameObject gameObject => m_GameObject;
 

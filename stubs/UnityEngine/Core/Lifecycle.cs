@@ -181,7 +181,10 @@ namespace UnityEngine
                 s_StartQueue.Clear();
                 foreach (MonoBehaviour mb in batch)
                     if (!mb.m_Destroyed && mb.m_EnableCalled)
+                    {
+                        mb.m_Started = true;
                         Call(mb, Messages.For(mb.GetType()).Start);
+                    }
                     else if (!mb.m_Destroyed)
                         mb.m_StartQueued = false;
             }
@@ -194,7 +197,8 @@ namespace UnityEngine
             for (int i = 0; i < count && i < s_Enabled.Count; i++)
             {
                 MonoBehaviour mb = s_Enabled[i];
-                if (mb == null || !mb.m_EnableCalled || mb.m_Destroyed) continue;
+                // Start comes before the first update: one enabled in this frame's course waits for the next frame.
+                if (mb == null || !mb.m_EnableCalled || !mb.m_Started || mb.m_Destroyed) continue;
                 MethodInfo m = pick(Messages.For(mb.GetType()));
                 if (m != null) Call(mb, m);
             }
