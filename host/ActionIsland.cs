@@ -92,6 +92,7 @@ namespace Host
                 building.layer = LayerIDs.Building.ID;
                 building.transform.localPosition = new Vector3(i * 60f - 30f, 10f, 0f);
                 building.GetComponent<BoxCollider>().size = new Vector3(30f, 20f, 30f);
+                building.GetComponent<Target>().TargetType = TargetType.Structure;
                 Building b = building.GetComponent<Building>();
                 Set(b, "damage", building.GetComponent<Damageable>());
                 Set(b, "visualModel", Object("Model", building.transform));

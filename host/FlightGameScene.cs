@@ -99,8 +99,12 @@ namespace Host
             Set(cameras, "Flyby", flyby);
             Set(cameras, "FreeCam", free);
 
+            // Photo mode's status sits under the part it hides; the shutter flash covers the screen beside it.
             PhotoModeUI photo = Hidden(Add<PhotoModeUI>("PhotoModeUI", Canvas("PhotoModeCanvas").transform));
-            Set(cameras, "PhotoModeUI", Furnish(photo));
+            Set(photo, "Shutter", Add<Image>("Shutter", photo.transform));
+            GameObject shown = Object("UIParent", photo.transform);
+            Set(photo, "UIParent", shown);
+            Set(cameras, "PhotoModeUI", Furnish(photo, shown.transform));
             Set(cameras, "EventLog", eventLog);
             return Furnish(cameras, Canvas("CameraTextCanvas", cameras.transform).transform);
         }
