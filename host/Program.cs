@@ -43,8 +43,9 @@ namespace Host
                     Player.Frame();
                     break;
                 case "key":
-                    if (Enum.TryParse(arg, true, out KeyCode key)) Devices.PressKey(key);
-                    else output.WriteLine($"Unknown key '{arg}'.");
+                    if (!Enum.TryParse(arg, true, out KeyCode key)) output.WriteLine($"Unknown key '{arg}'.");
+                    else if (parts.Length > 2) Devices.SetKey(key, parts[2].Equals("down", StringComparison.OrdinalIgnoreCase));
+                    else Devices.PressKey(key);
                     Player.RunFrames(2);
                     break;
                 case "action":
@@ -63,7 +64,7 @@ namespace Host
                     Application.Quit();
                     break;
                 default:
-                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, key KEYCODE, action ID [VALUE], screen, quit.");
+                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, key KEYCODE [down|up], action ID [VALUE], screen, quit.");
                     break;
             }
         }
