@@ -67,9 +67,12 @@ namespace Host
             Set(aircraft.FireControl, "StoresManagement", aircraft.Stores);
             Set(aircraft.DamageEffectsByHP, "ownDamage", aircraft.Damage);
 
-            // The main wing lifts up; the fin, turned on its side, lifts sideways.
-            aircraft.HorizontalWing = Add<ReallySimpleWing>("HorizontalWing", root.transform);
-            aircraft.VerticalWing = Add<ReallySimpleWing>("VerticalWing", root.transform);
+            // The main wing lifts up at the centre of mass; the fin, turned on its side at the tail, lifts sideways
+            // and so turns the nose into the airflow. The aircraft moves each wing about its pivot.
+            aircraft.HorizontalWing = Add<ReallySimpleWing>("HorizontalWing", Object("WingPivot", root.transform).transform);
+            Transform tail = Object("TailPivot", root.transform).transform;
+            tail.localPosition = new Vector3(0f, 1f, -4f);
+            aircraft.VerticalWing = Add<ReallySimpleWing>("VerticalWing", tail);
             aircraft.VerticalWing.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
 
             aircraft.Dot = Add<ParticleSystem>("Dot", root.transform);
@@ -102,7 +105,7 @@ namespace Host
             pid.yawP = 2f; pid.yawI = 0f; pid.yawD = 0.2f;
             pid.rollP = 3f; pid.rollI = 0f; pid.rollD = 0.3f;
             pid.throttleP = 0.05f; pid.throttleI = 0.01f; pid.throttleD = 0f;
-            pid.formThrottleP = 0.02f; pid.formThrottleI = 0.001f; pid.formThrottleD = 0.01f;
+            pid.formThrottleP = 0.02f; pid.formThrottleI = 0f; pid.formThrottleD = 0.1f;
             return pid;
         }
 
