@@ -53,7 +53,8 @@ namespace Host
             visual.blackoutIDName = "Blackout";
             Set(visual, "BlackoutVolume", effect.GetComponent<Volume>());
 
-            Furnish(Add<CornerPause>("CornerPause", Canvas("CornerPauseCanvas").transform));
+            CornerPause pause = Furnish(Add<CornerPause>("CornerPause", Canvas("CornerPauseCanvas").transform));
+            ((Text)Get(pause, "pauseText")).text = "PAUSED";
         }
 
         static PauseMenu BuildPauseMenu()
