@@ -33,6 +33,34 @@ namespace Falcon.Tests
         public void Dispose() => Player.Reset();
 
         [Fact]
+        public void TheDatabaseOpensOnTheHarrierAndReturnsToTheMainMenu()
+        {
+            Assert.Equal(GameState.Database, GameLogic.Instance.LastLoadedMode);
+            Assert.Equal(0f, AudioLevels.External.Volume);
+            var shown = UserInterface.Lines();
+            Assert.Contains("Directory: FixedWing / Attacker / AV-8B Harrier II", shown);
+            Assert.Contains("PageCounter: 01/01", shown);
+            Assert.Equal(new[] { "AV-8B Harrier II", "F-5E Tiger II", "MiG-21bis" }, Listings());
+            Assert.Equal("av-8b harrier ii", database.ObjectName.text);
+            Assert.StartsWith("<b>Description</b>\nSingle-engine V/STOL", database.Description.text);
+            Assert.Contains("\n\n<b>Tactics</b>\nCarries bombs", database.Description.text);
+            Assert.Contains("Max Nozzle Angle:", Statistics());
+            Assert.Equal("AV8B", database.loadedAircraft.name);
+            Assert.True(database.loadedAircraft.ForceFrozen);
+            Assert.Equal(database.Positions.Aircraft.position, database.loadedAircraft.transform.position);
+            Assert.NotNull(database.loadedAircraft.GetComponent<Viewable>());
+
+            Assert.True(UserInterface.Click("ReturnToMenuButton"));
+            Assert.True(Player.RunUntil(() => UserInterface.Lines().Contains("[DatabaseButton] Database"), 10f));
+            Assert.False(SceneManager.GetSceneByName(GameScenes.DatabaseMode).isLoaded);
+            Assert.True(database == null);
+            Assert.Equal(1f, AudioLevels.External.Volume);
+            shown = UserInterface.Lines();
+            foreach (string button in new[] { "ArenaButton", "QuickBattleButton", "DatabaseButton", "SettingsButton", "QuitButton" })
+                Assert.Contains(shown, line => line.StartsWith($"[{button}]"));
+        }
+
+        [Fact]
         public void AVehicleStandsOnTheVehicleSpotWithItsStatistics()
         {
             Assert.True(UserInterface.Click("VehicleCategoryButton"));
