@@ -14,7 +14,7 @@ namespace Host
     internal static class DatabaseScene
     {
         // The filters each category's bar offers; "All" shows the whole category.
-        static readonly (string category, string label, string bar, string[] filters)[] Categories =
+        static readonly (string category, string label, string filtersField, string[] filters)[] Categories =
         {
             ("FixedWing", "Fixed Wing", "FixedWingFilters", new[] { "All", "Fighter", "Attacker", "Bomber" }),
             ("AirDefense", "Air Defense", "AirDefenseFilters", new[] { "All", "SAM", "AAA" }),
