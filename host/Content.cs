@@ -16,6 +16,7 @@ namespace Host
             Player.RegisterScene(GameScenes.G2GameEssentials, GameEssentials.Build);
             Player.RegisterScene(MapNames.ActionIsland, ActionIsland.Build);
             Player.RegisterScene(GameScenes.G2FlightGame, FlightGameScene.Build);
+            Player.RegisterScene(GameScenes.DatabaseMode, DatabaseScene.Build);
 
             Player.RegisterResource("GameMaterials", () =>
             {
@@ -26,6 +27,7 @@ namespace Host
                 return library;
             });
             AircraftAssets.Register();
+            UnitAssets.Register();
         }
     }
 }
