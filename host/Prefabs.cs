@@ -21,8 +21,13 @@ namespace Host
         {
             LoadingScreen screen = Canvas("LoadingScreen").gameObject.AddComponent<LoadingScreen>();
             Animation animation = screen.gameObject.AddComponent<Animation>();
-            animation.AddClip(new AnimationClip { name = "LoadingOpen", length = 0.5f }, "LoadingOpen");
-            animation.AddClip(new AnimationClip { name = "LoadingClose", length = 0.5f }, "LoadingClose");
+            // Opening shows the screen's canvas; closing hides it as the clip ends.
+            AnimationClip open = new AnimationClip { name = "LoadingOpen", length = 0.5f };
+            open.SetCurve("", typeof(Canvas), "m_Enabled", new AnimationCurve(new Keyframe(0f, 1f)));
+            AnimationClip close = new AnimationClip { name = "LoadingClose", length = 0.5f };
+            close.SetCurve("", typeof(Canvas), "m_Enabled", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.49f, 1f), new Keyframe(0.5f, 0f)));
+            animation.AddClip(open, open.name);
+            animation.AddClip(close, close.name);
             Set(screen, "Animation", animation);
             return Furnish(screen);
         });

@@ -35,6 +35,7 @@ namespace Falcon.Tests
             var shown = UserInterface.Lines();
             foreach (string button in new[] { "ArenaButton", "QuickBattleButton", "DatabaseButton", "SettingsButton", "QuitButton" })
                 Assert.Contains(shown, line => line.StartsWith($"[{button}]"));
+            Assert.DoesNotContain(shown, line => line.StartsWith("ProgressLabel"));
             Assert.Equal("ActionIsland", GameLogic.Instance.LoadedMap.MapName);
             foreach (string file in new[] { "Audio", "Gameplay", "Camera", "System", "Controls", "OneTime" })
                 Assert.True(File.Exists(Path.Combine(dataPath, "Settings", file + ".cfg")), file);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Animation, AnimationClip, Animator and RuntimeAnimatorController: nothing moves, but a
-// played clip runs for its length in game time, and animator parameters keep the values set.
+// played clip runs for its length in game time, sampling its curves of objects' active and enabled states after
+// Update, and animator parameters keep the values set.
 using System;
 using System.Collections.Generic;
 
@@ -7,7 +8,27 @@ namespace UnityEngine
 {
     public sealed class AnimationClip : Object
     {
+        internal readonly List<(string path, Type type, string property, AnimationCurve curve)> m_Curves =
+            new List<(string, Type, string, AnimationCurve)>();
+
         public float length { get; set; }
+
+        // Animates a property of the object at the path (below the Animation's object): "m_IsActive" of a
+        // GameObject or "m_Enabled" of a Behaviour, on above 0.5.
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) =>
+            m_Curves.Add((relativePath, type, propertyName, curve));
+
+        internal void Sample(GameObject root, float time)
+        {
+            foreach (var (path, type, property, curve) in m_Curves)
+            {
+                Transform target = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
+                if (target == null) continue;
+                bool on = curve.Evaluate(time) > 0.5f;
+                if (type == typeof(GameObject) && property == "m_IsActive") target.gameObject.SetActive(on);
+                else if (property == "m_Enabled" && target.GetComponent(type) is Behaviour b) b.enabled = on;
+            }
+        }
     }
 
     public sealed class Animation : Behaviour
@@ -16,6 +37,18 @@ namespace UnityEngine
         List<AnimationClip> m_Clips = new List<AnimationClip>();
         [NonSerialized] string m_Playing;
         [NonSerialized] float m_End;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => Headless.Player.AfterUpdate += () =>
+        {
+            foreach (Animation a in Lifecycle.Live<Animation>())
+                if (a.m_Playing != null && a.enabled)
+                {
+                    AnimationClip c = a.GetClip(a.m_Playing);
+                    c?.Sample(a.gameObject, Math.Min(c.length, c.length - (a.m_End - Time.time)));
+                    if (Time.time >= a.m_End) a.m_Playing = null;
+                }
+        };
 
         public AnimationClip clip { get; set; }
 
