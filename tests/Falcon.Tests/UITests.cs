@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
+using Falcon.Audio;
+using Falcon.Game2;
 using Falcon.Game2.UI;
 using Falcon.ShapesUI;
 using Falcon.UI;
@@ -26,20 +28,18 @@ namespace Falcon.Tests
             Wire(dialog, "Confirm", Control<Button>(root, "Confirm", out _));
             Wire(dialog, "Deny", Control<Button>(root, "Deny", out _));
 
-            UniTask<bool>.Awaiter answer = dialog.ShowDialog("Abandon the mission?", "Abandon", "Keep flying").GetAwaiter();
+            UniTask<bool> answer = dialog.ShowDialog("Abandon the mission?", "Abandon", "Keep flying");
             Player.RunFrames(5);
-            Assert.False(answer.IsCompleted);
+            Assert.False(answer.GetAwaiter().IsCompleted);
             Assert.Equal(new[] { "Title: Abandon the mission?", "[Confirm] Abandon", "[Deny] Keep flying" }, UserInterface.Lines());
             Assert.True(UserInterface.Click("Abandon"));
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.True(answer.GetResult());
+            Assert.True(Answer(answer));
             Assert.False(root.activeSelf);
 
             // The next question starts afresh: the earlier answer's listeners are gone.
-            answer = dialog.ShowDialog("Restart?", "Restart", "Cancel").GetAwaiter();
+            answer = dialog.ShowDialog("Restart?", "Restart", "Cancel");
             Assert.True(UserInterface.Click("Deny"));
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.False(answer.GetResult());
+            Assert.False(Answer(answer));
         }
 
         [Fact]
@@ -55,16 +55,15 @@ namespace Falcon.Tests
             Wire(dialog, "CloseButton", Control<Button>(root, "Close", out _));
             root.SetActive(true);
 
-            UniTask<bool>.Awaiter answer = dialog.RunDontShotDialog("Head tracking", "Recentre with F12.").GetAwaiter();
+            UniTask<bool> answer = dialog.RunDontShotDialog("Head tracking", "Recentre with F12.");
             UserInterface.Click("DontShow");
             UserInterface.Click("DontShow");
             UserInterface.Click("DontShow");
             Assert.True(toggle.isOn);
             Player.RunFrames(3);
-            Assert.False(answer.IsCompleted);
+            Assert.False(answer.GetAwaiter().IsCompleted);
             UserInterface.Click("Close");
-            Assert.True(Player.RunUntil(() => answer.IsCompleted, 1f));
-            Assert.True(answer.GetResult());
+            Assert.True(Answer(answer));
             Player.Frame();
             Assert.True(dialog == null);
         }
@@ -90,7 +89,7 @@ namespace Falcon.Tests
             Wire(dialog, "ItemsPerPage", 2);
 
             string[] aircraft = { "AV-8B", "F-16", "MiG-29", "Su-27", "Tornado" };
-            UniTask<string>.Awaiter pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            UniTask<string> pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16");
             Player.Frame();
             Assert.Contains("Page: 01/03", UserInterface.Lines());
             Assert.False(UserInterface.Click("Tornado"));
@@ -99,13 +98,11 @@ namespace Falcon.Tests
             Player.Frame();
             Assert.Contains("[Option(Clone)] Tornado", UserInterface.Lines());
             Assert.True(UserInterface.Click("Tornado"));
-            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
-            Assert.Equal("Tornado", pick.GetResult());
+            Assert.Equal("Tornado", Answer(pick));
 
-            pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16").GetAwaiter();
+            pick = dialog.ShowSelectionDialog("Aircraft", aircraft, "F-16");
             UserInterface.Click("Cancel");
-            Assert.True(Player.RunUntil(() => pick.IsCompleted, 1f));
-            Assert.Equal("F-16", pick.GetResult());
+            Assert.Equal("F-16", Answer(pick));
         }
 
         [Fact]
@@ -144,6 +141,42 @@ namespace Falcon.Tests
             Assert.Equal("Overwrite the save?", messageWhenDenied);
             Assert.True(box == null);
             Assert.Empty(UserInterface.Lines());
+        }
+
+        [Fact]
+        public void NewVersionDialogHidesBehindTheChangelogUntilItCloses()
+        {
+            StartScene();
+            GameSettings.OneTime = new OneTimeSettingsLocal { Version = "0.9" };
+            GameObject root = Inactive("NewVersion");
+            DialogNewVersion dialog = root.AddComponent<DialogNewVersion>();
+            Wire(dialog, "Canvas", root.GetComponent<Canvas>());
+            Wire(dialog, "Title", Text(root, "Title"));
+            Wire(dialog, "ViewChangeLogButton", Control<Button>(root, "ViewChangeLog", out _));
+            Wire(dialog, "ContinueButton", Control<Button>(root, "Continue", out _));
+            GameObject viewer = Inactive("Changelog");
+            DialogChangelog changelog = viewer.AddComponent<DialogChangelog>();
+            Wire(changelog, "Header", Text(viewer, "Header"));
+            Wire(changelog, "ChangelogText", Text(viewer, "Log"));
+            Wire(changelog, "ScrollView", viewer.AddComponent<ScrollRect>());
+            Wire(dialog, "ChangelogViewer", viewer);
+            root.SetActive(true);
+
+            dialog.OpenIfNecessary(false);
+            Assert.True(dialog.IsOpen);
+            Assert.Contains($"Title: NEW VERSION | <color=grey>0.9</color> => <color=white>v{Application.version}</color>", UserInterface.Lines());
+            Assert.True(UserInterface.Click("ViewChangeLog"));
+            Player.Frame();
+            List<string> shown = UserInterface.Lines();
+            Assert.Contains($"Header: Changelog Version {Application.version}", shown);
+            Assert.DoesNotContain(shown, line => line.StartsWith("Title:") || line.StartsWith("[Continue]"));
+            Assert.False(UserInterface.Click("Continue"));
+
+            viewer.SetActive(false);
+            Player.Frame();
+            Assert.False(dialog.IsOpen);
+            Assert.False(root.activeSelf);
+            Assert.True(root.GetComponent<Canvas>().enabled);
         }
 
         [Fact]
@@ -216,6 +249,40 @@ namespace Falcon.Tests
         }
 
         [Fact]
+        public void AudioPageSlidersStartFromTheSettingsStepByKeysAndResetWithoutApplying()
+        {
+            StartScene();
+            GameSettings.Audio = new AudioSettings { MasterVolume = 0.8f };
+            GameObject root = Inactive("AudioPage");
+            SettingsPageAudio page = root.AddComponent<SettingsPageAudio>();
+            Dictionary<string, Slider> sliders = new Dictionary<string, Slider>();
+            foreach (string name in new[] { "master", "cockpitFiltering", "explosions", "jetEngines", "vehicleEngines", "soundEffects", "weapons" })
+            {
+                Slider slider = Control<Slider>(root, name, out _);
+                slider.maxValue = 100f;
+                slider.wholeNumbers = true;
+                Wire(page, name, slider);
+                sliders[name] = slider;
+            }
+            root.SetActive(true);
+            Player.Frame();
+            Assert.Equal(80f, sliders["master"].value);
+            Assert.Equal(50f, sliders["jetEngines"].value);
+            Assert.Equal(0.8f, GameSettings.Audio.MasterVolume);
+
+            UserInterface.Select(sliders["master"].gameObject);
+            UserInterface.Move(MoveDirection.Left);
+            UserInterface.Move(MoveDirection.Left);
+            Assert.Equal(0.78f, GameSettings.Audio.MasterVolume, 4);
+
+            // Defaults show on the sliders without being written back through them.
+            page.ResetToDefaults();
+            Assert.Equal(100f, sliders["master"].value);
+            Assert.Equal(1f, GameSettings.Audio.MasterVolume);
+            Assert.Equal(0.78f, AudioLevels.Master.Volume, 4);
+        }
+
+        [Fact]
         public void ShapesSelectablesNavigateToTheirNeighbours()
         {
             StartScene();
@@ -235,6 +302,21 @@ namespace Falcon.Tests
             Assert.Same(items[2].gameObject, EventSystem.current.currentSelectedGameObject);
             UserInterface.Move(MoveDirection.Up);
             Assert.Same(items[2].gameObject, EventSystem.current.currentSelectedGameObject);
+        }
+
+        // The dialog's result, once it comes within a second of frames.
+        static T Answer<T>(UniTask<T> task)
+        {
+            T result = default;
+            bool done = false;
+            async UniTaskVoid Wait()
+            {
+                result = await task;
+                done = true;
+            }
+            Wait().Forget();
+            Assert.True(Player.RunUntil(() => done, 1f));
+            return result;
         }
 
         static void StartScene()

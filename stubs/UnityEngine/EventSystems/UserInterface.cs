@@ -22,7 +22,7 @@ namespace UnityEngine.Headless
         {
             GameObject old = PointerOver;
             if (old == target) return;
-            PointerEventData data = new PointerEventData(EventSystem.current) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(EventSystem.current);
             Transform common = CommonParent(old, target);
             for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
                 ExecuteEvents.Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
@@ -46,17 +46,17 @@ namespace UnityEngine.Headless
             if (!IsShown(target)) return false;
             Hover(target);
             EventSystem system = EventSystem.current;
-            PointerEventData data = new PointerEventData(system) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(system);
             if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(target) != system.currentSelectedGameObject)
                 system.SetSelectedGameObject(null, data);
             GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (pressed == null) pressed = clickHandler;
             ExecuteEvents.Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
-            if (pressed != clickHandler || !ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)))
-                return false;
-            Selectable control = clickHandler.GetComponent<Selectable>();
-            return control == null || control.IsInteractable();
+            // Whether the control takes the click is read before it: a click may disable the control it was on.
+            Selectable control = clickHandler != null ? clickHandler.GetComponent<Selectable>() : null;
+            bool taken = control == null || control.IsInteractable();
+            return pressed == clickHandler && ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)) && taken;
         }
 
         // Clicks the shown control of that name or else of that label, else the first active object of that name.
