@@ -82,7 +82,8 @@ namespace Host
         static StrategicTarget2 Base(string name, string displayName, Airfield2 airfield, int buildings)
         {
             StrategicTarget2 target = Add<StrategicTarget2>(name, null);
-            target.transform.position = airfield.transform.position + new Vector3(0f, 0f, 1500f);
+            // Beside the runway, whose spawn and rearm spot lie inside the base's radius.
+            target.transform.position = airfield.transform.TransformPoint(new Vector3(-250f, 0f, 150f));
             target.DisplayName = displayName;
             target.Airfield = airfield;
             target.VisualsPrefab = Visuals;

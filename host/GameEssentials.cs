@@ -104,6 +104,8 @@ namespace Host
             Furnish(menu, canvas.transform);
             foreach (string field in new[] { "FinishHeader", "FinishText", "FinishMainMenuButton", "FinishContinueFlyingButton" })
                 ((Component)Get(menu, field)).transform.SetParent(finish.transform, false);
+            Hidden((TextMeshProUGUI)Get(menu, "MissionCompleteText")).text = "MISSION COMPLETE";
+            Hidden((TextMeshProUGUI)Get(menu, "MissionFailText")).text = "MISSION FAILED";
             Set(arena, "MenuUI", menu);
             return arena;
         }

@@ -76,7 +76,8 @@ namespace Host
         static GameObject StoreModel(string name, float length, float diameter, bool motor)
         {
             GameObject model = Object(name, null);
-            Object("Body", model.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            Object("Body", model.transform, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial =
+                Resources.Load<Material>("Materials/" + name);
             foreach (string attach in new[] { "Attach", "AttachHardpoint" })
                 Object(attach, model.transform).transform.localPosition = new Vector3(0f, diameter * 0.5f, 0f);
             if (motor)

@@ -34,12 +34,11 @@ namespace Falcon.UniversalAircraft
 
         /// <summary>
         /// With more than one coalition target, picks another one and orbits close to it; otherwise
-        /// keeps the current target and widens the orbit. On first call Target is null, so a lone
-        /// target case returns null.
+        /// keeps the current target (on the first call, the lone one) and widens the orbit.
         /// </summary>
         private (StrategicTarget2, Vector3) GetNextCAPTarget()
         {
-            StrategicTarget2 newTarget = Target;
+            StrategicTarget2 newTarget = Target ?? StrategicTarget2.GetRandomTargetWithCoalition(Coalition, exclude: null);
             Vector3 newOffset;
 
             if (StrategicTarget2.GetCountOfTargetsWithCoalition(Coalition) > 1)
