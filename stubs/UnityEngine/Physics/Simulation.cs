@@ -64,11 +64,12 @@ namespace UnityEngine
 
         // Layers that do not meet (the project's collision matrix): parts that break off an aircraft and the
         // stores it carries start inside its colliders.
+        static readonly int s_Debris = LayerMask.NameToLayer("Debris"), s_Aircraft = LayerMask.NameToLayer("Aircraft"), s_Weapon = LayerMask.NameToLayer("Weapon");
+
         static bool LayersCollide(int x, int y)
         {
-            int debris = LayerMask.NameToLayer("Debris"), aircraft = LayerMask.NameToLayer("Aircraft"), weapon = LayerMask.NameToLayer("Weapon");
             bool Is(int a, int b) => (x == a && y == b) || (x == b && y == a);
-            return !(Is(debris, aircraft) || Is(debris, debris) || Is(weapon, aircraft));
+            return !(Is(s_Debris, s_Aircraft) || Is(s_Debris, s_Debris) || Is(s_Weapon, s_Aircraft));
         }
 
         internal static void Step(float dt)
@@ -76,6 +77,7 @@ namespace UnityEngine
             List<Rigidbody> bodies = new List<Rigidbody>();
             foreach (Component c in Lifecycle.Live(typeof(Rigidbody)))
                 if (c != null && !c.m_Destroyed) bodies.Add((Rigidbody)c);
+            if (bodies.Count == 0 && s_Touching.Count == 0) return;
 
             List<Entry> statics = new List<Entry>();
             Dictionary<Rigidbody, List<Entry>> byBody = new Dictionary<Rigidbody, List<Entry>>();
