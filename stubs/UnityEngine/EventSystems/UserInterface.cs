@@ -22,7 +22,7 @@ namespace UnityEngine.Headless
         {
             GameObject old = PointerOver;
             if (old == target) return;
-            PointerEventData data = new PointerEventData(EventSystem.current) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(EventSystem.current);
             Transform common = CommonParent(old, target);
             for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
                 ExecuteEvents.Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
@@ -43,29 +43,34 @@ namespace UnityEngine.Headless
         // releases and clicks. True when a click handler took the click (a control only while interactable).
         public static bool Click(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy) return false;
+            if (!IsShown(target)) return false;
             Hover(target);
             EventSystem system = EventSystem.current;
-            PointerEventData data = new PointerEventData(system) { pointerEnter = target };
+            PointerEventData data = new PointerEventData(system);
             if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(target) != system.currentSelectedGameObject)
                 system.SetSelectedGameObject(null, data);
             GameObject pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (pressed == null) pressed = clickHandler;
             ExecuteEvents.Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
-            if (pressed != clickHandler || !ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)))
-                return false;
-            Selectable control = clickHandler.GetComponent<Selectable>();
-            return control == null || control.IsInteractable();
+            // Whether the control takes the click is read before it: a click may disable the control it was on.
+            Selectable control = clickHandler != null ? clickHandler.GetComponent<Selectable>() : null;
+            bool taken = control == null || control.IsInteractable();
+            return pressed == clickHandler && ExecuteEvents.Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data)) && taken;
         }
 
-        // Clicks the shown control of that name, else the first active object of that name.
+        // Clicks the shown control of that name or else of that label, else the first active object of that name.
         public static bool Click(string name) => Click(Find(name));
 
         public static GameObject Find(string name)
         {
             foreach (Selectable s in Shown<Selectable>())
                 if (s.name == name) return s.gameObject;
+            foreach (Selectable s in Shown<Selectable>())
+            {
+                Graphic label = Label(s.gameObject);
+                if (label != null && TextOf(label) == name) return s.gameObject;
+            }
             return GameObject.Find(name);
         }
 
@@ -162,7 +167,16 @@ namespace UnityEngine.Headless
         static IEnumerable<T> Shown<T>() where T : Behaviour
         {
             foreach (T c in Lifecycle.Live<T>())
-                if (c.isActiveAndEnabled) yield return c;
+                if (c.isActiveAndEnabled && IsShown(c.gameObject)) yield return c;
+        }
+
+        // Active, and under no disabled canvas (a canvas draws and takes the pointer only while enabled).
+        static bool IsShown(GameObject go)
+        {
+            if (go == null || !go.activeInHierarchy) return false;
+            foreach (Canvas canvas in go.GetComponentsInParent<Canvas>())
+                if (!canvas.enabled) return false;
+            return true;
         }
     }
 }
