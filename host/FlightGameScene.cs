@@ -38,7 +38,11 @@ namespace Host
             }
 
             Furnish(Add<GameScreenHUD>("GameScreenHUD", Canvas("GameScreenHUDCanvas").transform));
-            Furnish(Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform));
+            // The aircraft HUD's texts are under its root canvas, which it hides outside the cockpit view.
+            GameAircraftHUD hud = Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform);
+            Canvas hudRoot = Canvas("RootCanvas", hud.transform);
+            Set(hud, "RootCanvas", hudRoot);
+            Furnish(hud, hudRoot.transform);
             ArenaGameUI arena = Add<ArenaGameUI>("ArenaGameUI", Canvas("ArenaGameUICanvas").transform);
             GameObject situation = Object("SituationBar", arena.transform);
             Set(arena, "SituationBar", situation);

@@ -129,6 +129,7 @@ namespace Falcon.Tests
             Transform runway = GameLogic.Instance.LoadedMap.GetAirfieldByMapName("EastField").transform;
             Assert.True(Vector3.Distance(runway.position, UniAircraft.Player.transform.position) < 200f);
             Assert.True(Shown("FlightMessage(Clone): Touched down at East Base"));
+            Assert.True(Shown("GunText: GUN 300"));
             Assert.False(Shown("[TakeOffButton] Take Off"));
 
             Press(OpenMenu);
@@ -148,6 +149,7 @@ namespace Falcon.Tests
             Player.RunSeconds(1f);
             Assert.True(Shown("[TakeOffButton] Take Off"));
             Assert.False(Shown("[ConfirmButton] Confirm"));
+            Assert.False(Shown("GunText: GUN 300"));
             Assert.Equal(10, Arena.PilotsAvailable);
         }
 
