@@ -287,6 +287,10 @@ namespace Falcon.Tests
             foreach (JVehicle vehicle in Formation(Coalition.Blue).Groups.SelectMany(group => group.Vehicles))
                 vehicle.transform.position = westBase.transform.position + new Vector3(0f, 0f, 100f);
 
+            // Its label on the map tells of the capture as it goes.
+            Assert.True(Player.RunUntil(() => westBase.IsBeingCaptured, 5f));
+            Player.Frame();
+            Assert.True(Shown($"NameText: West Base | Capturing {100 - westBase.Strength}% | "));
             Assert.True(Player.RunUntil(() => westBase.Coalition == Coalition.Blue, 10f));
             Assert.Equal("USA", westBase.Faction.Name);
             Assert.InRange(westBase.Strength, 90, 100);
