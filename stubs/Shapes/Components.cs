@@ -65,8 +65,6 @@ namespace Shapes
     {
         [SerializeField] Vector3[] m_Vertices = { new Vector3(-0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f), new Vector3(0.5f, -0.5f) };
 
-        public Vector3 GetQuadVertex(int index) => m_Vertices[index];
-
         public void SetQuadVertex(int index, Vector3 value)
         {
             if (index < 0 || index > 3) throw new IndexOutOfRangeException("Quad vertex index must be 0 to 3.");

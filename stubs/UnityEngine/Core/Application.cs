@@ -35,14 +35,9 @@ namespace UnityEngine
 
         public static string version => "1.0.0";
         public static string productName => "Falcon";
-        public static string companyName => "Falcon";
-        public static string unityVersion => "2021.3";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isBatchMode => true;
         public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
 
         internal static bool QuitRequested;

@@ -79,13 +79,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) Coroutines.Stop(routine);
-        }
-
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
-
         public static void print(object message) => Debug.Log(message);
     }
 }

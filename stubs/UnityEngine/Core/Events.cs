@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => m_Calls.Clear();
 
-        public int GetPersistentEventCount() => 0;
-
         internal void Add(Delegate call) => m_Calls.Add(call);
 
         internal void Remove(Delegate call)

@@ -80,7 +80,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public static void UnloadUnusedAssets() { }
     }
 
     public class ScriptableObject : Object

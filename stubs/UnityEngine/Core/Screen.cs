@@ -29,18 +29,9 @@ namespace UnityEngine
 
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
         public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
-
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {

@@ -15,10 +15,6 @@ namespace UnityEngine
         public static float fixedUnscaledTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => s_TimeScale > 0f ? fixedDeltaTime / s_TimeScale : fixedDeltaTime;
-        public static float smoothDeltaTime => deltaTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; internal set; }
         public static bool inFixedTimeStep { get; internal set; }
 

@@ -39,20 +39,6 @@ namespace UnityEngine
 
         public int childCount => m_Children.Count;
 
-        public Transform GetChild(int index) => m_Children[index];
-
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0;
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null) return;
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.m_Parent)
@@ -141,12 +127,6 @@ namespace UnityEngine
             m_Children = new List<Transform>();
             m_Parent = null;
             m_Destroyed = true;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_Children.ToArray())
-                child.SetParent(null, true);
         }
 
         static float Div(float a, float b) => Math.Abs(b) < 1e-12f ? a : a / b;
@@ -241,8 +221,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-
         public Vector3 TransformPoint(Vector3 position)
         {
             Vector3 p = m_LocalRotation * Vector3.Scale(position, m_LocalScale) + m_LocalPosition;
@@ -308,13 +286,6 @@ namespace UnityEngine
                 localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else
                 rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);

@@ -44,7 +44,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => Keys.Held(key);
         public static bool GetKeyDown(KeyCode key) => Keys.Down(key);
-        public static bool GetKeyUp(KeyCode key) => Keys.Up(key);
 
         public static bool GetMouseButton(int button) => Keys.Held(MouseKey(button));
         public static bool GetMouseButtonDown(int button) => Keys.Down(MouseKey(button));

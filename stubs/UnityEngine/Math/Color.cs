@@ -20,9 +20,6 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
@@ -79,22 +76,5 @@ namespace UnityEngine
             return $"{c.r:X2}{c.g:X2}{c.b:X2}";
         }
 
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
-        }
-
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = Color.white;
-            if (string.IsNullOrEmpty(htmlString)) return false;
-            string hex = htmlString.StartsWith("#") ? htmlString.Substring(1) : htmlString;
-            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint v))
-                return false;
-            if (hex.Length == 6) v = (v << 8) | 0xFF;
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            return true;
-        }
     }
 }

@@ -63,14 +63,6 @@ namespace UnityEngine
             return i;
         }
 
-        public void MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            AddKey(key);
-        }
-
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Count;
@@ -125,9 +117,6 @@ namespace UnityEngine
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
         public bool Equals(AnimationCurve other)
         {

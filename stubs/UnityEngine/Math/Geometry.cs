@@ -132,7 +132,6 @@ namespace UnityEngine
         public Vector3 normal => m_Normal;
         public float distance => m_Distance;
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
 
         public bool Raycast(Ray ray, out float enter)
         {
@@ -163,8 +162,6 @@ namespace UnityEngine
             "Map", "Sensors", "Countermeasure", null, null, null, null, null,
             null, null, null, null, null, null, null, null
         };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
 
         public static int NameToLayer(string layerName)
         {

@@ -52,16 +52,10 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
         public void SetColumn(int index, Vector4 column)
         {
             this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
         }
 
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
@@ -98,8 +92,6 @@ namespace UnityEngine
             return new Matrix4x4(new Vector4(r.x, r.y, r.z, 0f), new Vector4(u.x, u.y, u.z, 0f),
                 new Vector4(f.x, f.y, f.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
 
         // Perspective projection as the camera uses it (OpenGL clip space, camera looking down -z).
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
@@ -146,18 +138,6 @@ namespace UnityEngine
             m00 * v.x + m01 * v.y + m02 * v.z,
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
-        }
 
         public float determinant => Determinant(this);
 

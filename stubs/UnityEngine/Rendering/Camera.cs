@@ -11,7 +11,6 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         // Normalized viewport rectangle on the screen (or target texture).
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -28,8 +27,6 @@ namespace UnityEngine
             get => m_Aspect > 0f ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
             set => m_Aspect = value;
         }
-
-        public void ResetAspect() => m_Aspect = -1f;
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -60,8 +57,6 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-
-        public static int allCamerasCount => allCameras.Length;
 
         public static float VerticalToHorizontalFieldOfView(float verticalFieldOfView, float aspectRatio) =>
             2f * Mathf.Atan(Mathf.Tan(verticalFieldOfView * Mathf.Deg2Rad * 0.5f) * aspectRatio) * Mathf.Rad2Deg;

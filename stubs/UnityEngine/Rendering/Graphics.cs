@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public static int vSyncCount { get; set; } = 1;
 
-        public static int GetQualityLevel() => s_Level;
-
         public static void SetQualityLevel(int index) => s_Level = index;
     }
 

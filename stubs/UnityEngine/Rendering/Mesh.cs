@@ -15,15 +15,11 @@ namespace UnityEngine
 
         public Mesh() { }
 
-        public bool isReadable => true;
-
         public Vector3[] vertices
         {
             get => (Vector3[])m_Vertices.Clone();
             set { m_Vertices = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); RecalculateBounds(); }
         }
-
-        public int vertexCount => m_Vertices.Length;
 
         public Vector3[] normals
         {
@@ -74,10 +70,7 @@ namespace UnityEngine
             set => m_Bounds = value;
         }
 
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
 
         public void SetUVs(int channel, List<Vector2> uvs)
@@ -132,10 +125,5 @@ namespace UnityEngine
             m_Normals = n;
         }
 
-        public void RecalculateTangents() { }
-
-        public void MarkDynamic() { }
-
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }

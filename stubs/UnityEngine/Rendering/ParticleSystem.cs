@@ -63,8 +63,6 @@ namespace UnityEngine
             public bool playOnAwake { get => m_System.m_PlayOnAwake; set => m_System.m_PlayOnAwake = value; }
             public MinMaxCurve startLifetime { get => m_System.m_StartLifetime; set => m_System.m_StartLifetime = value; }
             public MinMaxGradient startColor { get => m_System.m_StartColor; set => m_System.m_StartColor = value; }
-            public float simulationSpeed { get => m_System.m_SimulationSpeed; set => m_System.m_SimulationSpeed = value; }
-            public int maxParticles { get => m_System.m_MaxParticles; set => m_System.m_MaxParticles = value; }
         }
 
         public struct EmissionModule
@@ -83,8 +81,7 @@ namespace UnityEngine
         bool m_PlayOnAwake = true;
         MinMaxCurve m_StartLifetime = 5f;
         MinMaxGradient m_StartColor = Color.white;
-        float m_SimulationSpeed = 1f;
-        int m_MaxParticles = 1000;
+        const int MaxParticles = 1000;
         bool m_EmissionEnabled = true;
         MinMaxCurve m_RateOverTime = 10f;
 
@@ -222,7 +219,7 @@ namespace UnityEngine
 
         void Spawn(int count)
         {
-            for (int i = 0; i < count && m_LifeLeft.Count < m_MaxParticles; i++)
+            for (int i = 0; i < count && m_LifeLeft.Count < MaxParticles; i++)
                 m_LifeLeft.Add(m_StartLifetime.Sample(s_Random));
         }
 
@@ -257,7 +254,7 @@ namespace UnityEngine
                 if (ps == null) continue;
                 ps.Sync();
                 if (ps.m_State != State.Playing) continue;
-                ps.Advance(Time.deltaTime * ps.m_SimulationSpeed);
+                ps.Advance(Time.deltaTime);
                 if (!ps.m_Emitting && ps.m_LifeLeft.Count == 0) ps.m_State = State.Stopped;
             }
         }

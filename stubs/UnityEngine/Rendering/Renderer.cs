@@ -174,7 +174,6 @@ namespace UnityEngine
     {
         LOD[] m_LODs = Array.Empty<LOD>();
 
-        public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])lods.Clone();
     }
 

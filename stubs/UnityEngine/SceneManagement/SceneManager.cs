@@ -23,7 +23,6 @@ namespace UnityEngine.SceneManagement
         public string name => m_Data?.name;
         public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public int rootCount => m_Data?.roots.Count ?? 0;
 
         public bool IsValid() => m_Data != null && !m_Data.unloaded;
 
