@@ -98,7 +98,7 @@ namespace Falcon.Audio
     /// </summary>
     void ShiftListenerInstantly(Vector3 offset)
     {
-        Position -= offset;
+        Position += offset;
     }
 
     void SetListenerLocation()
