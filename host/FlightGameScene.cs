@@ -38,7 +38,11 @@ namespace Host
             }
 
             Furnish(Add<GameScreenHUD>("GameScreenHUD", Canvas("GameScreenHUDCanvas").transform));
-            Furnish(Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform));
+            // The aircraft HUD's texts are under its root canvas, which it hides outside the cockpit view.
+            GameAircraftHUD hud = Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform);
+            Canvas hudRoot = Canvas("RootCanvas", hud.transform);
+            Set(hud, "RootCanvas", hudRoot);
+            Furnish(hud, hudRoot.transform);
             ArenaGameUI arena = Add<ArenaGameUI>("ArenaGameUI", Canvas("ArenaGameUICanvas").transform);
             GameObject situation = Object("SituationBar", arena.transform);
             Set(arena, "SituationBar", situation);
@@ -53,7 +57,8 @@ namespace Host
             visual.blackoutIDName = "Blackout";
             Set(visual, "BlackoutVolume", effect.GetComponent<Volume>());
 
-            Furnish(Add<CornerPause>("CornerPause", Canvas("CornerPauseCanvas").transform));
+            CornerPause pause = Furnish(Add<CornerPause>("CornerPause", Canvas("CornerPauseCanvas").transform));
+            ((Text)Get(pause, "pauseText")).text = "PAUSED";
         }
 
         static PauseMenu BuildPauseMenu()

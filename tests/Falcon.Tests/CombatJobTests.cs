@@ -28,8 +28,6 @@ namespace Falcon.Tests
         public CombatJobTests()
         {
             Player.Reset();
-            // The fights draw on the game's random numbers: the same draws on every run.
-            UnityEngine.Random.InitState(1);
             Host.Content.Register();
             Player.LoadFirstScene(Host.Content.FirstScene);
             Player.RunSeconds(3f);
