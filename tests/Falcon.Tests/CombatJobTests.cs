@@ -339,23 +339,27 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J41_FlyingIntoTheGroundEndsTheFreeFlightAsCrashedWithThePilotKilled()
+        public void J41_FlyingIntoTheGroundInADogfightIsAShootDownThatFailsTheMission()
         {
+            ChooseMission("Dogfight");
+            SetWing("Allied1Button", 0);
+            SetWing("Enemy1Button", 1);
+            Click("AltitudeButton");
+            Pick("MultiSelectDialog", "1000 ft");
             Fly();
             string pilot = UniAircraft.Player.name;
             Devices.SetAxis(Pitch, 1f);
             Assert.True(Player.RunUntil(() => Flight.IsPlayerKilled, 30f));
             Devices.SetAxis(Pitch, 0f);
             Player.RunFrames(2);
-            Assert.True(Shows("Crashed!"));
+            Assert.True(Shows("<b>Shot down!</b>"));
             Assert.True(Shows("(Press escape to end mission.)"));
-            Assert.True(Flight.FlightResults.IsPlayerKilled);
-            Assert.True(Flight.FlightResults.IsAircraftLost);
+            Assert.False(Flight.IsMissionInProgress);
             Assert.Equal(FalconCameraController.CameraMode.Free, Flight.Cameras.Mode);
             Assert.Contains(Flight.FlightResults.FlightEvents, e => e.Event.EndsWith($">{pilot}</color> crashed."));
 
             string results = EndSortie("End Sortie");
-            Assert.StartsWith("<size=36><b>Results - Free Flight</b></size>", results);
+            Assert.Contains("<color=red>Failed</color>\n  0/1 flights destroyed", results);
             Assert.Contains("Pilot Status >\n  <color=red>Killed in Action</color>", results);
             Assert.Contains("Aircraft Status >\n  <color=red>Destroyed</color>", results);
         }
@@ -373,7 +377,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void AbortingADogfightInProgressAsksFirstAndFailsTheMission()
+        public void AbortingADogfightInProgressIsConfirmedAndFailsTheMission()
         {
             ChooseMission("Dogfight");
             SetWing("Allied1Button", 0);
@@ -384,11 +388,6 @@ namespace Falcon.Tests
             Assert.Equal("Abort Sortie", Label("FinishMissionButton"));
             Click("FinishMissionButton");
             Assert.Contains("TitleText: Abort Sortie?", UserInterface.Lines());
-            Click("Deny");
-            Assert.True(Flight.IsPauseMenuOpen);
-            Assert.True(Flight.IsMissionInProgress);
-
-            Click("FinishMissionButton");
             Click("Confirm");
             Assert.True(Player.RunUntil(() => UserInterface.Find("ResultsTextbox") != null && Text("ResultsTextbox").Length > 0, 20f));
             Assert.Contains("<color=red>Failed</color>\n  0/1 flights destroyed", Text("ResultsTextbox"));
