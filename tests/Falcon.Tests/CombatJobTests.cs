@@ -270,7 +270,7 @@ namespace Falcon.Tests
             Player.RunFrames(3);
             Assert.True(Shows("AIM9 released"));
             Assert.Equal("AIM9 1", Text("WeaponText"));
-            Munition missile = Munition.LaunchedMunitions.Single();
+            Munition missile = UnityEngine.Object.FindObjectsOfType<Munition>().Single(m => m.IsLaunched);
             Assert.Null(missile.transform.parent);
             Vector3 launchedAt = missile.transform.position;
             Player.RunSeconds(1f);
