@@ -1,9 +1,8 @@
 // The Resources assets that an aircraft spawn loads: the unified aircraft prefab with its parts, the damageable
 // part, the gun and its round, the wheels, the AI autopilot gains, the aircraft models with the parts their data
-// files name, and the AV8B cockpit. Effects stay blank placeholders.
+// files name. Effects stay blank placeholders.
 using Falcon;
 using Falcon.Audio;
-using Falcon.Cockpits;
 using Falcon.Damage;
 using Falcon.Effects;
 using Falcon.Stores;
@@ -46,7 +45,6 @@ namespace Host
             Player.RegisterResource("Aircraft/AV8B", () => Model("AV8B", new Vector3(9.25f, 3.5f, 14.1f)));
             Player.RegisterResource("Aircraft/F5E", () => Model("F5E", new Vector3(8.13f, 4f, 14.4f)));
             Player.RegisterResource("Aircraft/Mig21bis", () => Model("Mig21bis", new Vector3(7.15f, 4.1f, 14.7f)));
-            Player.RegisterResource("Cockpits/AV8B", () => Add<Cockpit>("AV8B", null));
         }
 
         // The body every aircraft type is built on: its data fills in the model, numbers, engines, wheels and gun.

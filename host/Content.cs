@@ -28,6 +28,7 @@ namespace Host
             });
             AircraftAssets.Register();
             UnitAssets.Register();
+            SystemsAssets.Register();
         }
     }
 }

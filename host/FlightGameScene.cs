@@ -38,7 +38,12 @@ namespace Host
             }
 
             Furnish(Add<GameScreenHUD>("GameScreenHUD", Canvas("GameScreenHUDCanvas").transform));
-            Furnish(Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform));
+            GameAircraftHUD hud = Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform);
+            Canvas hudCanvas = Canvas("RootCanvas", hud.transform);
+            Set(hud, "RootCanvas", hudCanvas);
+            Furnish(hud, hudCanvas.transform);
+            foreach ((string field, string label) in new[] { ("GearText", "GEAR"), ("FlapsText", "FLAPS"), ("BrakeText", "BRAKE"), ("LockText", "LOCK"), ("FuelLowText", "FUEL LOW") })
+                ((TextMeshProUGUI)Get(hud, field)).text = label;
             ArenaGameUI arena = Add<ArenaGameUI>("ArenaGameUI", Canvas("ArenaGameUICanvas").transform);
             GameObject situation = Object("SituationBar", arena.transform);
             Set(arena, "SituationBar", situation);
@@ -89,8 +94,9 @@ namespace Host
             filtering.cockpitIDName = "CockpitFiltering";
             Set(cameras, "CockpitAudio", filtering);
 
+            // The cockpit view sees the world through its main camera and the cockpit through an overlay camera.
             FalconCockpitCamera cockpit = View<FalconCockpitCamera>("Cockpit", cameras.transform);
-            cockpit.Camera.tag = "CockpitCamera";
+            Add<Camera>("CockpitCamera", cockpit.Camera.transform).tag = "CockpitCamera";
             FalconChaseCam chase = View<FalconChaseCam>("Chase", cameras.transform);
             FalconFlybyCamera flyby = View<FalconFlybyCamera>("Flyby", cameras.transform);
             flyby.Shake = flyby.Camera.gameObject.AddComponent<CameraShake>();
@@ -111,6 +117,7 @@ namespace Host
         {
             T view = Hidden(Add<T>(name, parent));
             GameObject eye = Object("Camera", view.transform, typeof(Camera), typeof(FalconStudioListenerPro));
+            eye.tag = "MainCamera";
             Set(view, "Camera", eye.GetComponent<Camera>());
             Set(view, "Listener", eye.GetComponent<FalconStudioListenerPro>());
             return view;
