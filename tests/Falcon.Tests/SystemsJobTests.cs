@@ -150,7 +150,13 @@ namespace Falcon.Tests
             UniAircraft[] bandits = Spawn("USSR", "Mig21bis", 2, 3000f);
             Assert.True(Player.RunUntil(() => Aircraft.Radar.DetectedTargets.Count == 2, 1.5f));
             Player.Frame();
-            Assert.Equal(2, UnityEngine.Object.FindObjectOfType<GameScreenHUD>().RadarTracks.Count);
+            GameScreenHUD screen = UnityEngine.Object.FindObjectOfType<GameScreenHUD>();
+            Assert.Equal(2, screen.RadarTracks.Count);
+            // Their radars show on the warning receiver.
+            Assert.True(Player.RunUntil(() => Aircraft.ThreatWarning.Threats.Count == 2, 1.5f));
+            Player.Frame();
+            Assert.Equal(2, screen.RWRTracks.Count);
+            Assert.True(Shown("RWRRangeText: 3"));
             Assert.True(Shown("ModeText: RDR - SCAN"));
             Assert.True(Shown("TargetText: No Target"));
             Assert.True(Shown("RangeText: 3"), "auto range: the bandits are under 3 nm away");
@@ -366,6 +372,7 @@ namespace Falcon.Tests
             Assert.Equal("Heading: 000", Text("StatsHeadingText"));
             Assert.StartsWith("Airspeed: ", Text("StatsAirspeedText"));
             Assert.Equal("G: 1.00", Text("StatsGText"));
+            Assert.InRange(float.Parse(Text("StatsAltitudeText").Substring(10)) - Aircraft.FlightStats.AltitudeFeet, -20f, 20f);
             Assert.True(Vector3.Distance(Cameras.ActiveCamera.transform.position, Aircraft.transform.position) < 200f);
 
             Press(ChaseView);

@@ -706,7 +706,7 @@ namespace Falcon.Game2.Cameras
                 // Speed is shown in knots (metres per second times 1.94384, so 100 m/s shows as
                 // 194), and altitude in feet.
                 StatsAirspeedText.text = $"Set Speed: {FreeCam.Speed * 1.94384f:0.}";
-                StatsAltitudeText.text = $"Altitude: {FreeCam.transform.position.y * 3.28084f:0.}";
+                StatsAltitudeText.text = $"Altitude: {(FreeCam.transform.position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f:0.}";
                 // G is hidden for the free camera and shown again only for aircraft or munition
                 // targets.
                 StatsGText.gameObject.SetActive(false);
@@ -716,7 +716,7 @@ namespace Falcon.Game2.Cameras
                 StatsHeadingText.text = $"Heading: {ViewTarget.Transform.eulerAngles.y:000.}";
                 StatsAirspeedText.text = $"Airspeed: {ViewTarget.Speed * 1.94384f:0.}";
                 StatsGText.text = $"G: {ViewTarget.G:0.00}";
-                StatsAltitudeText.text = $"Altitude: {ViewTarget.Position.y * 3.28084f:0.}";
+                StatsAltitudeText.text = $"Altitude: {(ViewTarget.Position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f:0.}";
                 StatsGText.gameObject.SetActive(true);
             }
             else
