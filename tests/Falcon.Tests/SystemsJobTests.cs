@@ -383,11 +383,20 @@ namespace Falcon.Tests
             Press(ExternalView);
             Assert.Equal("External: <color=#5096FF>[USA] Kestrel 1 (Player)</color>", Text("CameraText"));
 
+            // A static flyby camera stands where the aircraft will pass and turns after it; a following one moves along.
             Press(FlybyStatic);
             Assert.Equal(FalconCameraController.CameraMode.Flyby, Cameras.Mode);
             Assert.Equal("Flyby Static: <color=#5096FF>[USA] Kestrel 1 (Player)</color>", Text("CameraText"));
+            Vector3 stand = Cameras.ActiveCamera.transform.position;
+            Player.RunSeconds(1f);
+            Transform eye = Cameras.ActiveCamera.transform;
+            Assert.True(Vector3.Distance(stand, eye.position) < 1f);
+            Assert.True(Vector3.Angle(eye.forward, Aircraft.transform.position - eye.position) < 10f);
             Press(FlybyFollow);
             Assert.Equal("Flyby Follow: <color=#5096FF>[USA] Kestrel 1 (Player)</color>", Text("CameraText"));
+            stand = eye.position;
+            Player.RunSeconds(1f);
+            Assert.True(Vector3.Distance(stand, eye.position) > 100f);
 
             // The free camera flies on its own controls.
             Press(FreeCamera);
