@@ -38,10 +38,11 @@ namespace Host
             }
 
             Furnish(Add<GameScreenHUD>("GameScreenHUD", Canvas("GameScreenHUDCanvas").transform));
+            // The aircraft HUD's texts are under its root canvas, which it hides outside the cockpit view.
             GameAircraftHUD hud = Add<GameAircraftHUD>("GameAircraftHUD", Canvas("GameAircraftHUDCanvas").transform);
-            Canvas hudCanvas = Canvas("RootCanvas", hud.transform);
-            Set(hud, "RootCanvas", hudCanvas);
-            Furnish(hud, hudCanvas.transform);
+            Canvas hudRoot = Canvas("RootCanvas", hud.transform);
+            Set(hud, "RootCanvas", hudRoot);
+            Furnish(hud, hudRoot.transform);
             foreach ((string field, string label) in new[] { ("GearText", "GEAR"), ("FlapsText", "FLAPS"), ("BrakeText", "BRAKE"), ("LockText", "LOCK"), ("FuelLowText", "FUEL LOW") })
                 ((TextMeshProUGUI)Get(hud, field)).text = label;
             ArenaGameUI arena = Add<ArenaGameUI>("ArenaGameUI", Canvas("ArenaGameUICanvas").transform);
