@@ -21,9 +21,10 @@ namespace Falcon.Tests
     // countermeasures, the HUD and cockpit instruments, flight messages with the kill log, and the camera views.
     public class SystemsJobTests : IDisposable
     {
-        const int ToggleBrakes = 54, NozzleLower = 10, OpenMenu = 57, QuickPause = 56, ThrottleMax = 111;
+        const int PitchAxis = 0, ToggleBrakes = 54, NozzleLower = 10, OpenMenu = 57, QuickPause = 56, ThrottleMax = 111;
         const int Lock = 100, Unlock = 101, Padlock = 103, Chaff = 107, Flares = 108, ChaffAndFlares = 109;
         const int CockpitView = 12, ExternalView = 13, ChaseView = 14, FlybyStatic = 15, FlybyFollow = 99, FreeCamera = 16, CameraForward = 93;
+        const int LookYaw = 82, Recenter = 84, ZoomIn = 112, QuickZoom = 116;
 
         readonly string dataPath = Application.persistentDataPath;
 
@@ -270,6 +271,13 @@ namespace Falcon.Tests
             Assert.Equal("<mspace=.55em>000", Text("MFDCruise.heading"));
             Assert.Equal("---", Text("MFDSTOVL.radarAltitude"));
 
+            // A pull shows in G on both HUDs.
+            Devices.SetAxis(PitchAxis, -1f);
+            Player.RunSeconds(1f);
+            Devices.SetAxis(PitchAxis, 0f);
+            Assert.True(Number("GText") > 2.5f, Text("GText"));
+            Assert.InRange(Number("HUD.G") - Number("GText"), -0.5f, 0.5f);
+
             // Full throttle and the nozzles lowered towards the vertical.
             Press(ThrottleMax);
             Devices.SetButton(NozzleLower, true);
@@ -415,6 +423,32 @@ namespace Falcon.Tests
             Assert.Equal(Aircraft.Viewable, Cameras.ViewTarget);
             Assert.Null(Text("CameraText"));
             Assert.Null(Text("StatsHeadingText"));
+        }
+
+        [Fact]
+        public void TheCockpitViewLooksAroundRecentersAndZooms()
+        {
+            Fly();
+            Camera eye = Cameras.ActiveCamera;
+            Devices.SetAxis(LookYaw, 1f);
+            Player.RunSeconds(0.5f);
+            Devices.SetAxis(LookYaw, 0f);
+            Player.RunSeconds(0.5f);
+            Assert.InRange(Vector3.SignedAngle(Aircraft.transform.forward, eye.transform.forward, Aircraft.transform.up), 45f, 90f);
+            Press(Recenter);
+            Player.RunSeconds(1f);
+            Assert.True(Vector3.Angle(Aircraft.transform.forward, eye.transform.forward) < 3f);
+
+            Assert.Equal(58.7f, eye.fieldOfView, 1);
+            Press(QuickZoom);
+            Player.RunSeconds(1f);
+            Assert.Equal(29.4f, eye.fieldOfView, 0);
+            Press(QuickZoom);
+            Devices.SetButton(ZoomIn, true);
+            Player.RunSeconds(0.5f);
+            Devices.SetButton(ZoomIn, false);
+            Player.RunSeconds(1f);
+            Assert.InRange(eye.fieldOfView, 42f, 45f);
         }
 
         [Fact]
