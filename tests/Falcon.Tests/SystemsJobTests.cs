@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using Falcon.Cockpits;
 using Falcon.Damage;
 using Falcon.Factions;
 using Falcon.Game2;
@@ -28,7 +27,7 @@ namespace Falcon.Tests
 
         readonly string dataPath = Application.persistentDataPath;
 
-        // Main menu, Quick Battle, Fly: free flight in the air over East Field, in the cockpit.
+        // From the start to the main menu and its Quick Battle page.
         public SystemsJobTests()
         {
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
@@ -41,6 +40,7 @@ namespace Falcon.Tests
             Player.RunSeconds(0.5f);
         }
 
+        // Fly a free flight from East Field (in the air unless told otherwise); it starts in the cockpit view.
         static void Fly(string startLocation = null)
         {
             if (startLocation != null)
