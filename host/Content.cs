@@ -29,6 +29,7 @@ namespace Host
             AircraftAssets.Register();
             UnitAssets.Register();
             ArenaAssets.Register();
+            SystemsAssets.Register();
             CombatAssets.Register();
         }
     }
