@@ -306,6 +306,9 @@ namespace Falcon.Tests
             Assert.False(Flight.IsPauseMenuOpen);
             Assert.True(GamePause.IsPaused);
             Assert.StartsWith("<b>Photo mode</b>", Text("statusBox"));
+            // The camera starts at the cockpit, at the aircraft's altitude above the sea (in feet).
+            int altitude = int.Parse(System.Text.RegularExpressions.Regex.Match(Text("statusBox"), @"Altitude: <pos=180>(-?\d+)").Groups[1].Value);
+            Assert.InRange(altitude, player.FlightStats.AltitudeFeet - 30f, player.FlightStats.AltitudeFeet + 30f);
             Vector3 frozenAt = player.transform.position;
             Player.RunSeconds(0.5f);
             Assert.Equal(frozenAt, player.transform.position);

@@ -130,7 +130,7 @@ namespace Falcon.Game2.Cameras
             {
                 // Photo stats take altitude in feet (metres times 3.28084, so 100 m shows as 328)
                 // and heading as the camera's yaw in whole degrees.
-                PhotoModeUI.UpdateStats(FreeCam.Camera.fieldOfView, Mathf.RoundToInt(FreeCam.Speed), Mathf.RoundToInt(FreeCam.Camera.transform.position.y * 3.28084f), Mathf.RoundToInt(FreeCam.Camera.transform.rotation.eulerAngles.y));
+                PhotoModeUI.UpdateStats(FreeCam.Camera.fieldOfView, Mathf.RoundToInt(FreeCam.Speed), Mathf.RoundToInt((FreeCam.Camera.transform.position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f), Mathf.RoundToInt(FreeCam.Camera.transform.rotation.eulerAngles.y));
                 return;
             }
             else
