@@ -101,7 +101,8 @@ namespace UnityEngine.Headless
             Lifecycle.ProcessDestroyQueue();
         }
 
-        // Back to a blank player: no scenes, no registrations, time at zero (tests start from here).
+        // Back to a blank player: no scenes, no registrations, time at zero, the random numbers from one seed
+        // (tests start from here and repeat).
         public static void Reset()
         {
             Resetting?.Invoke();
@@ -113,6 +114,7 @@ namespace UnityEngine.Headless
             Coroutines.Reset();
             Resources.Reset();
             Time.Reset();
+            Random.InitState(0);
             Application.QuitRequested = false;
         }
     }
