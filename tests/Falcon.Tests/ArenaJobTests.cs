@@ -16,30 +16,17 @@ namespace Falcon.Tests
 {
     // The arena mission "Island" from the main menu: its menu, bases, ground forces and patrol, sorties from the
     // home base with their results, rearming on the ground, the capture of the enemy base, and the way back.
-    public class ArenaJobTests : IDisposable
+    public class ArenaJobTests : GameStartTest
     {
         const int OpenMenu = 57, NextWeapon = 71, FireGun = 58, ThrottleUp = 3, ThrottleZero = 110, ThrottleMax = 111,
             NozzleAxis = 11, Brakes = 53;
 
-        readonly string dataPath = Application.persistentDataPath;
-
         public ArenaJobTests()
         {
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
-            Assert.True(Player.RunUntil(() => GameLogic.Instance.IsMapLoaded, 10f));
-            Player.RunSeconds(1f);
+            ToMainMenu();
             Assert.True(UserInterface.Click("ArenaButton"));
             Assert.True(Player.RunUntil(() => Arena.IsArenaRunning, 10f));
             Player.RunSeconds(1.5f);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
         static ArenaGame Arena => ArenaGame.Instance;

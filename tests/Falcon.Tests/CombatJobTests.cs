@@ -21,20 +21,15 @@ namespace Falcon.Tests
 {
     // The combat jobs from the program's start: the dogfight and strike quick missions with their option panels,
     // the weapons, photo mode and the player's death, up to the results over the main menu.
-    public class CombatJobTests : IDisposable
+    public class CombatJobTests : GameStartTest
     {
         const int FireGun = 58, ReleaseWeapon = 59, NextWeapon = 71, LockTarget = 100, OpenMenu = 57, Pitch = 0;
 
         public CombatJobTests()
         {
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
             Player.RunSeconds(3f);
             Click("QuickBattleButton");
         }
-
-        public void Dispose() => Player.Reset();
 
         static void Click(string name)
         {

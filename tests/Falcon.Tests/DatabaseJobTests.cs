@@ -14,23 +14,17 @@ namespace Falcon.Tests
 {
     // The database from the main menu: categories, filters, the unit list, each kind of unit on its stand with its
     // statistics and description, and the way back to the menu.
-    public class DatabaseJobTests : IDisposable
+    public class DatabaseJobTests : GameStartTest
     {
         DatabaseMode database;
 
         public DatabaseJobTests()
         {
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
-            Assert.True(Player.RunUntil(() => GameLogic.Instance.IsMapLoaded, 10f));
-            Player.RunSeconds(1f);
+            ToMainMenu();
             Assert.True(UserInterface.Click("DatabaseButton"));
             Assert.True(Player.RunUntil(() => (database = UnityEngine.Object.FindObjectOfType<DatabaseMode>()) != null && database.Positions != null, 10f));
             Player.RunSeconds(1f);
         }
-
-        public void Dispose() => Player.Reset();
 
         [Fact]
         public void TheDatabaseOpensOnTheHarrierAndReturnsToTheMainMenu()

@@ -12,26 +12,13 @@ namespace Falcon.Tests
 {
     // Quick mission free flight from the program's start: the builder, the flight over ActionIsland, the pause
     // menu and the results back to the main menu; and the AI autopilot that flies the other aircraft.
-    public class FlightJobTests : IDisposable
+    public class FlightJobTests : GameStartTest
     {
         const int PitchAxis = 0, ThrottleMax = 111, OpenMenu = 57;
 
-        readonly string dataPath = Application.persistentDataPath;
-
         public FlightJobTests()
         {
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
-            Assert.True(Player.RunUntil(() => GameLogic.Instance.IsMapLoaded, 10f));
-            Player.RunSeconds(1f);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+            ToMainMenu();
         }
 
         static bool Shown(string line) => UserInterface.Lines().Contains(line);

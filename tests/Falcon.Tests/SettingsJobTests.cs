@@ -13,29 +13,17 @@ using Xunit;
 namespace Falcon.Tests
 {
     // The settings menu from the main menu, its pages, and the dialogs of a first start, as the host runs them.
-    public class SettingsJobTests : IDisposable
+    public class SettingsJobTests : GameStartTest
     {
-        readonly string dataPath = Application.persistentDataPath;
-
         public SettingsJobTests()
         {
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-            Start();
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        }
-
-        static void Start()
-        {
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
             Player.RunSeconds(3f);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
         }
 
         // A click, then the frames a page needs to start.
@@ -171,7 +159,8 @@ namespace Falcon.Tests
             Assert.False((bool)Saved("OneTime")["showHeadTrackingSetup"]);
             Assert.True((bool)Saved("System")["UseHeadTracking"]);
 
-            Start();
+            StartGame();
+            Player.RunSeconds(3f);
             var shown = UserInterface.Lines();
             Assert.Contains(shown, line => line.StartsWith("[ArenaButton]"));
             Assert.DoesNotContain(shown, line => line.StartsWith("Title: NEW VERSION") || line.StartsWith("[MKBButton]") || line.StartsWith("[YesButton]"));

@@ -8,24 +8,8 @@ using Xunit;
 namespace Falcon.Tests
 {
     // The start as the host runs it: the first scene, the menu map, the main menu and the settings on disk.
-    public class StartTests : IDisposable
+    public class StartTests : GameStartTest
     {
-        readonly string dataPath = Application.persistentDataPath;
-
-        public StartTests()
-        {
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void TheGameStartsIntoTheMainMenuOverTheMenuMap()
         {

@@ -18,24 +18,17 @@ namespace Falcon.Tests
 {
     // The systems of a quick-mission free flight from the program's start: the quick pause, radar and locking,
     // countermeasures, the HUD and cockpit instruments, flight messages with the kill log, and the camera views.
-    public class SystemsJobTests : IDisposable
+    public class SystemsJobTests : GameStartTest
     {
         const int PitchAxis = 0, ToggleBrakes = 54, NozzleLower = 10, OpenMenu = 57, QuickPause = 56, ThrottleMax = 111;
         const int Lock = 100, Unlock = 101, Padlock = 103, Chaff = 107, Flares = 108, ChaffAndFlares = 109;
         const int CockpitView = 12, ExternalView = 13, ChaseView = 14, FlybyStatic = 15, FlybyFollow = 99, FreeCamera = 16, CameraForward = 93;
         const int LookYaw = 82, Recenter = 84, ZoomIn = 112, QuickZoom = 116;
 
-        readonly string dataPath = Application.persistentDataPath;
-
         // From the start to the main menu and its Quick Battle page.
         public SystemsJobTests()
         {
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-            Player.Reset();
-            Host.Content.Register();
-            Player.LoadFirstScene(Host.Content.FirstScene);
-            Assert.True(Player.RunUntil(() => GameLogic.Instance.IsMapLoaded, 10f));
-            Player.RunSeconds(1f);
+            ToMainMenu();
             Assert.True(UserInterface.Click("QuickBattleButton"));
             Player.RunSeconds(0.5f);
         }
@@ -53,15 +46,6 @@ namespace Falcon.Tests
             Assert.True(UserInterface.Click("FlyButton"));
             Assert.True(Player.RunUntil(() => FlightGame.Instance != null && FlightGame.Instance.IsMissionInProgress, 10f));
             Player.RunSeconds(0.5f);
-        }
-
-        // The floating origin's offset is static and outlives a reset: the world is put back first, as ending a
-        // flight does.
-        public void Dispose()
-        {
-            FlightGame.Instance?.FloatingOrigin.ResetOrigin();
-            Player.Reset();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
         static UniAircraft Aircraft => UniAircraft.Player;
