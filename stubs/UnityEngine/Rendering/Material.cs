@@ -129,25 +129,8 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => m_Properties.GetTexture(nameID);
     }
 
+    // Per-draw properties for Graphics.DrawMeshInstanced, which draws nothing here.
     public sealed class MaterialPropertyBlock
     {
-        readonly PropertySheet m_Properties = new PropertySheet();
-
-        public void Clear() => m_Properties.Clear();
-
-        public void SetFloat(string name, float value) => m_Properties.SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => m_Properties.SetFloat(nameID, value);
-        public float GetFloat(string name) => m_Properties.GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Properties.GetFloat(nameID);
-
-        public void SetColor(string name, Color value) => m_Properties.SetVector(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => m_Properties.SetVector(nameID, value);
-        public Color GetColor(string name) => m_Properties.GetVector(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => m_Properties.GetVector(nameID);
-
-        public void SetVector(string name, Vector4 value) => m_Properties.SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Properties.SetVector(nameID, value);
-        public Vector4 GetVector(string name) => m_Properties.GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Properties.GetVector(nameID);
     }
 }
