@@ -42,6 +42,13 @@ namespace Host
                         output.WriteLine($"No active button named '{arg}'.");
                     Player.Frame();
                     break;
+                case "set":
+                    string[] nameValue = command.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+                    string value = nameValue.Length > 2 ? nameValue[2].Trim() : "";
+                    if (!UserInterface.Set(arg, value))
+                        output.WriteLine($"No shown slider or dropdown named '{arg}' takes '{value}'.");
+                    Player.Frame();
+                    break;
                 case "key":
                     if (!Enum.TryParse(arg, true, out KeyCode key)) output.WriteLine($"Unknown key '{arg}'.");
                     else if (parts.Length > 2) Devices.SetKey(key, parts[2].Equals("down", StringComparison.OrdinalIgnoreCase));
@@ -64,7 +71,7 @@ namespace Host
                     Application.Quit();
                     break;
                 default:
-                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, key KEYCODE [down|up], action ID [VALUE], screen, quit.");
+                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, set NAME VALUE, key KEYCODE [down|up], action ID [VALUE], screen, quit.");
                     break;
             }
         }

@@ -4,7 +4,6 @@ using Falcon.Audio;
 using Falcon.Game2;
 using Falcon.UI;
 using Newtonsoft.Json.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Headless;
 using UnityEngine.UI;
@@ -76,7 +75,11 @@ namespace Falcon.Tests
         public void J22_AudioSliderSetsTheBusVolumeAndIsSavedOnClose()
         {
             OpenSettings("audioButton");
-            Control<Slider>("master").value = 40;
+            StringWriter output = new StringWriter();
+            Host.Program.Run("set master 40", output);
+            Host.Program.Run("set nothing 5", output);
+            Assert.Equal("No shown slider or dropdown named 'nothing' takes '5'.", output.ToString().Trim());
+            Assert.Contains("[master]  = 40", UserInterface.Lines());
 
             Assert.Equal(0.4f, GameSettings.Audio.MasterVolume, 3);
             Assert.Equal(0.4f, AudioLevels.Master.Volume, 3);
@@ -109,7 +112,7 @@ namespace Falcon.Tests
         {
             OpenSettings(null);
             Assert.Contains("FullscreenSelector: Borderless Window", UserInterface.Lines());
-            Control<TMP_Dropdown>("ResolutionDropdown").value = 2;
+            Host.Program.Run("set ResolutionDropdown 1280x720", Console.Out);
             Click("FullscreenSelectorRight");
             Click("VSyncSelectorRight");
             Assert.Equal(1, QualitySettings.vSyncCount);

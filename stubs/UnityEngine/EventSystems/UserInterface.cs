@@ -2,6 +2,7 @@
 // sent through the current event system, and the list of what the screen shows.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -72,6 +73,29 @@ namespace UnityEngine.Headless
                 if (label != null && TextOf(label) == name) return s.gameObject;
             }
             return GameObject.Find(name);
+        }
+
+        // A drag of the shown slider of that name to the number, or a pick of the shown dropdown's entry (its label,
+        // or its index), as the control's own change does it. False when no shown control of that name takes it.
+        public static bool Set(string name, string value)
+        {
+            foreach (Selectable s in Shown<Selectable>())
+            {
+                if (s.name != name || !s.IsInteractable()) continue;
+                if (s is Slider slider && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number))
+                {
+                    slider.value = number;
+                    return true;
+                }
+                if (s is TMP_Dropdown dropdown)
+                {
+                    int index = dropdown.options.FindIndex(option => option.text == value);
+                    if (index < 0 && (!int.TryParse(value, out index) || index < 0 || index >= dropdown.options.Count)) return false;
+                    dropdown.value = index;
+                    return true;
+                }
+            }
+            return false;
         }
 
         // Selects the object in the current event system (null: nothing).
