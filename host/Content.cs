@@ -17,6 +17,7 @@ namespace Host
             Player.RegisterScene(MapNames.ActionIsland, ActionIsland.Build);
             Player.RegisterScene(GameScenes.G2FlightGame, FlightGameScene.Build);
             Player.RegisterScene(GameScenes.DatabaseMode, DatabaseScene.Build);
+            DevScenes.Register();
 
             Player.RegisterResource("GameMaterials", () =>
             {

@@ -3,6 +3,7 @@
 // messages, the arena tickets, the blackout effect and the pause indicator.
 using Falcon;
 using Falcon.Audio;
+using Falcon.Cockpits;
 using Falcon.Game2;
 using Falcon.Game2.Arena2.UI;
 using Falcon.Game2.Cameras;
@@ -88,7 +89,7 @@ namespace Host
         }
 
         // The camera rig: a view per mode, the cockpit audio filter, photo mode's overlay and the camera texts.
-        static FalconCameraController BuildCameras(Canvas eventLog)
+        internal static FalconCameraController BuildCameras(Canvas eventLog)
         {
             FalconCameraController cameras = Add<FalconCameraController>("Cameras", null);
             CockpitAudioFiltering filtering = cameras.gameObject.AddComponent<CockpitAudioFiltering>();
@@ -98,6 +99,8 @@ namespace Host
             // The cockpit view sees the world through its main camera and the cockpit through an overlay camera.
             FalconCockpitCamera cockpit = View<FalconCockpitCamera>("Cockpit", cameras.transform);
             Add<Camera>("CockpitCamera", cockpit.Camera.transform).tag = "CockpitCamera";
+            // An aircraft whose data names no cockpit gets a blank one.
+            cockpit.DefaultCockpit = Prefab(() => Add<Cockpit>("DefaultCockpit", null));
             FalconChaseCam chase = View<FalconChaseCam>("Chase", cameras.transform);
             FalconFlybyCamera flyby = View<FalconFlybyCamera>("Flyby", cameras.transform);
             flyby.Shake = flyby.Camera.gameObject.AddComponent<CameraShake>();

@@ -64,6 +64,10 @@ namespace Host
                     else output.WriteLine($"Unknown action '{arg}'.");
                     Player.RunFrames(2);
                     break;
+                case "load":
+                    if (arg == null) output.WriteLine("Dev scenes: " + string.Join(", ", DevScenes.Names));
+                    else if (!DevScenes.Load(arg)) output.WriteLine($"No dev scene named '{arg}'. Dev scenes: {string.Join(", ", DevScenes.Names)}.");
+                    break;
                 case "screen":
                     foreach (string shown in UserInterface.Lines()) output.WriteLine(shown);
                     break;
@@ -71,7 +75,7 @@ namespace Host
                     Application.Quit();
                     break;
                 default:
-                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, set NAME VALUE, key KEYCODE [down|up], action ID [VALUE], screen, quit.");
+                    output.WriteLine($"Unknown command '{parts[0]}'. Commands: wait SECONDS, click NAME, set NAME VALUE, key KEYCODE [down|up], action ID [VALUE], load [SCENE], screen, quit.");
                     break;
             }
         }
