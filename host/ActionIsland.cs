@@ -113,7 +113,7 @@ namespace Host
             return visual;
         });
 
-        static Transform Spot(string name, Transform parent, Vector3 localPosition, float heading)
+        internal static Transform Spot(string name, Transform parent, Vector3 localPosition, float heading)
         {
             Transform spot = Object(name, parent).transform;
             spot.localPosition = localPosition;

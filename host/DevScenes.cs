@@ -13,6 +13,7 @@ using Falcon.Vehicles.Testing;
 using Falcon.Weapons;
 using Falcon.World;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Headless;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -57,8 +58,8 @@ namespace Host
             tester.EnemySpawnData.Name = "Anna";
             tester.EnemySpawnData.Faction = "USSR";
             tester.EnemySpawnData.Aircraft = "Mig21bis";
-            tester.PlayerSpawn = Spot("PlayerSpawn", new Vector3(0f, 1000f, -3000f), 0f);
-            tester.EnemySpawn = Spot("EnemySpawn", new Vector3(0f, 1000f, 3000f), 180f);
+            tester.PlayerSpawn = ActionIsland.Spot("PlayerSpawn", null, new Vector3(0f, 1000f, -3000f), 0f);
+            tester.EnemySpawn = ActionIsland.Spot("EnemySpawn", null, new Vector3(0f, 1000f, 3000f), 180f);
         }
 
         // In a flight: a gun that fires from the view while action 58 or LeftControl is held, a warhead that Space
@@ -88,10 +89,10 @@ namespace Host
             Canvas buttons = Canvas("DevButtons");
             GameEssentials.Button("SpawnGroupButton", buttons.transform).onClick.AddListener(formations.SpawnGroup);
             GameEssentials.Button("SpawnFormationButton", buttons.transform).onClick.AddListener(formations.SpawnFormation);
-            foreach (var explode in new (string, Action)[] { ("ExplodeManual", explosions.ExplodeManual), ("Explode0", explosions.Explode0),
+            foreach (var explode in new (string, UnityAction)[] { ("ExplodeManual", explosions.ExplodeManual), ("Explode0", explosions.Explode0),
                 ("Explode100", explosions.Explode100), ("Explode200", explosions.Explode200), ("Explode500", explosions.Explode500),
                 ("Explode1000", explosions.Explode1000), ("Explode2000", explosions.Explode2000), ("Explode5000", explosions.Explode5000) })
-                GameEssentials.Button(explode.Item1 + "Button", buttons.transform).onClick.AddListener(() => explode.Item2());
+                GameEssentials.Button(explode.Item1 + "Button", buttons.transform).onClick.AddListener(explode.Item2);
         }
 
         // The controller maps in the log, the frame rate, H reloads the active scene, and the small helpers.
@@ -106,13 +107,6 @@ namespace Host
             Add<GenericMover>("GenericMover", null).Rotate = new Vector3(0f, 90f, 0f);
             Object("SetPhysicsSpeed", null, typeof(Rigidbody), typeof(SetPhysicsSpeed)).GetComponent<SetPhysicsSpeed>().velocity = Vector3.forward;
             Add<DontDestroyOnLoad>("DontDestroyOnLoad", null);
-        }
-
-        static Transform Spot(string name, Vector3 position, float heading)
-        {
-            Transform spot = Object(name, null).transform;
-            spot.SetPositionAndRotation(position, Quaternion.Euler(0f, heading, 0f));
-            return spot;
         }
     }
 }
