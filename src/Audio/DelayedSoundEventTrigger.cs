@@ -36,7 +36,7 @@ namespace Falcon.Audio
         // Update is called once per frame
         void Update()
         {
-            if (WasTriggered)
+            if (!WasStarted || WasTriggered)
                 return;
 
             Vector3 cameraPosition = FalconStudioListenerPro.Instance.Position;
