@@ -117,13 +117,14 @@ namespace Falcon.Audio
         {
             RuntimeManager.SetListenerLocation(ListenerNumber, VirtualCamera, rigidBody);
             Velocity = rigidBody.velocity;
+            Position = VirtualCamera.transform.position;
         }
         else // Get the velocity manually
         {
             var pos = VirtualCamera.transform.position;
-            // Displacement over the unscaled step. Moving 2 m in 0.02 s gives 100 m/s. Position is
-            // only refreshed on this branch.
-            var velocity = ((pos - Position) / Time.unscaledDeltaTime);
+            // Displacement over the fixed step. Moving 2 m in 0.02 s gives 100 m/s. Position is
+            // refreshed on both branches.
+            var velocity = ((pos - Position) / Time.fixedDeltaTime);
             RuntimeManager.SetListenerLocationAndVelocity(ListenerNumber, VirtualCamera.transform, velocity);
 
             Position = pos;
