@@ -51,7 +51,7 @@ namespace Falcon.Audio
         public void ShiftOrigin(Vector3 offset)
         {
             ListenPosition += offset;
-            Set3DAttributes(ListenPosition, ListenVelocity, ListenForward, listenUp);
+            RuntimeManager.SetListenerLocationAndVelocity(ListenerNumber, ListenPosition, ListenVelocity, ListenForward, listenUp);
         }
 
         public void Set3DAttributes(Vector3 position, Vector3 velocity, Vector3 forward, Vector3 up)
