@@ -28,6 +28,7 @@ namespace Falcon
         private Vector2 tiling = new Vector2(0.2f, 0.2f);
         private Vector2 offset = new Vector2(0f, 0f);
         private int camoIndex;
+        private bool camoEnabled;
 
         private int camoTextureId = -1;
         private int camoFactorId = -1;
@@ -58,6 +59,7 @@ namespace Falcon
 
         public void SetCamouflage(bool enabled, int index)
         {
+            camoEnabled = enabled;
             if (enabled)
             {
                 // Clamps only the upper end: index 5 with 3 textures uses texture 2.
@@ -89,7 +91,7 @@ namespace Falcon
         {
             this.tiling = tiling;
             this.offset = offset;
-            SetCamouflage(enabled, camoIndex);
+            SetCamouflage(camoEnabled, camoIndex);
         }
     }
 }
