@@ -107,7 +107,7 @@ namespace Falcon.Cockpits
             useSpring = spring != null;
             if (useSpring)
             {
-                this.spring = new AngleSpring(spring.Angle, spring.Damper);
+                this.spring = new AngleSpring(spring.Spring, spring.Damper);
             }
 
             this.axis = axis;
