@@ -267,8 +267,9 @@ namespace Falcon.Damage
         public void AssignAllChildrenAsInherited()
         {
             // This only replaces the list and does not subscribe. The listeners attach on the next
-            // OnEnable. GetComponentsInChildren also includes this object's own Damageable.
+            // OnEnable. This object's own Damageable is left out of the list.
             mirrorDamageFrom = new List<Damageable>(GetComponentsInChildren<Damageable>());
+            mirrorDamageFrom.Remove(this);
         }
 
         #endregion
