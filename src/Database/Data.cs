@@ -50,11 +50,19 @@ namespace Falcon.Database
 
         /// <summary>
         /// Loading happens the first time the class is touched, so IsDataLoaded is already true
-        /// before any caller checks it.
+        /// before any caller checks it, unless that load failed; LoadAllDatabaseEntriesSafe then
+        /// tries again.
         /// </summary>
         static DatabaseLoader()
         {
-            LoadAllDatabaseEntries();
+            try
+            {
+                LoadAllDatabaseEntries();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public static void LoadAllDatabaseEntriesSafe()
