@@ -210,6 +210,8 @@ namespace Falcon.Database
             // An unknown name throws here before anything is unloaded or spawned.
             DatabaseEntry unitEntry = DatabaseLoader.Entries[unitName];
             
+            UnloadLoadedObject();
+
             // Spawning follows the active category, not the entry's own category; rotary-wing and
             // sea entries only update text and stats.
             switch (ActiveCategory)
