@@ -16,7 +16,7 @@ namespace Falcon.Effects
             {
                 // Steps the particles on the physics clock instead of the render clock. An empty
                 // system is skipped.
-                Particles.Simulate(Time.fixedDeltaTime, false, WithChildren, false);
+                Particles.Simulate(Time.fixedDeltaTime, WithChildren, false, false);
             }
         }
     }
