@@ -54,7 +54,7 @@ namespace Falcon.Effects.Visibility
         {
             if (VisualToScale != null)
             {
-                SetScalingTransform(VisualToScale);
+                startScale = VisualToScale.localScale;
             }
         }
 
