@@ -145,7 +145,14 @@ namespace Falcon.Factions
         {
             // Runs on the first access to any member, so the folder is read even before
             // LoadFactionsSafe is called.
-            LoadFactions();
+            try
+            {
+                LoadFactions();
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogException(e);
+            }
         }
 
         public static bool HasFaction(string factionName) => FactionsByName.ContainsKey(factionName);
