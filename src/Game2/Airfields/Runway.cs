@@ -50,9 +50,10 @@ namespace Falcon.Game2.Airfields
                 Markings.InitializeMarkings();
             }
 
-            // The name uses whole degrees with at least two digits, so a heading of 270 gives
-            // "270" and 5 gives "05". A non-blank suffix is appended as its enum name.
-            var heading = Mathf.RoundToInt(transform.eulerAngles.y);
+            // The name uses whole tens of degrees, like the markings, so a heading of 270 gives
+            // "27" and 5 gives "36". A non-blank suffix is appended as its enum name.
+            var heading = Mathf.RoundToInt(transform.eulerAngles.y) / 10;
+            if (heading == 0) heading = 36;
             var letter = Suffix == RunwayDigit.Blank ? "" : Suffix.ToString();
 
             RunwayName = $"{heading:00}{letter}";
