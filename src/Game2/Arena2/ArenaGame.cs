@@ -665,9 +665,9 @@ namespace Falcon.Game2.Arena2
         {
             var op = SceneManager.LoadSceneAsync(Constants.GameScenes.G2FlightGame, LoadSceneMode.Additive);
             float t = 0.0f;
-            // The wait ends after one second even if the scene is not yet loaded. The displayed
-            // progress is limited by both time and actual load progress.
-            while (!op.isDone && t < 1.0f)
+            // The wait ends once the scene has finished loading and one second has passed. The
+            // displayed progress is limited by both time and actual load progress.
+            while (!op.isDone || t < 1.0f)
             {
                 t += Time.deltaTime;
                 loadingScreen.SetProgress(Mathf.Min(t, op.progress), "FLIGHT");
