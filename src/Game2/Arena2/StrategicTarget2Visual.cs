@@ -161,7 +161,8 @@ namespace Falcon.Game2.Arena2
                         Vector3 direction = (otherTarget.transform.position - transform.position).normalized;
                         float distance = Vector3.Distance(otherTarget.transform.position, transform.position);
                         Vector3 targetRimPosition = transform.position + (direction * Target.Radius);
-                        if (otherTarget.Faction.Coalition == Target.Faction.Coalition)
+                        if (otherTarget.Faction != null && Target.Faction != null
+                            && otherTarget.Faction.Coalition == Target.Faction.Coalition)
                         {
                             Vector3 halfPoint = transform.position + (direction * (distance / 2));
                             Draw.Line(targetRimPosition, halfPoint);
