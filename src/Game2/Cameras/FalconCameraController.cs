@@ -650,9 +650,9 @@ namespace Falcon.Game2.Cameras
             if (Cockpit.PadlockTarget != null)
             {
                 string faction = Cockpit.PadlockTarget.Faction;
-                // The faction lookup here is indexed directly, unlike UpdateCameraText, which
-                // falls back to white when the faction is unknown.
-                string htmlColor = ColorUtility.ToHtmlStringRGB(FactionLoader.FactionsByName[faction].Color);
+                // Like UpdateCameraText, the faction lookup falls back to white when the faction
+                // is unknown.
+                string htmlColor = ColorUtility.ToHtmlStringRGB(FactionLoader.HasFaction(faction) ? FactionLoader.FactionsByName[faction].Color : Color.white);
                 CameraText.text = $"Padlock: <color=#{htmlColor}>[{faction}] {Cockpit.PadlockTarget.name}</color>";
             }
             else
