@@ -17,8 +17,8 @@ namespace Falcon.Game2.Cameras
     {
         public Falcon.UniversalAircraft.UniAircraft Ownship { get; private set; }
         /// <summary>
-        /// This throws if Ownship is not set. The null check in FixedUpdate depends on Ownship
-        /// being assigned first.
+        /// This throws if Ownship is not set, so FixedUpdate and LateUpdate check Ownship before
+        /// it.
         /// </summary>
         public Transform OwnshipCameraDummy => Ownship.CockpitCameraLocation;
         public Target PadlockTarget { get; private set; }
@@ -125,7 +125,7 @@ namespace Falcon.Game2.Cameras
 
         private void FixedUpdate()
         {
-            if (OwnshipCameraDummy == null)
+            if (Ownship == null || OwnshipCameraDummy == null)
             {
                 return;
             }
@@ -137,7 +137,7 @@ namespace Falcon.Game2.Cameras
 
         private void LateUpdate()
         {
-            if (OwnshipCameraDummy == null)
+            if (Ownship == null || OwnshipCameraDummy == null)
             {
                 return;
             }
@@ -281,7 +281,7 @@ namespace Falcon.Game2.Cameras
         private void ApplyCameraMovement()
         {
             Quaternion rotationOffset =
-                UsePadlockMode ? Quaternion.identity : Quaternion.AngleAxis(Motion.PitchDownOffset, activeCockpit.transform.right);
+                UsePadlockMode || !HasValidCockpit ? Quaternion.identity : Quaternion.AngleAxis(Motion.PitchDownOffset, activeCockpit.transform.right);
             transform.rotation = azimuthRotation * elevationRotation * rotationOffset * cockpitRotation;
             if (HasValidCockpit)
             {
