@@ -42,7 +42,7 @@ namespace Falcon.Game2
 			// The interior camera's local position is added as an offset, so the exterior camera
 			// follows interior movement around the tower spot.
 			var entCamOffset = InteriorCam.transform.localPosition;
-			ExteriorCam.transform.position = InteriorCam.transform.position + entCamOffset + exteriorPosition;
+			ExteriorCam.transform.position = entCamOffset + exteriorPosition;
 			ExteriorCam.transform.rotation = InteriorCam.transform.rotation;
 		}
 
