@@ -86,6 +86,7 @@ namespace Falcon.Game2.UI
             LocalScreenPosition = new Vector3(angle / radarFieldOfView * displayScreenSize, dist, 0);
 
             var playerToTargetDir = playerPosition - targetPosition;
+            playerToTargetDir.y = 0;
             // Adding 180 turns the signed angle, -180 to 180, into 0 to 360, measured between the
             // target's nose and the line from the target back to the player.
             var targetHeading = Vector3.SignedAngle(targetForward, playerToTargetDir, Vector3.up) + 180;
