@@ -152,9 +152,13 @@ namespace Falcon.Game2.UI
             });
 
             SelectMapButton.onClick.AddListener(() => isFinished = true);
-            // Cancel and Select both just end the wait; cancel returns whatever was last selected,
-            // which starts as alreadySelectedMap.
-            CancelButton.onClick.AddListener(() => isFinished = true);
+            // Cancel and Select both end the wait; cancel restores alreadySelectedMap so it is
+            // returned.
+            CancelButton.onClick.AddListener(() =>
+            {
+                LastSelectedMap = alreadySelectedMap;
+                isFinished = true;
+            });
 
             gameObject.SetActive(true);
             // The wait ends early if this object is destroyed, which cancels the task instead of
