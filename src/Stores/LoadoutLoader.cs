@@ -23,7 +23,8 @@ namespace Falcon.Stores
 
       public static bool HasAircraft(string aircraft)
       {
-         // The static constructor already loads, so this only runs again if that load was cleared.
+         // The static constructor already loads, so this only runs again if that load was cleared
+         // or the loadouts folder was missing.
          if (!AreLoadoutsLoaded) LoadAllLoadouts();
          return AircraftToLoadouts.ContainsKey(aircraft);
       }
@@ -34,7 +35,7 @@ namespace Falcon.Stores
          if (!HasAircraft(aircraft)) return false;
          // The cleared list is then replaced by the cached one through the ref parameter, so
          // callers receive the shared list, not a copy.
-         allowedStores.Clear();
+         if (allowedStores != AircraftToAllowedStores[aircraft]) allowedStores.Clear();
          return AircraftToAllowedStores.TryGetValue(aircraft, out allowedStores);
       }
 
@@ -65,6 +66,8 @@ namespace Falcon.Stores
 
       public static void LoadAllLoadouts()
       {
+         if (!Directory.Exists(Directories.LoadoutsPath)) return;
+
          // Clears only on a reload, so calling this again rebuilds from disk instead of adding
          // duplicates.
          if (AreLoadoutsLoaded)
