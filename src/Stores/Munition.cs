@@ -234,7 +234,7 @@ namespace Falcon.Stores
                     // Any collider on these layers triggers detonation, including terrain and the
                     // launching aircraft. No ownership filter is applied here.
                     int hitCount = Physics.OverlapSphereNonAlloc(center, radius, overlapHits, mask);
-                    if (hitCount > 0)
+                    if (hitCount > 0 && !HasExploded)
                         ExplodeAsAirburst();
                 }
             }
@@ -245,7 +245,7 @@ namespace Falcon.Stores
             float distance = velocity.magnitude * Time.fixedDeltaTime;
 
             int hitCount2 = Physics.RaycastNonAlloc(origin, direction, raycastHits, distance, proximityMask);
-            if (hitCount2 > 0 && IsValidHit(raycastHits[0]))
+            if (!HasExploded && hitCount2 > 0 && IsValidHit(raycastHits[0]))
             {
                 RaycastHit hit = raycastHits[0];
                 // The hit's material and layer are stored for Explode, which picks the water,
