@@ -47,7 +47,7 @@ namespace Falcon.Stores
                 Matrix4x4 attachMatrix = Matrix4x4.TRS(attachPoint.localPosition, attachPoint.localRotation, Vector3.one).inverse;
                 Vector3 localPosition = attachMatrix.MultiplyPoint(Vector3.zero);
                 transform.localPosition = localPosition;
-                transform.localRotation = attachPoint.localRotation;
+                transform.localRotation = Quaternion.Inverse(attachPoint.localRotation);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Falcon.Stores
                 Matrix4x4 attachMatrix = Matrix4x4.TRS(hardpointAttachPoint.localPosition, hardpointAttachPoint.localRotation, Vector3.one).inverse;
                 Vector3 localPosition = attachMatrix.MultiplyPoint(Vector3.zero);
                 transform.localPosition = localPosition;
-                transform.localRotation = hardpointAttachPoint.localRotation;
+                transform.localRotation = Quaternion.Inverse(hardpointAttachPoint.localRotation);
             }
         }
         #endregion
