@@ -378,6 +378,7 @@ namespace Falcon.Stores
 
             foreach (Store store in StationToSpawnedStore[stationIndex])
             {
+                if (store == null) { continue; }
                 Destroy(store.gameObject);
             }
         }
