@@ -60,16 +60,13 @@ public class SuperTrail : MonoBehaviour
             {
                 listNode.Value.Update(Time.deltaTime);
                 positions[positionIndex] = listNode.Value.position;
-                if (listNode != points.Last)
-                {
-                    listNode = listNode.Next;
-                }
                 positionIndex++;
 
                 if (listNode == points.Last)
                 {
                     break;
                 }
+                listNode = listNode.Next;
             }
         }
 
