@@ -91,12 +91,14 @@ namespace Falcon.Targeting
 		{
 			this.flareHardpoints.Clear();
 			this.flareHardpoints.AddRange(flareHardpoints);
+			flareIndex = 0;
 		}
 
 		public void InitializeHardpointsChaff(List<Transform> chaffHardpoints)
 		{
 			this.chaffHardpoints.Clear();
 			this.chaffHardpoints.AddRange(chaffHardpoints);
+			chaffIndex = 0;
 		}
 
 		/// <summary>
