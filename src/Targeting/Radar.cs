@@ -224,7 +224,7 @@ namespace Falcon.Targeting
 
         /// <summary>
         /// With checkAgainstRadar false the lock succeeds without any detection test; locking a new
-        /// target does not release the previous lock's registry entry.
+        /// target releases the previous lock's registry entry.
         /// </summary>
         public bool LockTarget(Target target, bool checkAgainstRadar)
         {
@@ -242,6 +242,7 @@ namespace Falcon.Targeting
 
             if (targetIsDetected)
             {
+                UnlockTarget();
                 LockedTarget = target;
 
                 if (!RadarLocked.ContainsKey(target))
