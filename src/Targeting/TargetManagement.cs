@@ -21,7 +21,7 @@ namespace Falcon.Targeting
         {
             AllTargets = new();
 
-            // Only these types have lists; registering any other TargetType throws on lookup.
+            // These types have lists up front; any other TargetType gets one when first registered.
             TargetsByType = new();
             TargetsByType.Add(TargetType.Fighter, new());
             TargetsByType.Add(TargetType.Attacker, new());
@@ -43,6 +43,9 @@ namespace Falcon.Targeting
             // Targets with no faction are never registered, and unregistering them is a no-op.
             if (target.Faction.Length == 0)
                 return;
+
+            if (!TargetsByType.ContainsKey(target.TargetType))
+                TargetsByType.Add(target.TargetType, new());
 
             AllTargets.Add(target);
             TargetsByType[target.TargetType].Add(target);
