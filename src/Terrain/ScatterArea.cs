@@ -58,6 +58,8 @@ namespace Falcon.Terrain
 
         private Matrix4x4[] ScatterMatrices = new Matrix4x4[0];
 
+        private Matrix4x4[] InstanceBatch = new Matrix4x4[1023];
+
         /// <summary>
         /// Static, so every ScatterArea shares it, and each initialize with a Mesh replaces it.
         /// </summary>
@@ -375,9 +377,14 @@ namespace Falcon.Terrain
 
         private void DrawScattersInstanced()
         {
-            // Draws every matrix in one call. Unity limits one DrawMeshInstanced call to 1023
-            // instances, so a Density above 31 goes past that.
-            Graphics.DrawMeshInstanced(this.Mesh, 0, this.Material, ScatterMatrices, ScatterMatrices.Length, ScatterArea.PropertyBlock, UnityEngine.Rendering.ShadowCastingMode.Off, false, LayerIDs.Default.ID);
+            // Draws the matrices in batches. Unity limits one DrawMeshInstanced call to 1023
+            // instances.
+            for (int start = 0; start < ScatterMatrices.Length; start += InstanceBatch.Length)
+            {
+                int count = Mathf.Min(InstanceBatch.Length, ScatterMatrices.Length - start);
+                Array.Copy(ScatterMatrices, start, InstanceBatch, 0, count);
+                Graphics.DrawMeshInstanced(this.Mesh, 0, this.Material, InstanceBatch, count, ScatterArea.PropertyBlock, UnityEngine.Rendering.ShadowCastingMode.Off, false, LayerIDs.Default.ID);
+            }
         }
 
         private void OnDrawGizmos()
