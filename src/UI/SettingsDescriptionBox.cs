@@ -44,7 +44,7 @@ namespace Falcon.UI
 			image.enabled = info.Image != null;
 
 			if (image.enabled)
-				image = info.Image;
+				image.sprite = info.Image.sprite;
 		}
 	}
 }
