@@ -82,7 +82,6 @@ namespace Host
         {
             ["FullscreenSelector"] = new[] { "Fullscreen", "Borderless Window", "Windowed" },
             ["AntiAliasingSelector"] = new[] { "Off", "2x MSAA", "4x MSAA", "8x MSAA" },
-            ["HudStyleSelector"] = new[] { "HMD", "Fixed" },
         };
 
         // A selector shows its value under its own name, between buttons "<name>Left" and "<name>Right".

@@ -33,6 +33,7 @@ namespace Falcon.UI
 			GunAmmoSelector.SetSelectableValues<Settings.GunAmmo>();
 			StoresWeightSelector.SetSelectableValues<Settings.StoresWeight>();
 			GForcesPilotSelector.SetSelectableValues<Settings.GForcesPilot>();
+			HudStyleSelector.SetSelectableValues<Settings.HudStyle>();
 
 			// Register the callbacks
 			DamageSelector.OnValueChanged += SetDamage;
