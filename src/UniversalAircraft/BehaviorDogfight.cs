@@ -25,11 +25,12 @@ namespace Falcon.UniversalAircraft
             Target = target;
             IsTimeLimited = true;
             Duration = duration;
+            startTime = Time.time;
         }
 
         /// <summary>
-        /// Untimed dogfights never finish by time. startTime is never set here, so the elapsed time
-        /// is measured from zero.
+        /// Untimed dogfights never finish by time. startTime is set when a timed dogfight is
+        /// created, so the elapsed time is measured from then.
         /// </summary>
         public bool IsDurationFinished()
         {
