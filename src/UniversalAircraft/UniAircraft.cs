@@ -1360,9 +1360,9 @@ namespace Falcon.UniversalAircraft
 					totalXOffset += instance.XOffset;
 					forcesThrust += instanceThrust;
 					totalCorrectedThrust += currentTrueThrust;
-					// The rate is overwritten on each running instance rather than summed, so only
-					// the last running instance sets the fuel drain.
-					changeFuelDrainRate = instance.GetImmediateFuelDrainRate(FlightControls.Throttle, FlightControls.Afterburner, FlightStats.Altitude);
+					// The rate is summed over every running instance to give the total fuel
+					// drain.
+					changeFuelDrainRate += instance.GetImmediateFuelDrainRate(FlightControls.Throttle, FlightControls.Afterburner, FlightStats.Altitude);
 				}
 			}
 
