@@ -196,10 +196,12 @@ namespace Falcon.UniversalAircraft
             LoadAllAircraftSafe();
 
             var flight = new UniFlight(spawn.FlightName, spawn.Stance, spawn.RulesOfEngagement);
-            // Callsigns must contain at least one entry. The lead is always created, is named
-            // "<flight> 1", and adds the callsign in brackets only when one is given. Its loadout
-            // is loaded before it joins the flight.
+            // Callsigns must contain at least one entry. The lead is created first (an unknown
+            // type returns null), is named "<flight> 1", and adds the callsign in brackets only
+            // when one is given. Its loadout is loaded before it joins the flight.
             var uniAircraftObject = SpawnAircraft(spawn.Callsigns[0].Length > 0 ? $"{spawn.FlightName} 1 ({spawn.Callsigns[0]})" : $"{spawn.FlightName} 1", spawn.AircraftTypeName, faction, spawn.Skill, spawn.Position, spawn.Rotation, true);
+            if (uniAircraftObject == null)
+                return null;
             uniAircraftObject.Stores.LoadLoadout(spawn.Loadout);
             flight.AddAircraft(uniAircraftObject);
 
