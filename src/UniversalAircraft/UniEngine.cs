@@ -191,11 +191,11 @@ namespace Falcon.UniversalAircraft
         }
 
         /// <summary>
-        /// The tuple is named (afterburner, throttle), but it returns throttle first.
+        /// The tuple is named (afterburner, throttle), and it returns afterburner first.
         /// </summary>
         public (float afterburner, float throttle) GetTrueThrottles()
         {
-            return (trueThrottle, trueAfterburner);
+            return (trueAfterburner, trueThrottle);
         }
 
         public float GetTrueThrottle()
