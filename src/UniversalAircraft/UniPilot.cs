@@ -201,12 +201,12 @@ namespace Falcon.UniversalAircraft
                 //Engage radar target(s) if possible
                 if (PreferredStance == Stance.Aggressive)
                 {
-                    if (!OwnRadar.IsLocked)
+                    if (!OwnRadar.IsLocked && Flight != null)
                     {
                         bool isLocked = Ownship.ThreatWarning.GetLockedThreats(ref workingThreatList);
 
-                        // Flight is dereferenced here, so an aggressive pilot with no flight would
-                        // fail at this point.
+                        // Flight is dereferenced here; the enclosing check skips pilots with no
+                        // flight.
                         if (Flight.IsActiveMissionCombat == false && isLocked)
                         {
                             RulesOfEngagement.ClearWorkingList();
@@ -968,11 +968,10 @@ namespace Falcon.UniversalAircraft
 
                 behaviors.StartNewBehavior(new BehaviorBreak(breakDir, 3, false));
             }
-            else if (targetDistance < dMax)
+            else if (targetDistance < dMax && Ownship.FireControl.Gun != null)
             {
                 ResetAllInput();
-                // The gun is dereferenced here even though dMax falls back to 1000 when there is
-                // no gun.
+                // The gun is dereferenced here; this branch is taken only when there is a gun.
                 var firePoint = Ownship.FireControl.Gun.GetFirePoint(0);
                 Vector3 fireDirection = GunCalculator.ComputeGunLead(behavior.Target.Position, behavior.Target.Velocity, firePoint.position, OwnVelocity, Ownship.FireControl.Gun.MuzzleVelocity);
                 Ownship.FireControl.Gun.UseAimAssist = true;
@@ -1114,6 +1113,7 @@ namespace Falcon.UniversalAircraft
                 else if (behaviorStrafe.State == StrafeState.Egress)
                 {
                     behaviorStrafe.EgressElapsedTime += deltaTime;
+                    ResetAllInput();
 
                     (FlightInput.Pitch, FlightInput.Yaw, FlightInput.Roll) = ActionFlyInStaticDirection(behaviorStrafe.EgressDirection, true, false, true, 1, deltaTime);
                     (FlightInput.Throttle, FlightInput.Afterburner) = ActionFlySpeedKtWithAB(Ownship.Data.GetCornerAirspeedKt(), true, deltaTime);
