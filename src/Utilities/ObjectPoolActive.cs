@@ -93,8 +93,8 @@ namespace Falcon.Utilities
             {
                 SpawnMoreInstances(1);
 
-                LinkedListNode<T> spawned = spawnedObjects.First;
-                spawnedObjects.RemoveFirst();
+                LinkedListNode<T> spawned = spawnedObjects.Last;
+                spawnedObjects.RemoveLast();
                 spawnedObjects.AddLast(spawned);
 
                 poolObject = spawned.Value;
