@@ -16,11 +16,13 @@ namespace Falcon.Utilities
         }
 
         /// <summary>
-        /// Reassigned every physics step, so forces and collisions cannot change the velocity.
+        /// When Constant is set, reassigned every physics step, so forces and collisions cannot
+        /// change the velocity.
         /// </summary>
         void FixedUpdate()
         {
-            rigid.velocity = velocity;
+            if (Constant)
+                rigid.velocity = velocity;
         }
     }
 }
