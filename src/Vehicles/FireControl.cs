@@ -99,7 +99,7 @@ namespace Falcon.Vehicles
                         munition.SetTarget(target_detectable ? OwnRadar.LockedTarget : null);
                         break;
                     case GuidanceType.Laser:
-                        bool target_hasLOS = TerrainTools.HasLineOfSight(OwnRadar.Transform.position, OwnRadar.LockedTarget.Position, OwnRadar.Data.MaxRange);
+                        bool target_hasLOS = OwnRadar.LockedTarget != null && TerrainTools.HasLineOfSight(OwnRadar.Transform.position, OwnRadar.LockedTarget.Position, OwnRadar.Data.MaxRange);
                         munition.SetTarget(target_hasLOS ? OwnRadar.LockedTarget : null);
                         break;
                 }
