@@ -106,9 +106,9 @@ namespace Falcon.Vehicles
 			//Angle of attack
 			U.Vector3 localForwardVel = LocalVelocityRelativeToWind;
 			// Drops sideslip so the angle is measured in the pitch plane only; the sign follows
-			// the local vertical velocity.
+			// the opposite of the local vertical velocity.
 			localForwardVel.x = 0f;
-			AngleOfAttack = U.Vector3.Angle(U.Vector3.forward, localForwardVel) * U.Mathf.Sign(localForwardVel.y);
+			AngleOfAttack = U.Vector3.Angle(U.Vector3.forward, localForwardVel) * -U.Mathf.Sign(localForwardVel.y);
 
 			//PitchG
 			PitchG = FlightCalculator.CalculatePitchG(transform, rigidbody);
