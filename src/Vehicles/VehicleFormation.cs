@@ -101,6 +101,12 @@ namespace Falcon.Vehicles
             if (wasFirstGroupAdded && Groups.Count == 0)
                 return;
 
+            if (Groups.Count == 0)
+            {
+                FormationTick(cancellationToken).Forget();
+                return;
+            }
+
             if (LeadVehicle != null && visual != null)
             {
                 visual.FollowTransform = LeadVehicle.transform;
@@ -250,7 +256,7 @@ namespace Falcon.Vehicles
 
             foreach (var formation in AllFormations)
             {
-                if (formation.Coalition != coalition)
+                if (formation.Groups.Count == 0 || formation.Coalition != coalition)
                     continue;
 
                 var distance = Vector3.Distance(fromPosition, formation.Position);
@@ -267,8 +273,8 @@ namespace Falcon.Vehicles
 
         /// <summary>
         /// A formation joins on construction and leaves only when its last group is removed.
-        /// Position is safe to read for registered formations because they always have at least one
-        /// group.
+        /// A registered formation may have no groups yet, so check Groups before reading its
+        /// Position.
         /// </summary>
         public static List<VehicleFormation> AllFormations { get; private set; } = new List<VehicleFormation>();
 
@@ -279,6 +285,12 @@ namespace Falcon.Vehicles
 
             if (TargetFormation != null)
             {
+                TargetFormation.OnFormationDestroyed += (OnFormationDestroyedEvent _) =>
+                {
+                    if (TargetFormation == formation)
+                        TargetFormation = null;
+                };
+
                 MoveToPosition(TargetFormation.Position);
             }
         }
