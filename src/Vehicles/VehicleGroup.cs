@@ -100,6 +100,7 @@ namespace Falcon.Vehicles
             if (Vehicles.Count == 0)
             {
                 AllVehicleGroups.Remove(this);
+                GC.SuppressFinalize(this);
 
                 Leader = null;
 
