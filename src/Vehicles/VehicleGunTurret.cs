@@ -311,7 +311,7 @@ namespace Falcon.Vehicles
 
         private Vector3 CalculateAimPosition()
         {
-            Vector3 pos = Vector3.zero;
+            Vector3 pos = Target.Position;
 
             // Leading is a percentage of the target's velocity. At 100 the turret fully leads, and
             // at 0 it aims at the current position.
@@ -337,7 +337,7 @@ namespace Falcon.Vehicles
                 if (solution)
                 {
                     // The solver's result is relative to the aim origin, so the origin is added
-                    // back. If there is no solution, pos stays at the world origin.
+                    // back. If there is no solution, pos stays at the target's current position.
                     pos = aim.transform.position + solutionPosition;
                 }
                 else
