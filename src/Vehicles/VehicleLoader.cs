@@ -21,8 +21,16 @@ namespace Falcon.Vehicles
         static VehicleLoader()
         {
             // Loading in the static constructor means the first access to the class reads from
-            // disk.
-            LoadAllVehicles();
+            // disk. A failed load is logged and leaves IsDataLoaded false, so
+            // LoadAllVehiclesSafe retries it.
+            try
+            {
+                LoadAllVehicles();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public static void LoadAllVehiclesSafe()
