@@ -171,7 +171,7 @@ namespace Falcon
                 // lastPosition only advances once movement passes the threshold below, so slow
                 // drift builds up across steps until it registers.
                 Vector3 displacement = ownPosition - lastPosition;
-                Vector3 velocity = displacement / Time.unscaledDeltaTime;
+                Vector3 velocity = displacement / Time.fixedDeltaTime;
                 G = 1f;
 
                 // A squared speed of 0.01 means 0.1 units/s; below that the cached motion values
@@ -180,7 +180,7 @@ namespace Falcon
                 {   // Update based on displacement
                     VelocityNormalized = velocity.normalized;
                     lastPosition       = ownPosition;
-                    Acceleration       = velocity;
+                    Acceleration       = (velocity - Velocity) / Time.fixedDeltaTime;
                     Velocity           = velocity;
                     Speed              = velocity.magnitude;
                     // A squared speed of 0.1 is about 0.32 units/s, so Position, Forward and Up
