@@ -61,7 +61,8 @@ namespace Falcon.Weapons
             properties = props;
             GunName = gunName;
             // Parented to the barrel transform, so the flash follows the barrel as it recoils.
-            muzzleFlash = UnityEngine.Object.Instantiate(properties.MuzzleFlashPrefab, FirePoint.position, FirePoint.rotation, Transform);
+            if (properties.MuzzleFlashPrefab != null)
+                muzzleFlash = UnityEngine.Object.Instantiate(properties.MuzzleFlashPrefab, FirePoint.position, FirePoint.rotation, Transform);
             // Captured at construction, before any shot has moved the barrel.
             localStartPosition = Transform.localPosition;
             UseAimAssist = props.UseAimAssist;
@@ -146,6 +147,6 @@ namespace Falcon.Weapons
         /// Removes the flash made in the constructor. It is also destroyed along with the barrel
         /// transform it is parented to.
         /// </summary>
-        public void DestroyMuzzleFlash() => UnityEngine.Object.Destroy(muzzleFlash.gameObject);
+        public void DestroyMuzzleFlash() { if (muzzleFlash != null) UnityEngine.Object.Destroy(muzzleFlash.gameObject); }
     }
 }
