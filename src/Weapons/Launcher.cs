@@ -222,8 +222,10 @@ namespace Falcon.Weapons
             // steps.
             const float unguidedStepScaler = 10f;
             bool hasHit = false;
-            // Throws if the launcher is empty, because PeekNextWeapon returns null then.
+            // An empty launcher gives no hit, because PeekNextWeapon returns null then.
             var munition = PeekNextWeapon();
+            if (munition == null)
+                return (false, new RaycastHit());
             GameObject munitionObject = munition.gameObject;
             Vector3 position = munitionObject.transform.position;
             Vector3 velocity = inheritedVelocity;
