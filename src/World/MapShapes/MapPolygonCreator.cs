@@ -58,6 +58,7 @@ namespace Falcon.World.MapShapes
         {
             if(Polygons.Count == 0)
             {
+                ClearMeshes();
                 return;
             }
 
