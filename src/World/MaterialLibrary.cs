@@ -114,16 +114,16 @@ namespace Falcon.World
 			MaterialType highestPriorityMaterial = SortedMaterials.Min;
 
 			closestDistance = float.MaxValue;
-			// Stays hits[0] when no valid hit has the chosen material.
-			RaycastHit highestPriorityHit = hits[0];
+			// Stays the first closest hit when no closest hit has the chosen material.
+			RaycastHit highestPriorityHit = closestHits[0];
 
 			//among them, find the one with the highest priority (BUT ONLY CONSIDER CLOSEST ONES)
-			for( int i = 0; i < validHits; i++ )
+			for( int i = 0; i < closestHits.Count; i++ )
 			{
-				if( GetMaterialType( hits[i].collider.sharedMaterial ) == highestPriorityMaterial && hits[i].distance < closestDistance )
+				if( GetMaterialType( closestHits[i].collider.sharedMaterial ) == highestPriorityMaterial && closestHits[i].distance < closestDistance )
 				{
-					closestDistance = hits[i].distance;
-					highestPriorityHit = hits[i];
+					closestDistance = closestHits[i].distance;
+					highestPriorityHit = closestHits[i];
 
 				}
 			}
