@@ -90,7 +90,14 @@ namespace Falcon.Game2
 
         static MapLoader()
         {
-            LoadAllMaps();
+            try
+            {
+                LoadAllMaps();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public static List<StrikeData> GetListOfStrikeMissions(string mapName)

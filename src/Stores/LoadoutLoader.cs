@@ -18,7 +18,14 @@ namespace Falcon.Stores
 
       static LoadoutLoader()
       {
-         LoadAllLoadouts();
+         try
+         {
+            LoadAllLoadouts();
+         }
+         catch (System.Exception e)
+         {
+            UnityEngine.Debug.LogException(e);
+         }
       }
 
       public static bool HasAircraft(string aircraft)

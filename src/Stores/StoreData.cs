@@ -160,13 +160,20 @@ namespace Falcon.Stores
         public static bool IsDataLoaded { get; private set; } = false;
 
         /// <summary>
-        /// Loading happens eagerly on the first static access, so the stores folder must exist by
-        /// then.
+        /// Loading happens eagerly on the first static access. A failed load is logged and leaves
+        /// IsDataLoaded false, so LoadAllStoresSafe tries again.
         /// </summary>
         static StoresLoader()
         {
             Stores = new Dictionary<string, StoreData>();
-            LoadAllStores();
+            try
+            {
+                LoadAllStores();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         #region Instantiation

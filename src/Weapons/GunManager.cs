@@ -57,7 +57,14 @@ namespace Falcon.Weapons
         /// </summary>
         static GunLoader()
         {
-            LoadAllGuns();
+            try
+            {
+                LoadAllGuns();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public static void LoadAllGunsSafe()

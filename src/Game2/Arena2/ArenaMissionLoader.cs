@@ -8,8 +8,8 @@ using System.IO;
 namespace Falcon.Game2.Arena2
 {
     /// <summary>
-    /// The static constructor loads every mission on first access, so a missing folder or bad file
-    /// fails that first access.
+    /// The static constructor loads every mission on first access. A missing folder or bad file is
+    /// logged there, and LoadAllMissionsSafe tries again.
     /// </summary>
     public static class ArenaMissionLoader
     {
@@ -19,7 +19,14 @@ namespace Falcon.Game2.Arena2
 
         static ArenaMissionLoader()
         {
-            LoadAllMissions();
+            try
+            {
+                LoadAllMissions();
+            }
+            catch (System.Exception e)
+            {
+                UnityEngine.Debug.LogException(e);
+            }
         }
 
         public static void LoadAllMissionsSafe()
