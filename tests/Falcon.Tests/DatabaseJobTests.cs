@@ -120,6 +120,14 @@ namespace Falcon.Tests
             Assert.Contains("Directory: Munition / Bomb / Mk 82", UserInterface.Lines());
             Assert.Contains("Fuze: <pos=9.5em>Impact\n", Statistics());
             Assert.DoesNotContain("Guidance", Statistics());
+
+            // A unit of another category takes the munition and its cart away.
+            var bomb = database.loadedMunition;
+            Assert.True(UserInterface.Click("VehicleCategoryButton"));
+            Assert.True(UserInterface.Click("M113"));
+            Player.Frame();
+            Assert.True(bomb == null);
+            Assert.False(database.CartMedium.activeSelf || database.CartLarge.activeSelf);
         }
 
         [Fact]
