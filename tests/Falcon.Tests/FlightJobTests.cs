@@ -187,6 +187,11 @@ namespace Falcon.Tests
             Assert.InRange(lead.FlightStats.IndicatedAirspeedKnots, 330f, 420f);
             Assert.InRange(Vector3.Angle(Vector3.forward, lead.transform.forward), 40f, 180f);
             Assert.InRange(Vector3.Distance(lead.transform.position, wingman.transform.position), 30f, 300f);
+            // The F-5E burns fuel in both of its engines.
+            UniEngineInstance[] engines = lead.Engines[0].Instances.ToArray();
+            Assert.Equal(2, engines.Length);
+            float oneEngine = engines[0].GetImmediateFuelDrainRate(lead.FlightControls.Throttle, lead.FlightControls.Afterburner, lead.FlightStats.Altitude);
+            Assert.InRange(lead.FuelDrainRateKgps / oneEngine, 1.9f, 2.1f);
         }
 
         [Fact]
