@@ -69,7 +69,7 @@ namespace Falcon.Tests
         static int FuelKg() => int.Parse(System.Text.RegularExpressions.Regex.Match(Line("Stats: "), @"Fuel: <pos=60%>(\d+)kg").Groups[1].Value);
 
         [Fact]
-        public void J11_TheMissionOpensItsMenuOverTheIslandWithBasesForcesAndPatrol()
+        public void TheMissionOpensItsMenuOverTheIslandWithBasesForcesAndPatrol()
         {
             Assert.Equal("Island", Arena.ArenaParams.Mission.Name);
             Assert.False(FlightGame.Instance.HasPlayer);
@@ -106,7 +106,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J12_J20_ASortieTakesOffFromEastFieldAndEndsBackAtTheArenaMenu()
+        public void ASortieTakesOffFromEastFieldAndEndsBackAtTheArenaMenu()
         {
             TakeOff();
             Assert.True(Arena.IsArenaSortieRunning);
@@ -141,7 +141,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J32_LandedAndStoppedAtTheHomeBaseThePlayerRearmsRefuelsAndChangesLoadout()
+        public void LandedAndStoppedAtTheHomeBaseThePlayerRearmsRefuelsAndChangesLoadout()
         {
             TakeOff();
             // Nozzles down and full throttle lift the Harrier off its wheels for a gun burst; then idle and brakes.
@@ -214,7 +214,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J13_ALostPilotCostsTicketsAndWithFewPilotsLeftTheWarningCanBeTurnedOff()
+        public void ALostPilotCostsTicketsAndWithFewPilotsLeftTheWarningCanBeTurnedOff()
         {
             Arena.PilotsAvailable = 4;
             TakeOff();

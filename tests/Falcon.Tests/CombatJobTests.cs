@@ -103,7 +103,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J16_DogfightWingsFromTheDialogFightAtTheAnchorsAndTheKillCompletesTheMission()
+        public void DogfightWingsFromTheDialogFightAtTheAnchorsAndTheKillCompletesTheMission()
         {
             ChooseMission("Dogfight");
             Assert.StartsWith("<b>Dogfight</b>", Text("UIRoot", "Description"));
@@ -170,7 +170,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J17_StrikeOnWestBaseWithFormationsAndWingsEndsWhenTheBombsLevelItsBuildings()
+        public void StrikeOnWestBaseWithFormationsAndWingsEndsWhenTheBombsLevelItsBuildings()
         {
             ChooseMission("Strike");
             Assert.StartsWith("<b>Strike</b>", Text("UIRoot", "Description"));
@@ -234,7 +234,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J35_TheTriggerFiresTheGunWhoseRoundsHitAndTheSidewinderIsSelectedAndReleased()
+        public void TheTriggerFiresTheGunWhoseRoundsHitAndTheSidewinderIsSelectedAndReleased()
         {
             ChooseMission("Dogfight");
             SetWing("Allied1Button", 0);
@@ -273,7 +273,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J35_OnTheRunwayTheTriggerHoldsFire()
+        public void OnTheRunwayTheTriggerHoldsFire()
         {
             Click("StartLocationButton");
             Pick("MultiSelectDialog", "Runway");
@@ -286,7 +286,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J33_PhotoModeFromThePauseMenuKeepsTheGamePausedAndTheShutterWritesAScreenshot()
+        public void PhotoModeFromThePauseMenuKeepsTheGamePausedAndTheShutterWritesAScreenshot()
         {
             Fly();
             UniAircraft player = UniAircraft.Player;
@@ -337,7 +337,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J41_FlyingIntoTheGroundInADogfightIsAShootDownThatFailsTheMission()
+        public void FlyingIntoTheGroundInADogfightIsAShootDownThatFailsTheMission()
         {
             ChooseMission("Dogfight");
             SetWing("Allied1Button", 0);

@@ -45,7 +45,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J51_UniTesterFliesTheFriendlyThenTheEnemyLeadAndOGoesBack()
+        public void UniTesterFliesTheFriendlyThenTheEnemyLeadAndOGoesBack()
         {
             Run("load UniTester\nkey K\nwait 1");
             UniTesterController tester = Find<UniTesterController>();
@@ -66,7 +66,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J56_FormationTesterSpawnsTheGroupAndFormationAndRightClickSendsThemToTheGroundInView()
+        public void FormationTesterSpawnsTheGroupAndFormationAndRightClickSendsThemToTheGroundInView()
         {
             Run("load GroundTools\nclick SpawnGroupButton\nclick SpawnFormationButton\nwait 1");
             JVehicleFormationTesting tester = Find<JVehicleFormationTesting>();
@@ -81,7 +81,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J52_ExplosionTesterSetsOffItsPrefabAtTheButtonsDistanceAhead()
+        public void ExplosionTesterSetsOffItsPrefabAtTheButtonsDistanceAhead()
         {
             Run("load GroundTools\nclick Explode1000Button\nclick Explode0Button");
             ExplosionTester tester = Find<ExplosionTester>();
@@ -93,7 +93,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J53_GunTesterFiresItsGunsFromTheViewWhileTheTriggerIsHeld()
+        public void GunTesterFiresItsGunsFromTheViewWhileTheTriggerIsHeld()
         {
             Run("click QuickBattleButton\nwait 1\nclick FlyButton\nwait 3\nload FlightTools");
             Gun gun = Find<GunTester>().Guns[0];
@@ -107,7 +107,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J54_WarheadTesterSetsOffTheLoadedWarheadWhereTheViewLooks()
+        public void WarheadTesterSetsOffTheLoadedWarheadWhereTheViewLooks()
         {
             Run(Strike + "\nload FlightTools\nclick LoadMk82Button");
             Assert.Equal(50f, Find<WarheadTester>().Warhead.BlastRadius);
@@ -120,7 +120,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J55_J58_RebindTestLogsTheMapsTheCounterShowsTheFrameRateAndHReloadsTheActiveScene()
+        public void RebindTestLogsTheMapsTheCounterShowsTheFrameRateAndHReloadsTheActiveScene()
         {
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();

@@ -43,7 +43,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J21_SettingsSwitchPagesResetToDefaultsAndCloseSavesAllBackToTheMenu()
+        public void SettingsSwitchPagesResetToDefaultsAndCloseSavesAllBackToTheMenu()
         {
             OpenSettings(null);
             var shown = UserInterface.Lines();
@@ -72,7 +72,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J22_AudioSliderSetsTheBusVolumeAndIsSavedOnClose()
+        public void AudioSliderSetsTheBusVolumeAndIsSavedOnClose()
         {
             OpenSettings("audioButton");
             StringWriter output = new StringWriter();
@@ -90,7 +90,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J26_GameplayHudStyleAndScaleAreSavedOnClose()
+        public void GameplayHudStyleAndScaleAreSavedOnClose()
         {
             OpenSettings("gameplayButton");
             Assert.Contains("HudStyleSelector: HMD", UserInterface.Lines());
@@ -108,7 +108,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J27_SystemResolutionAndWindowModeApplyOnlyOnApply()
+        public void SystemResolutionAndWindowModeApplyOnlyOnApply()
         {
             OpenSettings(null);
             Assert.Contains("FullscreenSelector: Borderless Window", UserInterface.Lines());
@@ -126,7 +126,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J24_J25_ControlsPageOpensTheBindingsScreenUntilDone()
+        public void ControlsPageOpensTheBindingsScreenUntilDone()
         {
             OpenSettings("controlsButton");
             Control<Slider>("ThrottleSpeedSlider").value = 2.7f;
@@ -140,7 +140,7 @@ namespace Falcon.Tests
         }
 
         [Fact]
-        public void J4_J7_FirstStartDialogsRunOnceAndRecordTheVersion()
+        public void FirstStartDialogsRunOnceAndRecordTheVersion()
         {
             string changelog = Path.Combine(Path.GetFullPath("./"), "changelog.txt");
             File.WriteAllText(changelog, "v1.0.0: carrier landings");
@@ -174,7 +174,7 @@ namespace Falcon.Tests
         [InlineData("GamepadButton", 3, 2f)]
         [InlineData("JoystickButton", 0, 1f)]
         [InlineData("SkipButton", 3, 2f)]
-        public void J6_FirstTimeControlPresetsWriteControlsAndOneTime(string preset, int autoGearFlaps, float stickCurve)
+        public void FirstTimeControlPresetsWriteControlsAndOneTime(string preset, int autoGearFlaps, float stickCurve)
         {
             Click("ContinueButton");
             Click("CloseButton");
