@@ -2,6 +2,7 @@ using Falcon.World;
 using Falcon.Vehicles;
 using UnityEngine;
 using FMOD.Studio;
+using Falcon.Constants;
 
 namespace Falcon.Audio
 {
@@ -109,7 +110,7 @@ namespace Falcon.Audio
                 wasGroundedLastFrame = true;
 
                 // Update rolling sound RPM/knots at all times
-                var wheelSpeed = wheel.WheelVelocity.magnitude * 1.94384f; // Meters per second to knots
+                var wheelSpeed = wheel.WheelVelocity.magnitude * Units.MetersPerSecondToKnots;
                 // With limits of 0 and 120, 20 m/s is about 38.9 knots, which gives 0.32.
                 var value = Mathf.InverseLerp(MinSpeedKnots, MaxSpeedKnots, wheelSpeed);
                 rollingSound.SetParameterByID(gearSpeedID, value);

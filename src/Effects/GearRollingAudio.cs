@@ -1,6 +1,7 @@
 using Falcon.Vehicles;
 using Falcon.World;
 using UnityEngine;
+using Falcon.Constants;
 
 namespace Falcon.Effects
 {
@@ -42,7 +43,7 @@ namespace Falcon.Effects
             if (wheel.IsGrounded)
             {
                 // Converts m/s to knots. For example, 60 kt with maxSpeed 120 gives s = 0.5.
-                var kts = wheel.WheelVelocity.magnitude * 1.94384f;
+                var kts = wheel.WheelVelocity.magnitude * Units.MetersPerSecondToKnots;
 
                 var s = Mathf.InverseLerp(0.0f, maxSpeed, kts);
 

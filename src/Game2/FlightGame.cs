@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Falcon.Constants;
 
 namespace Falcon.Game2
 {
@@ -647,7 +648,7 @@ namespace Falcon.Game2
                 missionTarget.transform.rotation,
                 DogfightSituation.Neutral,
                 1000,
-                strikeOptions.StartDistanceMiles * 1852.0f);
+                strikeOptions.StartDistanceMiles * Units.NauticalMilesToMeters);
 
             var blueAnchor = anchors.BlueMatrix;
             var redAnchor = anchors.RedMatrix;

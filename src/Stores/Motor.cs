@@ -1,5 +1,6 @@
 using Falcon.Effects;
 using UnityEngine;
+using Falcon.Constants;
 
 namespace Falcon.Stores
 {
@@ -62,7 +63,7 @@ namespace Falcon.Stores
                 TimeSinceFired += deltaTime;
                 // Thrust is set every frame of the burn; the factor 1000 converts the stage value
                 // to the units used by the caller.
-                Thrust = StageProperties.Thrust * 1000f;
+                Thrust = StageProperties.Thrust * Units.KiloNewtonsToNewtons;
 
                 // The remaining time may overshoot below zero by up to one frame, so the burn can
                 // last one step longer than Duration.

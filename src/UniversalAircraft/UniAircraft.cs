@@ -1198,7 +1198,7 @@ namespace Falcon.UniversalAircraft
 			// offset added), then from knots to m/s; 350 kt with a factor of 1.2 gives about 216
 			// m/s.
 			float trueAirspeed = indicatedAirspeedKt * Atmosphere.IASToTASAtAltitudeMeters(transform.position.y + FloatingOrigin.TotalOffset.y);
-			trueAirspeed *= 0.514444f;
+			trueAirspeed *= Units.KnotsToMetersSecond;
 			Rigidbody.velocity = transform.forward * trueAirspeed;
 
 			FlightControls.Throttle = .5f;
@@ -1690,7 +1690,7 @@ namespace Falcon.UniversalAircraft
 		private static float GetDragForTopSpeedKnots(float thrust, float topSpeedKt)
 		{
 			// The input is in knots and is turned into m/s; 500 kt is about 257 m/s.
-			float topSpeedMetersSecond = topSpeedKt * 0.514444f;
+			float topSpeedMetersSecond = topSpeedKt * Units.KnotsToMetersSecond;
 			return thrust / topSpeedMetersSecond;
 		}
 

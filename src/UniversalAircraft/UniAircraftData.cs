@@ -3,6 +3,7 @@ using Falcon.Utilities;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;
+using Falcon.Constants;
 
 namespace Falcon.UniversalAircraft
 { 
@@ -169,7 +170,7 @@ namespace Falcon.UniversalAircraft
                     float g = knotToG.Sample(airspeed);
                     // 0.514444 converts knots to metres per second for the turn-rate calculation.
                     // The G value is interpolated between the configured G-limit points.
-                    float turnRate = FlightCalculator.CalculateGLimitedTurnRateDeg(airspeed * 0.514444f, g);
+                    float turnRate = FlightCalculator.CalculateGLimitedTurnRateDeg(airspeed * Units.KnotsToMetersSecond, g);
 
                     // Using >= means that when turn rates tie, the higher airspeed wins.
                     if (turnRate >= maxTurn)

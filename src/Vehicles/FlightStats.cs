@@ -62,9 +62,9 @@ namespace Falcon.Vehicles
 			// Adds the floating origin shift back so altitude is world height rather than scene
 			// height.
 			Altitude = Position.y + FloatingOrigin.TotalOffset.y;
-			AltitudeFeet = Altitude * 3.28084f;
+			AltitudeFeet = Altitude * Units.MetersToFeet;
 			AltitudeAGL = TerrainTools.GetHeightAboveTerrainAtPosition(Position);
-			AltitudeFeetAGL = AltitudeAGL * 3.28084f;
+			AltitudeFeetAGL = AltitudeAGL * Units.MetersToFeet;
 
 			Forward = transform.forward;
 			Up = transform.up;
@@ -81,9 +81,9 @@ namespace Falcon.Vehicles
 			// True airspeed is only the body-forward part of the air-relative velocity, so
 			// sideslip and sinking do not add to it.
 			TrueAirspeed = forwardVel.z;
-			TrueAirspeedKnots = TrueAirspeed * 1.94384f;
+			TrueAirspeedKnots = TrueAirspeed * Units.MetersPerSecondToKnots;
 			IndicatedAirspeed = TrueAirspeed * Atmosphere.TASToIASAtAltitudeMeters(Altitude);
-			IndicatedAirspeedKnots = IndicatedAirspeed * 1.94384f;
+			IndicatedAirspeedKnots = IndicatedAirspeed * Units.MetersPerSecondToKnots;
 
 			VelocityRelativeToWind = Velocity - wind;
 
@@ -92,7 +92,7 @@ namespace Falcon.Vehicles
 			// Ground speed leaves out vertical motion: 30 m/s horizontal with a 40 m/s climb gives
 			// 30, not 50.
 			GroundSpeed = new U.Vector3(Velocity.x, 0, Velocity.z).magnitude;
-			GroundSpeedKnots = GroundSpeed * 1.94384f;
+			GroundSpeedKnots = GroundSpeed * Units.MetersPerSecondToKnots;
 
 			//Angular Velocity
 			AngularVelocity = rigidbody.angularVelocity;

@@ -3,6 +3,7 @@ using Falcon.World;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Falcon.Constants;
 
 namespace Falcon.Vehicles
 {
@@ -225,7 +226,7 @@ namespace Falcon.Vehicles
         {
             // Speed is converted from m/s to knots, because the steering curve keys are in knots
             // (see InitializeWheelWithData).
-            float steerMultiplier = steeringCurve.Sample(rigid.velocity.magnitude * 1.94384f);
+            float steerMultiplier = steeringCurve.Sample(rigid.velocity.magnitude * Units.MetersPerSecondToKnots);
             // The steer rate is scaled by the same curve value, so at speeds where the curve gives
             // zero the wheel neither steers nor returns to centre.
             turnAngle = Mathf.MoveTowards(turnAngle, Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle * steerMultiplier, steerSpeed * steerMultiplier * Time.deltaTime);

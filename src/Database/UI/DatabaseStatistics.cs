@@ -69,7 +69,7 @@ namespace Falcon.Database.UI
                 // 101.972 converts kN to kilograms-force, so dividing by the store mass gives the
                 // thrust-to-weight ratio. For example, 10 kN on a 200 kg store gives 1019.72 / 200
                 // ≈ 5.1.
-                builder.AppendFormat("Thrust/Weight: <pos=9.5em>{0:0.0}\n", missile.MotorStages[0].Thrust * 101.972f / missile.Store.Mass);
+                builder.AppendFormat("Thrust/Weight: <pos=9.5em>{0:0.0}\n", missile.MotorStages[0].Thrust * Units.KiloNewtonsToKilogramsForce / missile.Store.Mass);
                 builder.AppendFormat("Burn Time: <pos=9.5em>{0:0.0} s\n", missile.MotorStages[0].Duration);
                 builder.AppendLine();
             }
@@ -84,7 +84,7 @@ namespace Falcon.Database.UI
                     foreach (MotorStageProperties stageData in missile.MotorStages)
                     {
                         builder.AppendFormat("[{0}] Thrust: <pos=9.5em>{1:0.} kN\n", counter, stageData.Thrust);
-                        builder.AppendFormat("Thrust/Weight: <pos=9.5em>{0:0.0}\n", stageData.Thrust * 101.972f / missile.Store.Mass);
+                        builder.AppendFormat("Thrust/Weight: <pos=9.5em>{0:0.0}\n", stageData.Thrust * Units.KiloNewtonsToKilogramsForce / missile.Store.Mass);
                         builder.AppendFormat("Burn Time: <pos=9.5em>{0:0.0} s\n", stageData.Duration);
                         counter++;
                     }
@@ -279,8 +279,8 @@ namespace Falcon.Database.UI
             else builder.AppendFormat("Name: <pos=9.5em>{0} (x{1})\n", engine.DisplayName, engineCount);
             // MilThrust is stored in newtons, so it is multiplied by 0.001 to show kN. For
             // example, 80000 gives "80 kN".
-            builder.AppendFormat("Thrust (Mil): <pos=9.5em>{0:0.} kN\n", engine.MilThrust * 0.001f);
-            if (engine.HasAfterburner) builder.AppendFormat("Thrust (AB): <pos=9.5em>{0:0.} kN\n", engine.ABThrust * 0.001f);
+            builder.AppendFormat("Thrust (Mil): <pos=9.5em>{0:0.} kN\n", engine.MilThrust * Units.NewtonsToKiloNewtons);
+            if (engine.HasAfterburner) builder.AppendFormat("Thrust (AB): <pos=9.5em>{0:0.} kN\n", engine.ABThrust * Units.NewtonsToKiloNewtons);
             builder.AppendFormat("Fuel Efficency (Mil): <pos=9.5em>{0}\n", engine.FuelEfficiency);
             if (engine.HasAfterburner) builder.AppendFormat("Fuel Efficency (AB): <pos=9.5em>{0}\n", engine.FuelEfficiencyAB);
             if (engine.VTOLNozzleMax > 0.1f) builder.AppendFormat("Max Nozzle Angle: <pos=9.5em>{0} deg\n", engine.VTOLNozzleMax);

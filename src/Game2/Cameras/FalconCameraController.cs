@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
+using Falcon.Constants;
 
 namespace Falcon.Game2.Cameras
 {
@@ -130,7 +131,7 @@ namespace Falcon.Game2.Cameras
             {
                 // Photo stats take altitude in feet (metres times 3.28084, so 100 m shows as 328)
                 // and heading as the camera's yaw in whole degrees.
-                PhotoModeUI.UpdateStats(FreeCam.Camera.fieldOfView, Mathf.RoundToInt(FreeCam.Speed), Mathf.RoundToInt((FreeCam.Camera.transform.position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f), Mathf.RoundToInt(FreeCam.Camera.transform.rotation.eulerAngles.y));
+                PhotoModeUI.UpdateStats(FreeCam.Camera.fieldOfView, Mathf.RoundToInt(FreeCam.Speed), Mathf.RoundToInt((FreeCam.Camera.transform.position.y + World.FloatingOrigin.TotalOffset.y) * Units.MetersToFeet), Mathf.RoundToInt(FreeCam.Camera.transform.rotation.eulerAngles.y));
                 return;
             }
             else
@@ -705,8 +706,8 @@ namespace Falcon.Game2.Cameras
                 StatsHeadingText.text = $"Heading: {FreeCam.Camera.transform.eulerAngles.y:000.}";
                 // Speed is shown in knots (metres per second times 1.94384, so 100 m/s shows as
                 // 194), and altitude in feet.
-                StatsAirspeedText.text = $"Set Speed: {FreeCam.Speed * 1.94384f:0.}";
-                StatsAltitudeText.text = $"Altitude: {(FreeCam.transform.position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f:0.}";
+                StatsAirspeedText.text = $"Set Speed: {FreeCam.Speed * Units.MetersPerSecondToKnots:0.}";
+                StatsAltitudeText.text = $"Altitude: {(FreeCam.transform.position.y + World.FloatingOrigin.TotalOffset.y) * Units.MetersToFeet:0.}";
                 // G is hidden for the free camera and shown again only for aircraft or munition
                 // targets.
                 StatsGText.gameObject.SetActive(false);
@@ -714,9 +715,9 @@ namespace Falcon.Game2.Cameras
             else if (ViewTarget != null && (ViewTarget.ViewType == ViewType.Aircraft || ViewTarget.ViewType == ViewType.Munition))
             {
                 StatsHeadingText.text = $"Heading: {ViewTarget.Transform.eulerAngles.y:000.}";
-                StatsAirspeedText.text = $"Airspeed: {ViewTarget.Speed * 1.94384f:0.}";
+                StatsAirspeedText.text = $"Airspeed: {ViewTarget.Speed * Units.MetersPerSecondToKnots:0.}";
                 StatsGText.text = $"G: {ViewTarget.G:0.00}";
-                StatsAltitudeText.text = $"Altitude: {(ViewTarget.Position.y + World.FloatingOrigin.TotalOffset.y) * 3.28084f:0.}";
+                StatsAltitudeText.text = $"Altitude: {(ViewTarget.Position.y + World.FloatingOrigin.TotalOffset.y) * Units.MetersToFeet:0.}";
                 StatsGText.gameObject.SetActive(true);
             }
             else

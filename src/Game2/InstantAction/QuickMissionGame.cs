@@ -163,8 +163,8 @@ namespace Falcon.Game2.InstantAction
 		{
 			// Stored in feet for JSON, and this is converted on access. For example, 5000 ft is
 			// about 1524 m.
-			get => AltitudeFeet * 0.3048f;
-			set => AltitudeFeet = value * 3.28084f;
+			get => AltitudeFeet * Units.FeetToMeters;
+			set => AltitudeFeet = value * Units.MetersToFeet;
 		}
 		
 		public DogfightLoadouts Loadout = DogfightLoadouts.Dogfight;
@@ -174,15 +174,15 @@ namespace Falcon.Game2.InstantAction
 		{
 			// SeparationMiles is treated as nautical miles, since 1 NM = 1.852 km. For example,
 			// the default 5 gives 9.26 km.
-			get => SeparationMiles * 1.852f;
-			set => SeparationMiles = value * 0.539957f;
+			get => SeparationMiles * Units.NauticalMilesToKilometers;
+			set => SeparationMiles = value * Units.KilometersToNauticalMiles;
 		}
 
 		[Newtonsoft.Json.JsonIgnore] public float SeparationMeters
 		{
-			get => SeparationMiles * 1852f;
+			get => SeparationMiles * Units.NauticalMilesToMeters;
 			// At 1852 m per mile, the default 5 gives 9260 m.
-			set => SeparationMiles = value * 0.000539957f;
+			set => SeparationMiles = value * Units.MetersToNauticalMiles;
 		}
 
 		/// <summary>

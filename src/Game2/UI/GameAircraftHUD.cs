@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
+using Falcon.Constants;
 
 namespace Falcon.Game2.UI {
     public class GameAircraftHUD : MonoBehaviour {
@@ -183,7 +184,7 @@ namespace Falcon.Game2.UI {
             AltitudeText.text = altitudeNearest10FeetMsl.ToString("00");
 
             // SpawnOffset is converted from metres to feet (1 m = 3.28084 ft) and added to AGL.
-            float sealevelOffset = PlayerAircraft.Data.SpawnOffset * 3.28084f;
+            float sealevelOffset = PlayerAircraft.Data.SpawnOffset * Units.MetersToFeet;
             float altitudeNearest5FeetAgl = Mathf.FloorToInt((PlayerAircraft.FlightStats.AltitudeFeetAGL + sealevelOffset) / 5f) * 5f;
             // Floored to 5 ft and clamped at 0, so a value from the offset below the ground never
             // shows negative.

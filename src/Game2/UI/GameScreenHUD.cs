@@ -9,6 +9,7 @@ namespace Falcon.Game2.UI
     using UnityEngine.Rendering.Universal;
     using Falcon.UniversalAircraft;
     using Cinemachine;
+    using Falcon.Constants;
     using Falcon.Game2.Cameras;
     using Falcon.Stores;
     using Falcon.Targeting;
@@ -74,8 +75,8 @@ namespace Falcon.Game2.UI
         /// 1852 metres per nautical mile. The value stays negative until Start sets the default
         /// range, and it is never zero after that, so the radar scope can divide by it safely.
         /// </summary>
-        public float RadarRangeMeters => radarRangeMiles * 1852f;
-        public float RWRRangeMeters => rwrRangeMiles * 1852f;
+        public float RadarRangeMeters => radarRangeMiles * Units.NauticalMilesToMeters;
+        public float RWRRangeMeters => rwrRangeMiles * Units.NauticalMilesToMeters;
 
         /// <summary>
         /// Both ranges start at the default, so the range labels and the metre conversions are
@@ -172,7 +173,7 @@ namespace Falcon.Game2.UI
                         // selects the 10 nm scale. Only enemy tracks drive the scale, so
                         // friendlies never widen it.
                         if (track.IsEnemy)
-                            maxRadarRange = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerPosition, targetPosition) * 0.000539957f), maxRadarRange);
+                            maxRadarRange = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerPosition, targetPosition) * Units.MetersToNauticalMiles), maxRadarRange);
 
                     }
 
@@ -214,7 +215,7 @@ namespace Falcon.Game2.UI
                             RWRTracks.Add(track);
 
                             if (track.IsEnemy)
-                                maxRWRRange = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerPosition, targetPosition) * 0.000539957f), maxRWRRange);
+                                maxRWRRange = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerPosition, targetPosition) * Units.MetersToNauticalMiles), maxRWRRange);
                         }
 
                         if (maxRWRRange > 0)
