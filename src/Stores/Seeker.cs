@@ -182,8 +182,8 @@ namespace Falcon.Stores
         public float GetTargetSignature(Target target)
         {
             Vector3 direct = target.transform.position - Transform.position;
-            // Aspect angle is 0 when the seeker is directly behind the target, looking at its
-            // tail.
+            // Aspect angle is 0 when the target faces the seeker head-on, as for the radar, and 180
+            // when the seeker looks at its tail.
             float aspectAngle = Vector3.Angle(-target.transform.forward, direct);
 
             return GuidanceProperties.GuideType switch
