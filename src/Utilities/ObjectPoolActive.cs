@@ -93,11 +93,8 @@ namespace Falcon.Utilities
             {
                 SpawnMoreInstances(1);
 
-                LinkedListNode<T> spawned = spawnedObjects.Last;
-                spawnedObjects.RemoveLast();
-                spawnedObjects.AddLast(spawned);
-
-                poolObject = spawned.Value;
+                // The new instance is already last, where a handed-out node goes.
+                poolObject = spawnedObjects.Last.Value;
             }
 
             return poolObject;
