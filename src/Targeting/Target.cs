@@ -149,7 +149,7 @@ namespace Falcon.Targeting
         #region Generic Target Getters
 
         /// <summary>
-        /// Rotary counts as air here but has no TargetsByType list in TargetManagement.
+        /// Rotary counts as air here; TargetManagement gives it a list when the first one registers.
         /// </summary>
         public static bool IsAirTarget(TargetType target)
         {
