@@ -568,9 +568,8 @@ namespace Falcon.Vehicles
 
                 IsWheelSlipping = Mathf.Abs(wantedTraction) > maxSidewaysForceNewtons;
 
-                // The clamp bound is multiplied by NtoKN a second time, so it is 1000 times the
-                // slip threshold used just above.
-                wantedTraction = Mathf.Clamp(wantedTraction, -maxSidewaysForceNewtons * NtoKN, maxSidewaysForceNewtons * NtoKN);
+                // Past the slip threshold the lateral force is held at the grip limit.
+                wantedTraction = Mathf.Clamp(wantedTraction, -maxSidewaysForceNewtons, maxSidewaysForceNewtons);
 
                 sidewaysForce = Right * wantedTraction * landingSmoothing;
             }

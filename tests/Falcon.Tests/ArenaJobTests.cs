@@ -211,6 +211,12 @@ namespace Falcon.Tests
             Assert.False(Shown("[RearmRefuelButton] Rearm Refuel"));
             Assert.True(Shown("WeaponText: Mk82 2"));
             Assert.True(Shown("FlightMessage(Clone): Selected Mk82"));
+
+            // Pushed sideways at 3 m/s on the runway, its wheels skid at their grip limit and take a while to stop it.
+            UniAircraft aircraft = UniAircraft.Player;
+            aircraft.Rigidbody.velocity = aircraft.transform.right * 3f;
+            Player.RunSeconds(0.1f);
+            Assert.InRange(Vector3.Dot(aircraft.Rigidbody.velocity, aircraft.transform.right), 2f, 2.9f);
         }
 
         [Fact]
