@@ -258,11 +258,10 @@ namespace Falcon.Game2.Arena2
             }
             else
             {
-                // This offset is not normalised after y is forced to 1000: with Radius 500 the
-                // height is about 1000 * 250 = 250000 units above the target.
+                // Up to Radius / 2 off the target's centre, 1000 units above it.
                 spawnPos = UnityEngine.Random.onUnitSphere;
-                spawnPos.y = 1000;
                 spawnPos *= Radius * .5f;
+                spawnPos.y = 1000;
                 spawnPos += transform.position;
                 spawnRot = transform.rotation;
             }
