@@ -177,18 +177,19 @@ namespace Falcon.Buildings
 
         public void RepairBuilding()
         {
-            // Pose and visibility are restored only when both models exist.
+            // The intact model's pose and visibility are always restored; the ruined model's
+            // only when it exists.
             IsDestroyed = false;
 
             //Animation
             fallingSpeed = 0;
             fallDistance = 0;
 
+            visualModel.gameObject.SetActive(true);
+            visualModel.transform.localPosition = visualStartPos;
+            visualModel.transform.localRotation = visualStartRot;
             if (HasDestroyedModel)
             {
-                visualModel.gameObject.SetActive(true);
-                visualModel.transform.localPosition = visualStartPos;
-                visualModel.transform.localRotation = visualStartRot;
                 destroyedModel.gameObject.SetActive(false);
                 destroyedModel.transform.localPosition = destroyedStartPos;
                 destroyedModel.transform.localRotation = destroyedStartRot;

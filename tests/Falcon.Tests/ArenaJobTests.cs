@@ -277,16 +277,24 @@ namespace Falcon.Tests
             // The blue platoon has reached West Base, whose strength is nearly spent.
             StrategicTarget2 westBase = Base("WestBase");
             westBase.Strength = 3;
+            // One of its buildings, which has no ruined model, is bombed and falls out of sight.
+            Transform model = westBase.CriticalBuildings[0].transform.Find("Model");
+            westBase.CriticalBuildings[0].GetComponent<Damage.Damageable>().InstantlyDestroy();
+            Assert.True(Player.RunUntil(() => !model.gameObject.activeSelf, 6f));
             foreach (JVehicle vehicle in Formation(Coalition.Blue).Groups.SelectMany(group => group.Vehicles))
                 vehicle.transform.position = westBase.transform.position + new Vector3(0f, 0f, 100f);
 
-            // Its label on the map tells of the capture as it goes.
+            // Its label on the map tells of the capture as it goes, and of the damage.
             Assert.True(Player.RunUntil(() => westBase.IsBeingCaptured, 5f));
             Player.Frame();
-            Assert.True(Shown($"NameText: West Base | Capturing {100 - westBase.Strength}% | "));
+            Assert.True(Shown($"NameText: West Base | Capturing {100 - westBase.Strength}% | <color=grey>50% Damaged</color>"));
             Assert.True(Player.RunUntil(() => westBase.Coalition == Coalition.Blue, 10f));
             Assert.Equal("USA", westBase.Faction.Name);
             Assert.InRange(westBase.Strength, 90, 100);
+            // The new owner gets the base's buildings back standing.
+            Assert.False(westBase.CriticalBuildings[0].IsDestroyed);
+            Assert.True(model.gameObject.activeSelf);
+            Assert.Equal(Vector3.zero, model.localPosition);
             Player.RunSeconds(1.5f);
             Assert.True(Arena.IsArenaMissionComplete);
             Assert.Contains(UserInterface.Lines(), line => line.Contains("West Base</color> has been captured by <color=#") && line.EndsWith(">United States</color>."));
