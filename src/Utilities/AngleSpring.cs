@@ -72,8 +72,9 @@ namespace Falcon.Utilities
 
             if (areAnglesClamped)
             {
-                // Clamping sets the angle but keeps the speed, so it can keep pushing against the
-                // limit.
+                // Reaching a limit stops the spring there, so speed does not build up against it.
+                if (Angle < minAngle || Angle > maxAngle)
+                    speed = 0;
                 Angle = Mathf.Clamp(Angle, minAngle, maxAngle);
             }
 
