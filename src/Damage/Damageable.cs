@@ -100,11 +100,12 @@ namespace Falcon.Damage
         /// </summary>
         public void InstantlyDestroy()
         {
-            // Maximum penetration makes the hit pass any armor. The damage still goes through the
-            // difficulty multiplier and the other guards.
+            // Maximum penetration makes the hit pass any armor. The damage is raised so that a
+            // difficulty multiplier below 1 still takes all hit points; invincibility and a
+            // multiplier of 0 still guard the object.
             ApplyDamageFromImpact(new DamageSource
             {
-                Damage = MaxHitpoints,
+                Damage = Mathf.CeilToInt(MaxHitpoints / Mathf.Min(DifficultyMultiplier, 1f)),
                 Penetration = DamageSource.MaxPenetration,
                 SourceTarget = Target,
                 IsCausedByWeapon = false,

@@ -223,6 +223,8 @@ namespace Falcon.Tests
         public void ALostPilotCostsTicketsAndWithFewPilotsLeftTheWarningCanBeTurnedOff()
         {
             Arena.PilotsAvailable = 4;
+            // Reduced damage halves what the player's aircraft takes, but an instant loss stays one.
+            GameSettings.Gameplay.Damage2 = Game2.Settings.PlayerDamage.Reduced;
             TakeOff();
             UniAircraft.Player.Damage.InstantlyDestroy();
             Player.RunSeconds(0.5f);
