@@ -53,8 +53,8 @@ namespace Falcon.Hangar
                 presetSelector.AddOptions(loadoutOptions);
             }
 
-            // Applies the first preset so the aircraft matches the dropdown's initial entry, but
-            // Loadout is left unchanged until SelectLoadout runs.
+            // Applies the first preset so the aircraft and Loadout match the dropdown's initial
+            // entry.
             if (aircraftStores != null && loadoutOptions.Count > 0)
             {
                 // Unloading first keeps stores from the previous preset off stations the new one
@@ -62,6 +62,8 @@ namespace Falcon.Hangar
                 aircraftStores.UnloadAllStores();
                 aircraftStores.LoadLoadout(loadoutOptions[0]);
                 FillLoadoutDisplay(allLoadouts[0]);
+
+                Loadout = allLoadouts[0];
             }
         }
 
