@@ -438,10 +438,10 @@ namespace Falcon.Vehicles
             if (instant)
             {
                 retractPercent = targetRetractPercent;
-                // An instant change sets the animator straight away instead of waiting for the
-                // throttled Update. This needs AircraftAnimator to be set, even when useAnimation
-                // is false.
-                AircraftAnimator.SetFloat(GearUpAnimationName, retractPercent);
+                // An instant change sets the animator, when there is one, straight away instead of
+                // waiting for the throttled Update.
+                if (AircraftAnimator != null)
+                    AircraftAnimator.SetFloat(GearUpAnimationName, retractPercent);
             }
         }
 
@@ -451,7 +451,8 @@ namespace Falcon.Vehicles
             if (instant)
             {
                 retractPercent = targetRetractPercent;
-                AircraftAnimator.SetFloat(GearUpAnimationName, retractPercent);
+                if (AircraftAnimator != null)
+                    AircraftAnimator.SetFloat(GearUpAnimationName, retractPercent);
             }
         }
 
