@@ -84,11 +84,11 @@ namespace Falcon.Targeting
             if (Data.RadiationFOV < 359f)
             {
                 float fov = Data.RadiationFOV * 0.5f;
-                // Always 0 for a non-negative FOV, so fade starts at boresight.
-                float outOfRange = Mathf.Min(0f, fov * 0.5f);
+                // Full emission up to half the half-FOV off the axis.
+                float outOfRange = Mathf.Max(0f, fov * 0.5f);
                 // Emission fades linearly to zero at 1.5 times the half-FOV or 180 degrees,
-                // whichever is larger.
-                float farOutOfRange = Mathf.Max(fov * 1.5f, 180f);
+                // whichever is smaller.
+                float farOutOfRange = Mathf.Min(fov * 1.5f, 180f);
                 fovScale = Maths.Remap(outOfRange, farOutOfRange, 1f, 0f, viewAngle);
             }
 
