@@ -63,8 +63,8 @@ namespace Falcon.Game2.Airfields
 
         /// <summary>
         /// Points alternate left and right of the centerline, starting on the left, and step back
-        /// by a quarter of LineUpDistance each time. With width 30, LineUpWidth 0.2, distance 100
-        /// and offset 25, three points give local (-6,0,125), (6,0,100) and (-6,0,75).
+        /// by spacing each time. With width 30, LineUpWidth 0.2, distance 100, offset 25 and
+        /// spacing 25, three points give local (-6,0,125), (6,0,100) and (-6,0,75).
         /// </summary>
         public Vector3[] GetMultipleLineUpPoints(int count, float spacing)
         {
@@ -73,7 +73,7 @@ namespace Falcon.Game2.Airfields
             for (var i = 0; i < count; i++)
             {
                 var dir = i % 2 == 0 ? -1 : 1;
-                var lp = new Vector3(RunwayWidth * LineUpWidth * dir, 0, LineUpDistance - LineUpDistance / 4 * i + LineUpOffset);
+                var lp = new Vector3(RunwayWidth * LineUpWidth * dir, 0, LineUpDistance - spacing * i + LineUpOffset);
                 arr[i] = transform.TransformPoint(lp);
             }
 
